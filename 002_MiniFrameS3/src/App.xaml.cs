@@ -1,5 +1,4 @@
 using Microsoft.Maui.Controls.Xaml;
-using Microsoft.UI.Windowing;
 using MiniFrameS3;
 
 namespace MiniFrameS3;

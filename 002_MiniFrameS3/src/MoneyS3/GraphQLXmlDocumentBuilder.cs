@@ -80,7 +80,7 @@ namespace MoneyS3
         /// <summary>
         /// Unlike the other Create methods, this one appends the new node to ParentNode itself.
         /// </summary>
-        public XmlNode CreateXMLNodeWithValue(string NodeName, string Value, XmlNode ParentNode, bool IsValueWithoutQuotes)
+        public XmlNode CreateXMLNodeWithValue(string NodeName, string Value, XmlNode ParentNode, bool IsValueWithoutQuotes = false)
         {
 
             XmlNode EmptyNode;

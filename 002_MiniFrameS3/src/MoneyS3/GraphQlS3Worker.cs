@@ -106,7 +106,7 @@ namespace MoneyS3
                 Dictionary<string, string> reqTokenValues = new();
                 string gt = string.Empty;
                 // Any other grant type sends an empty grant_type.
-                if (GrantType == GraphQLS3APIGrantType.client_credentials) gt = "client_credentials";
+                if (GrantType == GraphQLS3APIGrantType.ClientCredentials) gt = "client_credentials";
                 reqTokenValues.Add("grant_type", gt);
                 reqTokenValues.Add("scope", Scope);
 

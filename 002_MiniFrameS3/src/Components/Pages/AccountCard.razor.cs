@@ -727,7 +727,7 @@ namespace MiniFrameS3.Components.Pages
 
 
             APIDataContraction apiContraction = new APIDataContraction();
-            apiContraction.Action = ActionAPIType.InsertCurrentAccount;
+            apiContraction.Action = ActionAPIType.SetFiremniUdaje;
             // The account is sent serialized as JSON in RequestJSONData.
             apiContraction.SleepSeconds = 2;
             apiContraction.RequestJSONData = JsonConvert.SerializeObject(account);

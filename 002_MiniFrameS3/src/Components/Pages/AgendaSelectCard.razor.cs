@@ -7,7 +7,6 @@ using System.Data;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using MiniFrameS3Common;
 
 namespace MiniFrameS3.Components.Pages
 {
@@ -25,6 +24,7 @@ namespace MiniFrameS3.Components.Pages
         private DataTable dtAgendy = new DataTable();
         private DataRow[] agendyRows;
         private string searchKeyword=string.Empty;
+        private bool pageInitOk;
         public bool ShowSearchWindow { get; set; } = false;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -258,7 +258,7 @@ namespace MiniFrameS3.Components.Pages
             agenda.DisplayName = CurrentAgendaRow["DisplayName"].ToString();
             agenda.Folder = CurrentAgendaRow["Folder"].ToString();
 
-            ActionAPIType action = ActionAPIType.SetSelectedAgenda;
+            ActionAPIType action = ActionAPIType.SelectAgenda;
             APIDataContraction APIRequest = new APIDataContraction();
             APIRequest.Action = action;
             APIRequest.SleepSeconds = 2;                // V KOMUNIKAČNÍM MODULU NA BACKENDU MONEY S3 JE NĚJAKÝ DELAY ASI 1S PRO STEJNÝ PROCES

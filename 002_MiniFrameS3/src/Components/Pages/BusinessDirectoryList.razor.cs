@@ -5,6 +5,7 @@ using Microsoft.Data.Sqlite;
 using Microsoft.JSInterop;
 using Microsoft.Maui.Devices;
 using MiniFrameS3.Components.Shared;
+using MiniFrameS3.Components.Pages.Prehled;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Data;

@@ -8,7 +8,7 @@ namespace MiniFrameS3.Components.Pages
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using MiniFrameS3.Components.Shared;
-    using MiniFrameS3.Components.Shared.Common;
+    using static MiniFrameS3.Components.Shared.Common;
     using System;
     using System.Collections.Generic;
     using System.IO;

@@ -5,7 +5,7 @@ namespace MiniFrameS3.Components.Pages
     using Microsoft.AspNetCore.Components.Web;
     using Microsoft.JSInterop;
     using MiniFrameS3.Components.Shared;
-    using MiniFrameS3.Components.Shared.Common;
+    using static MiniFrameS3.Components.Shared.Common;
     using Newtonsoft.Json;
     using System;
     using System.Collections.Generic;

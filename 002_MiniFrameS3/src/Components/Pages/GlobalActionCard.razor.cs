@@ -5,7 +5,7 @@ using Microsoft.JSInterop;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MiniFrameS3.Components.Shared;
-using MiniFrameS3.Components.Shared.Common;
+using static MiniFrameS3.Components.Shared.Common;
 
 namespace MiniFrameS3.Components.Pages
 {

@@ -1,13 +1,10 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using MiniFrameS3Common;
-using MiniFrameS3.Components.Dialogs;
 using MiniFrameS3.Components.Shared;
 using Newtonsoft.Json;
 using System.Net.Http.Json;
 using System.Text.Json;
-using static MiniFrameS3Common.S3MiniFrameClient;
 
 namespace MiniFrameS3.Components.Pages;
 

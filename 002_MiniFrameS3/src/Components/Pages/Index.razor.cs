@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using Newtonsoft.Json.Linq;
-using MiniFrameS3.Components.Flyouts;
 using MiniFrameS3.Components.Shared;
 using System.Globalization;
 using System.Net.Http.Json;

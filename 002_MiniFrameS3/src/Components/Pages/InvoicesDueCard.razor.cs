@@ -428,7 +428,7 @@ namespace MiniFrameS3.Components.Pages
         private async Task MainButtonClick(int ButtonNumber)
         {
             // Other button numbers are ignored on this page.
-            if (ButtonNumber == (int)MainButtonTypeEnum.ExitButton)
+            if (ButtonNumber == 2)
             {
                 navManager.NavigateTo("/mainpanel", false);
             }

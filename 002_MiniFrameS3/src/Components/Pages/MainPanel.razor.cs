@@ -2,9 +2,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MiniFrameS3.Components.Shared;
-using MiniFrameS3.Components.Shared.Common;
-using MiniFrameS3.Components.Shared.Enums;
-using MiniFrameS3.Components.Shared.ViewModels;
+using static MiniFrameS3.Components.Shared.Common;
 using System.Runtime.CompilerServices;
 
 namespace MiniFrameS3.Components.Pages
@@ -272,7 +270,7 @@ namespace MiniFrameS3.Components.Pages
 
             // The query value is the enum's integer, so renumbering MoneyModulesEnum changes the
             // URLs that the document list receives.
-            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModulesEnum.IssuedInvoices, false);
+            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModuleTypeEnum.FakturaVystavena, false);
         }
 
         /// <summary>
@@ -292,7 +290,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModulesEnum.ReceivedInvoices, false);
+            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModuleTypeEnum.FakturaPrijata, false);
         }
 
         /// <summary>
@@ -360,7 +358,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModulesEnum.ReceivedOrders, false);
+            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModuleTypeEnum.ObjednavkaPrijata, false);
         }
 
         /// <summary>
@@ -408,7 +406,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModulesEnum.IssuedOrders, false);
+            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModuleTypeEnum.ObjednavkaVystavena, false);
         }
 
         /// <summary>
@@ -428,7 +426,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModulesEnum.IssuedDeliveryNotes, false);
+            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModuleTypeEnum.DodaciListVystaveny, false);
         }
 
         /// <summary>
@@ -448,7 +446,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModulesEnum.ReceivedDeliveryNotes, false);
+            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModuleTypeEnum.DodaciListPrijaty, false);
         }
 
         /// <summary>
@@ -468,7 +466,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModulesEnum.SaleSlips, false);
+            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModuleTypeEnum.Prodejka, false);
         }
 
         /// <summary>
@@ -488,7 +486,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModulesEnum.IssuedOffers, false);
+            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModuleTypeEnum.NabidkaVystavena, false);
         }
 
         /// <summary>
@@ -508,7 +506,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModulesEnum.ReceivedOffers, false);
+            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModuleTypeEnum.NabidkaPrijata, false);
         }
 
         /// <summary>
@@ -528,7 +526,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModulesEnum.ReceivedInquiries, false);
+            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModuleTypeEnum.PoptavkaPrijata, false);
         }
 
         /// <summary>
@@ -548,7 +546,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModulesEnum.IssuedInquiries, false);
+            navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModuleTypeEnum.PoptavkaVystavena, false);
         }
 
         /// <summary>

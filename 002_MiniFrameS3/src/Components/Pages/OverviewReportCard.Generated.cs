@@ -676,7 +676,7 @@ namespace MiniFrameS3.Components.Pages
         }
 
         APIDataContraction data = new APIDataContraction();
-        data.Action = ActionAPIType.SaveOverviewData;
+        data.Action = ActionAPIType.CreateOverviewReport;
         data.SleepSeconds = 0;
 
         OverviewReportRequest request = new OverviewReportRequest();

@@ -1,10 +1,8 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using MiniFrameS3.Components.Dialogs;
 using MiniFrameS3.Components.Shared;
-using MiniFrameS3.Components.Shared.Common;
-using MiniFrameS3.Components.Shared.Trace;
+using static MiniFrameS3.Components.Shared.Common;
 
 namespace MiniFrameS3.Components.Pages
 {
@@ -141,7 +139,7 @@ namespace MiniFrameS3.Components.Pages
 
             // The report type travels as the enum's integer value. With false, navigation stays
             // inside the app without a full reload.
-            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportType.SalesReport}", false);
+            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportTypeEnum.SalesReport}", false);
         }
 
 
@@ -161,7 +159,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportType.CompanyProfit}", false);
+            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportTypeEnum.CompanyProfit}", false);
         }
 
         private void TurnoverCustomersCardClick()
@@ -180,7 +178,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportType.TurnoverCustomers}", false);
+            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportTypeEnum.TurnoverCustomers}", false);
         }
 
         private void DebtorsCardClick()
@@ -199,7 +197,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportType.Debtors}", false);
+            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportTypeEnum.Debtors}", false);
         }
 
         private void CreditorsCardClick()
@@ -218,7 +216,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportType.Creditors}", false);
+            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportTypeEnum.Creditors}", false);
         }
 
         private void InvoicesDueCardClick()
@@ -236,7 +234,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportType.InvoicesDue}", false);
+            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportTypeEnum.InvoicesDue}", false);
         }
 
         private void CashBankStateCardClick()
@@ -255,7 +253,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportType.CashBankState}", false);
+            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportTypeEnum.CashBankState}", false);
         }
 
         private void GlobalActionCardClick()
@@ -276,7 +274,7 @@ namespace MiniFrameS3.Components.Pages
 
             // The card's right and licence flag are GlobalAction, but the report type sent is
             // GlobalActions.
-            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportType.GlobalActions}", false);
+            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportTypeEnum.GlobalAction}", false);
         }
 
         private void SalesCompanyProductsCardClick()
@@ -295,7 +293,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportType.SalesCompanyProducts}", false);
+            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportTypeEnum.SalesCompanyProducts}", false);
         }
 
         private void CompanyDocumentsCardClick()
@@ -314,7 +312,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportType.CompanyDocuments}", false);
+            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportTypeEnum.CompanyDocuments}", false);
         }
 
         private void GlobalSearchCardClick()
@@ -333,7 +331,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportType.GlobalSearch}", false);
+            navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportTypeEnum.GlobalSearch}", false);
         }
 
         /// <summary>

@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using MiniFrameS3.Components.Shared;
-using MiniFrameS3.Components.Shared.Common;
+using static MiniFrameS3.Components.Shared.Common;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,6 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using static MiniFrameS3.Components.Shared.Common.Utils;
-using static MiniFrameS3.Components.Shared.Data.DataUtils;
 
 namespace MiniFrameS3.Components.Pages
 {

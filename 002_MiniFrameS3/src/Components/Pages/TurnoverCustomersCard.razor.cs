@@ -1,6 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using MiniFrameS3.Components.Shared;
-using MiniFrameS3.Components.Shared.Common;
+using static MiniFrameS3.Components.Shared.Common;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
 using System;

@@ -467,7 +467,7 @@ namespace MiniFrameS3.Components.Pages
             currentUser.ID = ID;
 
             APIDataContraction contraction = new APIDataContraction();
-            contraction.Action = ActionAPIType.GetUser;
+            contraction.Action = ActionAPIType.GetUzivatel;
             contraction.SleepSeconds = 2;
             contraction.RequestJSONData = Newtonsoft.Json.JsonConvert.SerializeObject(currentUser);
             // An error during loading is paired with navigation back to the user list. The target
@@ -600,7 +600,7 @@ namespace MiniFrameS3.Components.Pages
             APIDataContraction contraction = new APIDataContraction();
             // The same request carries both create and edit; only the action differs. A result of
             // true is returned only when a response arrives.
-            contraction.Action = isNew ? ActionAPIType.NewUser : ActionAPIType.EditUser;
+            contraction.Action = isNew ? ActionAPIType.AddNewUzivatel : ActionAPIType.SetUzivatel;
             contraction.SleepSeconds = 2;
             contraction.RequestJSONData = Newtonsoft.Json.JsonConvert.SerializeObject(currentUser);
             await CallGetAPIData(contraction);
@@ -628,7 +628,7 @@ namespace MiniFrameS3.Components.Pages
                 return Result;
             }
             APIDataContraction contraction = new APIDataContraction();
-            contraction.Action = ActionAPIType.DeleteUser;
+            contraction.Action = ActionAPIType.DeleteUzivatel;
             contraction.SleepSeconds = 2;
             contraction.RequestJSONData = Newtonsoft.Json.JsonConvert.SerializeObject(currentUser);
             await CallGetAPIData(contraction);

@@ -113,7 +113,7 @@ namespace MiniFrameS3.Components.Pages
         private async Task<bool> GetAPIData()
         {
             var ACD = new APIDataContraction();
-            ACD.Action = ActionAPIType.UsersGetNames;
+            ACD.Action = ActionAPIType.GetSeznamUzivatelu;
             ACD.SleepSeconds = 2;
             // After an error message the app navigates to the main panel.
             BaseApplication.NavigateURLAfterErrorMessageText = "/mainpanel";

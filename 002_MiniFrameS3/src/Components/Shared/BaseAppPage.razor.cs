@@ -1,11 +1,10 @@
-using MiniFrameS3.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Data.Sqlite;
+using Microsoft.JSInterop;
 using System.Data;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
-using static MiniFrameS3.Common.Enums;
 
 namespace MiniFrameS3.Components.Shared
 {
@@ -1127,7 +1126,7 @@ namespace MiniFrameS3.Components.Shared
                 {
                     // Stav is compared with the enum value cast to int and written into the SQL
                     // text.
-                    cmd.CommandText = string.Format("SELECT COUNT(*) AS RecordCount FROM Kosik WHERE Stav = {0}", (int)ShoppingCartType.OdeslaniObjednavkySelhalo);
+                    cmd.CommandText = string.Format("SELECT COUNT(*) AS RecordCount FROM Kosik WHERE Stav = {0}", (int)ShoppingCartStavType.Ulozeno);
                     object value = await cmd.ExecuteScalarAsync();                    
                     if (value != null)
                     {                        
@@ -1817,7 +1816,7 @@ namespace MiniFrameS3.Components.Shared
             for (int itemCount = 1; itemCount <= ItemsCount; itemCount++)
             {
                 APIDataContraction DataContraction = new APIDataContraction();
-                DataContraction.Action = ActionAPIType.GetOverviewReportItem;
+                DataContraction.Action = ActionAPIType.GetOverviewReport;
                 DataContraction.SleepSeconds = 0;
 
                 OverviewReportRequest overviewReportRequest = new OverviewReportRequest();
@@ -1846,7 +1845,7 @@ namespace MiniFrameS3.Components.Shared
                 this.ShowErrorMessage("Tento report není možné stáhnout, protože od okamžiku žádosti se změnilo Přístupové ID vašeho účtu. Vygenerujte prosím nový report.");
             }
 
-            Result = MiniFrameS3.Common.StringCompressor.DecompressString(Result);
+            Result = StringCompressor.DecompressString(Result);
 
             return Result;
         }
@@ -1992,7 +1991,7 @@ namespace MiniFrameS3.Components.Shared
 
             // This calls GetAPIDataEx directly, so there is no overlay and no error message, and
             // the reply is discarded.
-            await this.GetAPIDataEx(ActionAPIType.MaxS3QueryLog, Newtonsoft.Json.JsonConvert.SerializeObject(apiS3QueryLogRequest));
+            await this.GetAPIDataEx(ActionAPIType.SendMaxS3QueryCount, Newtonsoft.Json.JsonConvert.SerializeObject(apiS3QueryLogRequest));
         }
 
         protected bool SetModule(AppModuleTypeEnum CurrentPageModule)
@@ -2001,7 +2000,7 @@ namespace MiniFrameS3.Components.Shared
 
             // Without a login only the default module may open. Any other module redirects to the
             // root page and returns false so the caller can stop.
-            if (!BaseApplication.IsLogin && CurrentPageModule != AppModuleTypeEnum.AppModuleDefault)
+            if (!BaseApplication.IsLogin && CurrentPageModule != AppModuleTypeEnum.Login)
             {
                 this.navManager.NavigateTo("/", false);                
                 return Result;

@@ -2,10 +2,8 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using MiniFrameS3Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Common;
 
 namespace MiniFrameS3.Components.Shared
 {

@@ -6,8 +6,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using MiniFrameS3Common;
-using MiniFrameS3.Components.AppLogin;
 
 namespace MiniFrameS3.Components.Shared
 {

@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using MiniFrameS3Common;
-using MiniFrameS3.Components.AppLogin;
 using MiniFrameS3.Components;
 
 namespace MiniFrameS3.Components.Shared
@@ -220,7 +218,7 @@ namespace MiniFrameS3.Components.Shared
 
         private async Task<bool> LoadFormValues()
         {
-            detailniRozpisList = MiniFrameS3Common.Utils.LoadCompanyProfitDetailniRozpisList(DetailniRozpisSettings);
+            detailniRozpisList = Common.Utils.LoadCompanyProfitDetailniRozpisList(DetailniRozpisSettings);
 
             return true;
         }
@@ -236,7 +234,7 @@ namespace MiniFrameS3.Components.Shared
         {
             // Replaces the whole working list, discarding unsaved edits. The stored setting only
             // changes if Uložit is pressed afterwards.
-            detailniRozpisList = MiniFrameS3Common.Utils.GetDefaultCompanyProfitDetailniRozpisList();
+            detailniRozpisList = Common.Utils.GetDefaultCompanyProfitDetailniRozpisList();
             StateHasChanged();
         }
 
@@ -270,7 +268,7 @@ namespace MiniFrameS3.Components.Shared
         {
             // Serializes the working list exactly as it stands, including row-card edits and any
             // reset to defaults.
-            await ResultAction.InvokeAsync(MiniFrameS3Common.Utils.SaveCompanyProfitDetailniRozpisList(detailniRozpisList));
+            await ResultAction.InvokeAsync(Common.Utils.SaveCompanyProfitDetailniRozpisList(detailniRozpisList));
             return true;
         }
     }

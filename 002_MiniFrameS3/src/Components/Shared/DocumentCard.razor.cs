@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
 using System.Linq;
-using MiniFrameS3Common;
 using System.Xml;
 
 namespace MiniFrameS3.Components.Shared;
@@ -17,6 +16,7 @@ namespace MiniFrameS3.Components.Shared;
 /// </summary>
 public class DocumentCard : BaseAppPage
 {
+    private bool blazorParametrLoaded;
     /// <summary>
     /// DAta
     /// </summary>

@@ -1,7 +1,5 @@
 using System.Data;
 using Microsoft.Data.Sqlite;
-using MiniFrameS3.Services;
-using MiniFrameS3Common;
 
 namespace MiniFrameS3.Components.Shared;
 

@@ -1,5 +1,5 @@
 using System;
-using Common;
+using static MiniFrameS3.Components.Shared.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

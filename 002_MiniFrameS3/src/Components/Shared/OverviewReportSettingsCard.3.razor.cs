@@ -1,7 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.Data.Sqlite;
-using MiniFrameS3.Common;
-using MiniFrameS3.Common.Enums;
 using System;
 using System.Globalization;
 using System.Threading.Tasks;

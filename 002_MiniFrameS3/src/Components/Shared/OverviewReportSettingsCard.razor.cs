@@ -1,12 +1,19 @@
 using Microsoft.AspNetCore.Components;
-using MiniFrameS3.Api;
-using MiniFrameS3.Models;
 
 namespace MiniFrameS3.Components.Shared;
 
 public partial class OverviewReportSettingsCard : ComponentBase
 {
     private bool pageIsInitialized;
+    private string errorPanelText = string.Empty;
+    private string globalSearch_SearchText = string.Empty;
+    private string companyProfit_DetailniRozpis = string.Empty;
+    private DateTime debtors_DatumVystaveniOd;
+    private DateTime creditors_DatumVystaveniOd;
+    private DateTime invoicesDue_DatumVystaveniOd;
+    private string debtors_DatumVystaveniOdForBind = string.Empty;
+    private string creditors_DatumVystaveniOdForBind = string.Empty;
+    private string invoicesDue_DatumVystaveniOdForBind = string.Empty;
 
     // Prodej období
     public bool salesReport_UseVystaveneFaktury;

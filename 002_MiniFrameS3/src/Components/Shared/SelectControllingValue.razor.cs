@@ -28,7 +28,7 @@ namespace MiniFrameS3.Components.Shared
 
         protected override async Task OnInitializedAsync()
         {
-            Busy = false;
+            bpx = false;
 
             await base.OnInitializedAsync();
 
@@ -45,7 +45,7 @@ namespace MiniFrameS3.Components.Shared
             BaseApplication.DownloadDataIsProgress = false;
             StateHasChanged();
 
-            Busy = true;
+            bpx = true;
             StateHasChanged();
         }
 

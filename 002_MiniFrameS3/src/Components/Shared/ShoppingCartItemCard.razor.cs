@@ -667,7 +667,7 @@ namespace MiniFrameS3.Components.Shared
             builder.AddAttribute(6, "readonly", ReadOnlyMode);
             // Selecting all text on focus lets the user overtype. It calls a JS function named
             // selectAll with the element id, which the host page must define.
-            builder.AddAttribute(7, "onfocusin", EventCallback.Factory.Create<FocusEventArgs>(this, e => ElementFocus(e, id)));
+            builder.AddAttribute(7, "onfocusin", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.FocusEventArgs>(this, e => ElementFocus(e, id)));
             builder.AddAttribute(8, "value", BindConverter.FormatValue(value));
             builder.AddAttribute(9, "onchange", EventCallback.Factory.CreateBinder(this, setValue, value));
             builder.SetUpdatesAttributeName("value");
@@ -759,7 +759,7 @@ namespace MiniFrameS3.Components.Shared
         }
 
         // onfocusin - Ano
-        private async Task ElementFocus(FocusEventArgs e, string elementID)
+        private async Task ElementFocus(Microsoft.AspNetCore.Components.Web.FocusEventArgs e, string elementID)
         {
             // select all text
             await JSRuntime.InvokeVoidAsync("selectAll", elementID);

@@ -128,7 +128,7 @@ namespace MiniFrameS3.Components.Shared
             this.CurrentWorker.CurrentShoppingCart.MoneyDoklad = DocumentNumber;
             this.CurrentWorker.CurrentShoppingCart.MoneyCislo = MoneyCislo;
             this.CurrentWorker.CurrentShoppingCart.MoneyYear = MoneyYear;
-            this.CurrentWorker.CurrentShoppingCart.Stav = (int)ShoppingCartState.BylaVytvorenaPrijataObj;
+            this.CurrentWorker.CurrentShoppingCart.Stav = (int)ShoppingCartStavType.Overeno;
             // On a failed save null is returned, but the cart fields above have already been
             // changed in memory.
             if (!await this.CurrentWorker.Save())
@@ -190,7 +190,7 @@ namespace MiniFrameS3.Components.Shared
             }
             // The state changes only after Money has reported success. If the save then fails, the
             // method returns false even though Money has already accepted the document.
-            this.CurrentWorker.CurrentShoppingCart.Stav = (int)ShoppingCartState.OdeslanykPrijateObjModulu;
+            this.CurrentWorker.CurrentShoppingCart.Stav = (int)ShoppingCartStavType.Odeslano;
             if (!await this.CurrentWorker.Save())
             {
                 this.ErrorMessage = this.CurrentWorker.ErrorMessage;

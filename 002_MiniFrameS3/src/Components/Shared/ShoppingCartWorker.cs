@@ -1,6 +1,5 @@
 using System.Data;
 using Microsoft.Data.Sqlite;
-using MiniFrameS3Common;
 
 namespace MiniFrameS3.Components.Shared
 {
@@ -35,7 +34,7 @@ namespace MiniFrameS3.Components.Shared
                 {
                     using (var cmd = BaseApplication.AgendaConnection.CreateCommand())
                     {
-                        cmd.CommandText = string.Format("SELECT ID FROM Kosik WHERE Stav = {0}", (int)ShoppingCartEnums.Rozpracovano);
+                        cmd.CommandText = string.Format("SELECT ID FROM Kosik WHERE Stav = {0}", (int)ShoppingCartStavType.Rozpracovano);
                         // ExecuteScalar returns the first column of the first row. If several open
                         // carts exist, only one of them is reused.
                         var id = await cmd.ExecuteScalarAsync();
@@ -870,7 +869,7 @@ namespace MiniFrameS3.Components.Shared
 
             using (var cmd = BaseApplication.AgendaConnection.CreateCommand())
             {
-                cmd.CommandText = string.Format("SELECT ID FROM Kosik WHERE Stav = {0}", (int)ShoppingCartEnums.Rozpracovano);
+                cmd.CommandText = string.Format("SELECT ID FROM Kosik WHERE Stav = {0}", (int)ShoppingCartStavType.Rozpracovano);
                 var id = await cmd.ExecuteScalarAsync();
                 if (id != null)
                 {

@@ -54,7 +54,7 @@ namespace MiniFrameS3.Components.Shared
         /// <summary>
         /// Always uses the default root and lowercases all names.
         /// </summary>
-        public SimpleSettings(string InputString, bool IsInputStringFileName)
+        public SimpleSettings(string InputString = "", bool IsInputStringFileName = false)
             : this(InputString, "", true,IsInputStringFileName)
         {
         }
@@ -136,7 +136,7 @@ namespace MiniFrameS3.Components.Shared
         /// Creates missing section and ident elements on demand, starting a new document first if
         /// none is loaded.
         /// </summary>
-        public void WriteString(string Section, string Ident, string Value, bool AutoSave)
+        public void WriteString(string Section, string Ident, string Value, bool AutoSave = false)
         {
             if (!this.documentLoaded)
             {
@@ -174,13 +174,13 @@ namespace MiniFrameS3.Components.Shared
             }
         }
 
-        public void WriteBool(string Section, string Ident, bool Value, bool AutoSave)
+        public void WriteBool(string Section, string Ident, bool Value, bool AutoSave = false)
         {
             // Convert.ToString writes "True"/"False", which ReadBool parses back.
             this.WriteString(Section, Ident, Convert.ToString(Value), AutoSave);
         }
 
-        public void WriteInteger(string Section, string Ident, int Value, bool AutoSave)
+        public void WriteInteger(string Section, string Ident, int Value, bool AutoSave = false)
         {
             this.WriteString(Section, Ident, Convert.ToString(Value), AutoSave);
         }

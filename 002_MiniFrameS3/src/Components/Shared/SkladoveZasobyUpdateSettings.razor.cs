@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using MiniFrameS3Common.Pohoda;
 using System.Threading.Tasks;
 
 namespace MiniFrameS3.Components.Shared

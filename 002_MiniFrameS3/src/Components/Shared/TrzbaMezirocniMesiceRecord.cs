@@ -1,4 +1,3 @@
-using MiniFrameS3_Common;
 using Microsoft.Maui.Graphics.Text;
 
 namespace MiniFrameS3.Components.Shared

@@ -1,4 +1,3 @@
-using MiniFrameS3_Common;
 
 namespace MiniFrameS3.Components.Shared
 {

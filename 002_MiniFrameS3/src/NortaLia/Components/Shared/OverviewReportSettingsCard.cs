@@ -5,7 +5,7 @@ using System;
 using System.Globalization;
 using System.Threading.Tasks;
 
-namespace NortaLia.Components.Shared
+namespace MiniFrameS3.Components.Shared
 {
   public partial class OverviewReportSettingsCard: ComponentBase
   {
@@ -692,7 +692,7 @@ namespace NortaLia.Components.Shared
     {
       base.OnAfterRender(firstRender);
 
-      if(ReportType == Common.Models.OverviewReportTypeEnum.GlobalSearch)
+      if(ReportType == OverviewReportTypeEnum.GlobalSearch)
       {
         autoFocusInput.FocusAsync();
       }

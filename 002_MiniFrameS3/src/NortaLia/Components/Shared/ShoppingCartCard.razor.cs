@@ -1,13 +1,12 @@
-using Common;
+using static MiniFrameS3.Components.Shared.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Maui.Devices;
-using NortaLia.Components.Pages;
 using Newtonsoft.Json.Linq;
 using System.Data;
 
-namespace NortaLia.Components.Shared;
+namespace MiniFrameS3.Components.Shared;
 
 /// <summary>
 /// Modal card for one order basket, identified by KosikID. It renders by hand through
