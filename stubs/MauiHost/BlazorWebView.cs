@@ -38,10 +38,12 @@ namespace Microsoft.Extensions.DependencyInjection
 {
     public static class MauiBlazorWebViewServiceCollectionExtensions
     {
-        /// <summary>Registers what the components of the web view need from the host.</summary>
+        /// <summary>
+        /// The web view's rendering services: the host program that shows the web view (stubs/Host)
+        /// brings its own, so nothing is added here.
+        /// </summary>
         public static IServiceCollection AddMauiBlazorWebView(this IServiceCollection services)
         {
-            services.AddBlazorWebView();
             return services;
         }
 

@@ -39,7 +39,8 @@ namespace MiniFrameS3.Components.Shared
             set { loginInfo = value ?? new LoginResponse(); }
         }
 
-        public static APICoreHelper APIHelper { get; set; }
+        /// <summary>Replaced at every online login by one with the user's credentials.</summary>
+        public static APICoreHelper APIHelper { get; set; } = new APICoreHelper(string.Empty, string.Empty, CompatibleID, string.Empty);
         internal static MoneyS3.GraphQLS3APIWorker S3APIWorker { get; set; }
         public static string BaseURL { get; set; } = string.Empty;
         public static string LoginName { get; set; } = string.Empty;

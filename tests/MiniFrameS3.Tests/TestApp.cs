@@ -1,0 +1,93 @@
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using MiniFrameS3.Components;
+using MiniFrameS3.Components.Shared;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MiniFrameS3.Tests
+{
+    /// <summary>
+    /// The app as the program joins it: the device stand-ins on a fresh app-data folder, the
+    /// app's state as at start, and its router rendered at a URL.
+    /// </summary>
+    public sealed class TestApp : IDisposable
+    {
+        public BunitContext Context { get; } = new BunitContext();
+
+        public string AppData { get; } = Path.Combine(Path.GetTempPath(), "miniframe-tests", Guid.NewGuid().ToString("N"));
+
+        public TestApp()
+        {
+            MauiHost.DeviceServices.Install(this.AppData);
+            ResetApplicationState();
+            this.Context.JSInterop.Mode = JSRuntimeMode.Loose;
+        }
+
+        public NavigationManager Navigation => this.Context.Services.GetRequiredService<NavigationManager>();
+
+        /// <summary>Renders the router at the URL.</summary>
+        public IRenderedComponent<Routes> Open(string Url)
+        {
+            this.Navigation.NavigateTo(Url);
+            return this.Context.Render<Routes>();
+        }
+
+        /// <summary>Logs in with the DEMO checkbox, as a user does, and waits for the main panel.</summary>
+        public IRenderedComponent<Routes> LoginDemo(string Email = "demo@example.com")
+        {
+            var cut = this.Open("/");
+            cut.WaitForElement("input[name=loginname]");
+            cut.InvokeAsync(() => cut.Find("input[name=loginname]").Input(Email));
+            cut.InvokeAsync(() => cut.Find("#demoversion").Change(true));
+            Click(cut, "Přihlásit se");
+            cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", this.Navigation.Uri), TimeSpan.FromSeconds(10));
+            cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", cut.Markup), TimeSpan.FromSeconds(10));
+            return cut;
+        }
+
+        /// <summary>Clicks the first button or link whose text is the caption.</summary>
+        public static void Click(IRenderedComponent<Routes> Cut, string Caption)
+        {
+            Cut.InvokeAsync(() => Cut.FindAll("button, a").First(e => e.TextContent.Trim() == Caption).Click());
+        }
+
+        /// <summary>The static state the app starts with.</summary>
+        public static void ResetApplicationState()
+        {
+            BaseApplication.SystemConnection?.Close();
+            BaseApplication.AgendaConnection?.Close();
+            BaseApplication.SystemConnection = null;
+            BaseApplication.AgendaConnection = null;
+            BaseApplication.LoginInfo = null;
+            BaseApplication.IsLogin = false;
+            BaseApplication.DEMOVersion = false;
+            BaseApplication.ServiceAddress = string.Empty;
+            BaseApplication.BaseURL = string.Empty;
+            BaseApplication.LoginName = string.Empty;
+            BaseApplication.LoginPwd = string.Empty;
+            BaseApplication.AccessID = string.Empty;
+            BaseApplication.ServiceCommand = string.Empty;
+            BaseApplication.AppModuleType = AppModuleTypeEnum.Login;
+            BaseApplication.CurrentCallBackObject = null;
+            BaseApplication.AnyMessageText = string.Empty;
+            BaseApplication.ErrorMessageText = string.Empty;
+            BaseApplication.NavigateURLAfterErrorMessageText = string.Empty;
+            BaseApplication.DownloadDataIsProgress = false;
+            BaseApplication.DownloadDataIsProgressWithTextAndCancel = string.Empty;
+            BaseApplication.CancelFlag = false;
+            BaseApplication.DoNotShowAccountScreenMessageInfoText = false;
+            BaseApplication.DoNotShowFirstAccountSettings = false;
+            BaseApplication.AutoUpdateInterval = 6;
+            BaseApplication.IgnoreAutoUpdateOnMobileData = false;
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        }
+
+        public void Dispose()
+        {
+            this.Context.Dispose();
+            ResetApplicationState();
+        }
+    }
+}
