@@ -89,5 +89,24 @@ namespace MiniFrameS3.Tests
             this.Context.Dispose();
             ResetApplicationState();
         }
+
+        /// <summary>
+        /// Ends the app as a stop of the host does (renderer and state gone) and starts a new one
+        /// on the same app-data folder; the caller disposes the returned context.
+        /// </summary>
+        public BunitContext Restart()
+        {
+            this.Context.Dispose();
+            ResetApplicationState();
+            var Result = new BunitContext();
+            Result.JSInterop.Mode = JSRuntimeMode.Loose;
+            return Result;
+        }
+
+        /// <summary>The app as MauiProgram builds it (this also makes it Application.Current).</summary>
+        public static Microsoft.Maui.Controls.Application CreateApplication()
+        {
+            return (Microsoft.Maui.Controls.Application)MauiProgram.CreateMauiApp().Services.GetRequiredService<Microsoft.Maui.IApplication>();
+        }
     }
 }

@@ -83,6 +83,10 @@ namespace MiniFrameS3.Components.Shared
             bool Result = false;
             ErrMessage = string.Empty;
 
+            // Closed connections stay open in the pool, and a pooled connection to a deleted file
+            // would make the next login's new database read-only.
+            SqliteConnection.ClearAllPools();
+
             DirectoryInfo di = new DirectoryInfo(FileSystem.AppDataDirectory);
             FileInfo[] files = di.GetFiles();
 
