@@ -220,14 +220,14 @@ namespace MiniFrameS3.Components.Shared
 
         /// <summary>
         /// The price with or without VAT (VcetneDPH) from a price that includes VAT or not
-        /// (CenaVcetneDPH), rounded to hundredths.
+        /// (CenaVcetneDPH), rounded to four places as the app keeps unit prices (the stock card shows them N4).
         /// </summary>
         public static decimal CalculateCena(decimal Cena, bool CenaVcetneDPH, decimal SazbaDPH, bool VcetneDPH)
         {
             if (CenaVcetneDPH == VcetneDPH)
-                return Math.Round(Cena, 2, MidpointRounding.AwayFromZero);
+                return Math.Round(Cena, 4, MidpointRounding.AwayFromZero);
 
-            return VcetneDPH ? CalculateCenaSDPHFromCenaBDPH(Cena, SazbaDPH, 2) : CalculateCenaBDPHFromCenaSDPH(Cena, SazbaDPH, 2);
+            return VcetneDPH ? CalculateCenaSDPHFromCenaBDPH(Cena, SazbaDPH, 4) : CalculateCenaBDPHFromCenaSDPH(Cena, SazbaDPH, 4);
         }
 
         /// <summary>
