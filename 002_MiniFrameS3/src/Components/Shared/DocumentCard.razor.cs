@@ -850,7 +850,7 @@ public class DocumentCard : BaseAppPage
         if ((MoneyModuleType == MoneyModuleTypeEnum.FakturaVystavena) || (MoneyModuleType == MoneyModuleTypeEnum.FakturaPrijata))
         {
             // dobropis
-            dobropis = BaseApplication.GetJTokenStringValue(Document, "isCreditNote") == "true";
+            dobropis = BaseApplication.GetJTokenBooleanValue(Document, "isCreditNote");
             // storno
             storno = BaseApplication.GetJTokenStringValue(Document, "cancel") != "WITHOUT_CANCEL";
             // druh faktury
@@ -915,7 +915,7 @@ public class DocumentCard : BaseAppPage
         if (dobropis == true)
         {
             // The credit-note caption replaces the invoice-type caption, including the one for an
-            // advance invoice. isCreditNote must equal the lowercase string "true" exactly. For
+            // advance invoice. For
             // non-invoice documents dobropis and storno keep the false value set at the top of
             // ParseData.
             detailCaption = MoneyModuleType == MoneyModuleTypeEnum.FakturaVystavena ? "Detail vystaveného dobropisu" : "Detail přijatého dobropisu";
