@@ -51,7 +51,7 @@ public partial class Index : BaseAppPage
     {
         try
         {
-            mainScreenInfoMessage = await new HttpClient().GetStringAsync("https://info.example/api/getdocument?doctype=mainscreeninfomessage_html");
+            mainScreenInfoMessage = await new HttpClient().GetStringAsync(BaseApplication.GetServiceURL("https://info.example/api/getdocument?doctype=mainscreeninfomessage_html"));
         }
         catch
         {

@@ -268,7 +268,7 @@ namespace MiniFrameS3.Components.Pages
             try
             {
                 HttpClient webCeniky = new HttpClient();
-                PriceListText = await webCeniky.GetStringAsync("https://miniframe.example/api/getdocument?doctype=pricelist_html");
+                PriceListText = await webCeniky.GetStringAsync(BaseApplication.GetServiceURL("https://miniframe.example/api/getdocument?doctype=pricelist_html"));
             }catch 
             {
                 PriceListText = "Ceník se nepodařilo stáhnout. Ověřte připojení k internetu a zkuste to znovu.";
@@ -277,14 +277,14 @@ namespace MiniFrameS3.Components.Pages
             try
             {
                 HttpClient webInfoText = new HttpClient();
-                InfoTextObjednavky = await webInfoText.GetStringAsync("https://miniframe.example/api/getdocument?doctype=orderinfo_html");
+                InfoTextObjednavky = await webInfoText.GetStringAsync(BaseApplication.GetServiceURL("https://miniframe.example/api/getdocument?doctype=orderinfo_html"));
             }
             catch { }
 
             try
             {
                 HttpClient webCenikyTarif = new HttpClient();
-                PriceListTarif = await webCenikyTarif.GetStringAsync("https://miniframe.example/api/getdocument?doctype=pricelist_tarif_dat");
+                PriceListTarif = await webCenikyTarif.GetStringAsync(BaseApplication.GetServiceURL("https://miniframe.example/api/getdocument?doctype=pricelist_tarif_dat"));
                 var x = PriceListTarif.Split(';');
                 // Preselects the last tariff, so "A;B;C" gives "C". The value must equal one of
                 // the option values built from the same split for the select to show it. An empty
@@ -362,9 +362,9 @@ namespace MiniFrameS3.Components.Pages
                 HttpClient web = new HttpClient();
                 // Every field is URL-encoded, so spaces, '&' and diacritics in names cannot break
                 // the query string.
-                result = await web.GetStringAsync(string.Format("https://miniframe.example/api/sendorder?nazevfirmy={0}&ico={1}&email={2}&nazevtarifu={3}&poznamka={4}",
+                result = await web.GetStringAsync(BaseApplication.GetServiceURL(string.Format("https://miniframe.example/api/sendorder?nazevfirmy={0}&ico={1}&email={2}&nazevtarifu={3}&poznamka={4}",
                     System.Web.HttpUtility.UrlEncode(NazevFirmy), System.Web.HttpUtility.UrlEncode(ICO), System.Web.HttpUtility.UrlEncode(Email), 
-                    System.Web.HttpUtility.UrlEncode(NazevTarifu), System.Web.HttpUtility.UrlEncode(Poznamka)));
+                    System.Web.HttpUtility.UrlEncode(NazevTarifu), System.Web.HttpUtility.UrlEncode(Poznamka))));
 
                 // The server answers "0" on success. Any other body is shown to the user verbatim
                 // as the error message.

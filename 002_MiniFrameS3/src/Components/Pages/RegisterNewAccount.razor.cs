@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
+using MiniFrameS3.Components.Shared;
 
 [Route("/registernewaccount")]
 public class RegisterNewAccount : ComponentBase
@@ -171,7 +172,7 @@ public class RegisterNewAccount : ComponentBase
       var http = new HttpClient();
 
       // If the download fails, the terms text stays empty and the page still loads.
-      this.termsAndConditionsText = await http.GetStringAsync("https://service.example/api/getdocument?doctype=termsandconditions_html");
+      this.termsAndConditionsText = await http.GetStringAsync(BaseApplication.GetServiceURL("https://service.example/api/getdocument?doctype=termsandconditions_html"));
     }
     catch
     {
@@ -201,11 +202,11 @@ public class RegisterNewAccount : ComponentBase
     {
       var http = new HttpClient();
 
-      response = await http.GetStringAsync(String.Format("https://service.example/api/registernewaccount?nazevfirmy={0}&ico={1}&loginname={2}&username={3}",
+      response = await http.GetStringAsync(BaseApplication.GetServiceURL(String.Format("https://service.example/api/registernewaccount?nazevfirmy={0}&ico={1}&loginname={2}&username={3}",
               System.Web.HttpUtility.UrlEncode(this.NazevFirmy),
               System.Web.HttpUtility.UrlEncode(this.ICO),
               System.Web.HttpUtility.UrlEncode(this.LoginName),
-              System.Web.HttpUtility.UrlEncode(this.UserName)));
+              System.Web.HttpUtility.UrlEncode(this.UserName))));
       // Only a body of exactly "0" counts as success. Any other body becomes the error message
       // shown above the form.
       if (response == "0")

@@ -376,10 +376,10 @@ namespace MiniFrameS3.Components.Shared
             try
             {
                 HttpClient client = new HttpClient();
-                string sResult = await client.GetStringAsync(string.Format("https://miniframe.example/api/demologin?loginname={0}&clienttype={1}",
+                string sResult = await client.GetStringAsync(BaseApplication.GetServiceURL(string.Format("https://miniframe.example/api/demologin?loginname={0}&clienttype={1}",
                     System.Web.HttpUtility.UrlEncode(CurrentLoginName),
                     BaseApplication.ClientType
-                    ));
+                    )));
             }
             catch
             {
@@ -402,7 +402,7 @@ namespace MiniFrameS3.Components.Shared
             try
             {
                 HttpClient client = new HttpClient();
-                string sResult = await client.GetStringAsync(string.Format("https://miniframe.example/api/getbaseurl?loginname={0}", System.Web.HttpUtility.UrlEncode(CurrentLoginName)));
+                string sResult = await client.GetStringAsync(BaseApplication.GetServiceURL(string.Format("https://miniframe.example/api/getbaseurl?loginname={0}", System.Web.HttpUtility.UrlEncode(CurrentLoginName))));
 
                 // An empty reply means the login name was not accepted.
                 // ShowBadLoginNameErrorMessage controls only the message; the result is false
