@@ -89,5 +89,22 @@ namespace MiniFrameS3.Tests
             this.Context.Dispose();
             ResetApplicationState();
         }
+
+        /// <summary>Logs in online with e-mail and password, as a user does; where it leads is the caller's to wait for.</summary>
+        public IRenderedComponent<Routes> LoginOnline(string Email, string Password)
+        {
+            var cut = this.Open("/");
+            SignIn(cut, Email, Password);
+            return cut;
+        }
+
+        /// <summary>Fills in and sends the login form the router shows.</summary>
+        public static void SignIn(IRenderedComponent<Routes> Cut, string Email, string Password)
+        {
+            Cut.WaitForElement("input[name=loginpwd]");
+            Cut.InvokeAsync(() => Cut.Find("input[name=loginname]").Input(Email));
+            Cut.InvokeAsync(() => Cut.Find("input[name=loginpwd]").Input(Password));
+            Click(Cut, "Přihlásit se");
+        }
     }
 }

@@ -1,0 +1,75 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using MiniFrameS3.Components.Shared;
+
+namespace MiniFrameS3.Tests
+{
+    /// <summary>
+    /// The account server stand-in (stubs/Servers) in its own process on a free loopback port,
+    /// working on a temp copy of its data file, with the app's service URLs pointed at it. Start it
+    /// after the TestApp (which clears the setting).
+    /// </summary>
+    public sealed class AccountServerProcess : IDisposable
+    {
+        private readonly Process process;
+
+        public string Address { get; }
+
+        public string DataFile { get; } = Path.Combine(Path.GetTempPath(), "miniframe-tests", Guid.NewGuid().ToString("N") + ".json");
+
+        public AccountServerProcess()
+        {
+            // tests/MiniFrameS3.Tests/bin/<configuration>/<framework> -> stubs/Servers/bin/<configuration>/<framework>
+            string output = Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory);
+            string serverDir = Path.GetFullPath(Path.Combine(output, "../../../../../stubs/Servers/bin", Path.GetFileName(Path.GetDirectoryName(output)), Path.GetFileName(output)));
+
+            Directory.CreateDirectory(Path.GetDirectoryName(this.DataFile));
+            File.Copy(Path.Combine(serverDir, "accounts.json"), this.DataFile);
+
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            this.Address = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+            listener.Stop();
+
+            ProcessStartInfo info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            foreach (string arg in new[] { Path.Combine(serverDir, "Servers.dll"), "--urls", this.Address, "--data", this.DataFile })
+                info.ArgumentList.Add(arg);
+            info.Environment["Logging__LogLevel__Default"] = "Warning";
+
+            this.process = Process.Start(info);
+            this.process.BeginOutputReadLine();
+            this.process.BeginErrorReadLine();
+
+            using HttpClient client = new HttpClient();
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    client.GetStringAsync(this.Address + "/api/getbaseurl?loginname=").Wait();
+                    break;
+                }
+                catch when (i < 100 && !this.process.HasExited)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+
+            BaseApplication.ServiceAddress = this.Address;
+        }
+
+        public void Dispose()
+        {
+            BaseApplication.ServiceAddress = string.Empty;
+            this.process.Kill(true);
+            this.process.WaitForExit();
+            this.process.Dispose();
+            File.Delete(this.DataFile);
+        }
+    }
+}
