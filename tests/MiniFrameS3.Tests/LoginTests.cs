@@ -11,7 +11,7 @@ namespace MiniFrameS3.Tests
         [Fact]
         public void Start_MauiProgramGivesTheWebViewWithRoutesAtApp()
         {
-            var page = (Microsoft.Maui.Controls.ContentPage)TestApp.CreateApplication().MainPage;
+            var page = (Microsoft.Maui.Controls.ContentPage)TestApp.CreateApplication();
             var webView = Assert.IsType<BlazorWebView>(page.Content);
 
             var root = Assert.Single(webView.RootComponents);
@@ -73,22 +73,23 @@ namespace MiniFrameS3.Tests
         }
 
         [Fact]
-        public void J6_DeletedballDeletesTheDatabasesAndTheNextLoginBuildsThemAnew()
+        public void J6_DeletedballDeletesTheDatabasesAndSettingsBeforeTheLogin()
         {
             TestApp.CreateApplication();
             using var app = new TestApp();
             var cut = app.LoginDemo();
             TestApp.Click(cut, "Odhlásit");
+            File.WriteAllText(Path.Combine(app.AppData, "stara.db"), string.Empty);
+            Preferences.Set("LastVacuum:stara.db", "1");
             EnterServiceCommand(cut, "deletedball");
             cut.InvokeAsync(() => cut.Find("input[name=loginname]").Input("demo@example.com"));
             cut.InvokeAsync(() => cut.Find("#demoversion").Change(true));
 
-            // The confirmation is the device's alert, which never closes here: the login stops at it.
+            // The device's alert tells of the deletion; the login then goes on with new databases.
             TestApp.Click(cut, "Přihlásit se");
-            cut.WaitForAssertion(() => Assert.Empty(Directory.GetFiles(app.AppData, "*.db")));
-            Assert.False(Preferences.ContainsKey("LastLogin:RememberLoginChecked"));
-
-            app.LoginDemo();
+            cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", app.Navigation.Uri), TimeSpan.FromSeconds(10));
+            Assert.False(File.Exists(Path.Combine(app.AppData, "stara.db")));
+            Assert.False(Preferences.ContainsKey("LastVacuum:stara.db"));
             Assert.True(File.Exists(BaseApplication.SystemDBFileName));
         }
 

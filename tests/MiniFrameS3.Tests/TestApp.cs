@@ -103,10 +103,10 @@ namespace MiniFrameS3.Tests
             return Result;
         }
 
-        /// <summary>The app as MauiProgram builds it (this also makes it Application.Current).</summary>
-        public static Microsoft.Maui.Controls.Application CreateApplication()
+        /// <summary>The app as MauiProgram builds it, in its window as the host opens it; returns the page.</summary>
+        public static Microsoft.Maui.Controls.Page CreateApplication()
         {
-            return (Microsoft.Maui.Controls.Application)MauiProgram.CreateMauiApp().Services.GetRequiredService<Microsoft.Maui.IApplication>();
+            return MauiHost.DeviceWindow.Open(MauiProgram.CreateMauiApp().Services.GetRequiredService<Microsoft.Maui.IApplication>());
         }
 
         /// <summary>Logs in online with e-mail and password, as a user does; where it leads is the caller's to wait for.</summary>
