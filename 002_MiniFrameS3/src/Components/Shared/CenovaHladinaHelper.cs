@@ -36,7 +36,7 @@ namespace MiniFrameS3.Components.Shared
                 }
                 else
                 {
-                    string graphQLQuery = "{ warehouseStocks(where: { and: [ { warehouse: { id: { eq: #sklad# } } } { articleId: { eq: #karta# } } ] }) { items { salesVatRate definitionSalePrices { isWithVat currency { code } priceLevel { shortCut } salePrices { price sequence } } } } }"
+                    string graphQLQuery = "{ warehouseStocks( where: { and: { warehouse: { id: { eq: #sklad# } }, article: { id: { eq: #karta# } } } } ) { items { salesVatRate definitionSalePrices { isWithVat currency { code } priceLevel { shortCut } salePrices { price sequence } } } } }"
                         .Replace("#sklad#", CisloSkladu.ToString()).Replace("#karta#", CisloKmKarty.ToString());
                     string resultData = await BaseApplication.S3APIWorker.CallAPI(graphQLQuery, BaseApplication.LoginInfo.LastAgendaID);
                     if (string.IsNullOrEmpty(resultData))
