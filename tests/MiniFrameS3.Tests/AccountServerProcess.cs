@@ -71,5 +71,8 @@ namespace MiniFrameS3.Tests
             this.process.Dispose();
             File.Delete(this.DataFile);
         }
+
+        /// <summary>The GraphQL API stand-in's working folder (stubs/Servers/Program.cs: beside the data file).</summary>
+        public string GraphQLFolder => Path.Combine(Path.GetDirectoryName(this.DataFile), Path.GetFileNameWithoutExtension(this.DataFile) + "-graphql");
     }
 }

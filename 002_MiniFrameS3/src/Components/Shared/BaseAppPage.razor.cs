@@ -1976,8 +1976,8 @@ namespace MiniFrameS3.Components.Shared
         /// </summary>
         internal MoneyS3.GraphQLS3APIWorker BuildGraphQLS3APIWorker()
         {
-            MoneyS3.GraphQLS3APIWorker Result = new MoneyS3.GraphQLS3APIWorker(string.Format("https://{0}.api.moneys3.eu/graphql/", BaseApplication.LoginInfo.S3APIDomain),
-                string.Format("https://{0}.api.moneys3.eu/connect/token", BaseApplication.LoginInfo.S3APIDomain),
+            MoneyS3.GraphQLS3APIWorker Result = new MoneyS3.GraphQLS3APIWorker(BaseApplication.GetServiceURL(string.Format("https://{0}.api.moneys3.eu/graphql/", BaseApplication.LoginInfo.S3APIDomain)),
+                BaseApplication.GetServiceURL(string.Format("https://{0}.api.moneys3.eu/connect/token", BaseApplication.LoginInfo.S3APIDomain)),
                 MoneyS3.GraphQLS3APIGrantType.ClientCredentials,
                 BaseApplication.LoginInfo.S3APIClientID,
                 BaseApplication.APIHelper.DecodeClientSecretValue(BaseApplication.LoginInfo.S3APIClientSecret, BaseApplication.AccessID),

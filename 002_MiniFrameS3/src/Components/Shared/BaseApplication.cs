@@ -109,15 +109,17 @@ namespace MiniFrameS3.Components.Shared
         #region Helpers
 
         /// <summary>
-        /// Points a service URL written in the code at ServiceAddress, when that is set.
+        /// Points a service URL written in the code at ServiceAddress, when that is set. The
+        /// scheme and host are cut off as text: the host of the GraphQL API URLs is empty-prefixed
+        /// (".api...") before the account has an S3APIDomain, which Uri refuses.
         /// </summary>
         public static string GetServiceURL(string URL)
         {
             if (string.IsNullOrEmpty(ServiceAddress))
                 return URL;
 
-            Uri uri = new Uri(URL);
-            return ServiceAddress.TrimEnd('/') + uri.PathAndQuery;
+            int pathStart = URL.IndexOf('/', URL.IndexOf("://") + 3);
+            return ServiceAddress.TrimEnd('/') + (pathStart < 0 ? "/" : URL.Substring(pathStart));
         }
 
         public static string GetJTokenStringValue(JToken Token, string Path)
