@@ -48,7 +48,7 @@ namespace Servers
         /// <summary>Replaces the root's items of the agenda.</summary>
         public void Write(string Root, JArray Items)
         {
-            this.Store.WriteRoot(this.AgendaID, Root, Items);
+            this.Store.WriteRoot(this.Domain, this.AgendaID, Root, Items);
         }
     }
 

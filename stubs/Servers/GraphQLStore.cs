@@ -103,17 +103,23 @@ namespace Servers
                 return All == null ? null : new JArray(All.Where(Item => (string)Item["domain"] == Domain));
             }
 
-            if (!this.ReadRoot(Domain, string.Empty, AgendasRoot).Any(Agenda => (string)Agenda["guid"] == AgendaID))
-                throw new GraphQLException($"The agenda `{AgendaID}` was not found.");
+            this.CheckAgenda(Domain, AgendaID);
             return this.ReadFile(Path.Combine(AgendaID, Root + ".json")) as JArray;
         }
 
-        /// <summary>Replaces the items of a root of the agenda (read by ReadRoot first, which checks the agenda).</summary>
-        public void WriteRoot(string AgendaID, string Root, JArray Items)
+        /// <summary>Replaces the items of a root of the agenda, one of the domain's.</summary>
+        public void WriteRoot(string Domain, string AgendaID, string Root, JArray Items)
         {
             if (string.IsNullOrEmpty(AgendaID))
                 throw new GraphQLException("The Agendaid header is missing.");
+            this.CheckAgenda(Domain, AgendaID);
             this.WriteFile(Path.Combine(AgendaID, Root + ".json"), Items);
+        }
+
+        private void CheckAgenda(string Domain, string AgendaID)
+        {
+            if (!this.ReadRoot(Domain, string.Empty, AgendasRoot).Any(Agenda => (string)Agenda["guid"] == AgendaID))
+                throw new GraphQLException($"The agenda `{AgendaID}` was not found.");
         }
 
         #endregion
