@@ -8,8 +8,8 @@ namespace Servers
     public static class GraphQLMutations
     {
         /// <summary>
-        /// Imports a company into the agenda's companies: the one with the same guid is replaced,
-        /// a company without guid gets a new one.
+        /// Imports a company into the agenda's companies: the one with the same guid gets the
+        /// fields sent (the others stay), a company without guid gets a new one.
         /// </summary>
         [GraphQLMutation("createCompany")]
         public static JToken CreateCompany(GraphQLContext Context, JObject Arguments)
@@ -22,8 +22,11 @@ namespace Servers
                 company["guid"] = guid = Guid.NewGuid().ToString();
 
             JArray companies = Context.Read("companies") ?? new JArray();
-            companies.Where(Item => (string)Item["guid"] == guid).ToList().ForEach(Item => Item.Remove());
-            companies.Add(company);
+            JObject existing = companies.OfType<JObject>().FirstOrDefault(Item => (string)Item["guid"] == guid);
+            if (existing != null)
+                existing.Merge(company);
+            else
+                companies.Add(company);
             Context.Write("companies", companies);
 
             return new JObject { ["guid"] = guid, ["isSuccess"] = true };
