@@ -1,0 +1,116 @@
+using Bunit;
+using MiniFrameS3.Components;
+using MiniFrameS3.Components.Shared;
+using Newtonsoft.Json.Linq;
+
+namespace MiniFrameS3.Tests
+{
+    /// <summary>
+    /// The business directory online, against the account server and GraphQL API stand-ins
+    /// (stubs/Servers: graphql/&lt;V25&gt;/companies.json). The stand-in grants no licence: each test
+    /// logs in, then sets the directory's licence in LoginInfo itself.
+    /// </summary>
+    public class BusinessDirectoryOnlineTests
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
+
+        private const string AgendaV25 = "5c7e2f1a-3b4d-4e6f-8a9b-0c1d2e3f4a5b";
+
+        /// <summary>Online login with the Přístupové ID typed as a user does, the licence set, the tile and the first "Aktualizovat".</summary>
+        private static IRenderedComponent<Routes> OpenSynced(TestApp App)
+        {
+            var cut = App.LoginOnline("jan.novak@example.com", "Heslo123");
+            cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", cut.Markup), Wait);
+            TestApp.Click(cut, "Nastavení aplikace");
+            cut.WaitForElement("#accessid", Wait);
+            cut.InvokeAsync(() => cut.Find("#accessid").Change("A1B2C3D4"));
+            TestApp.Click(cut, "Uložit");
+            cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", App.Navigation.Uri), Wait);
+
+            BaseApplication.LoginInfo.LicAdresarFirem = true;
+            TestApp.Click(cut, "Adresář firem");
+            cut.WaitForAssertion(() => Assert.Contains("Zatím nebyla provedena aktualizace", cut.Markup), Wait);
+            TestApp.Click(cut, "Aktualizovat");
+            cut.WaitForAssertion(() => Assert.Equal(4, Names(cut).Count), Wait);
+            return cut;
+        }
+
+        private static List<string> Names(IRenderedComponent<Routes> Cut)
+        {
+            return Cut.FindAll("span[style='color:gold;']").Select(e => e.TextContent).ToList();
+        }
+
+        /// <summary>The stand-in's sample companies of V25, changed by the action, put in its working folder.</summary>
+        private static void ChangeAtServer(AccountServerProcess Server, Action<JArray> Change)
+        {
+            string sample = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Servers/graphql", AgendaV25, "companies.json"));
+            JArray companies = JArray.Parse(File.ReadAllText(sample));
+            Change(companies);
+            Directory.CreateDirectory(Path.Combine(Server.GraphQLFolder, AgendaV25));
+            File.WriteAllText(Path.Combine(Server.GraphQLFolder, AgendaV25, "companies.json"), companies.ToString());
+        }
+
+        private static object Execute(IRenderedComponent<Routes> Cut, string Sql)
+        {
+            return Cut.InvokeAsync(() =>
+            {
+                using var cmd = BaseApplication.AgendaConnection.CreateCommand();
+                cmd.CommandText = Sql;
+                return cmd.ExecuteScalar();
+            }).Result;
+        }
+
+        [Fact]
+        public void SyncStoresTheStandardCompaniesWithTheirPriceLevelsAndTheCardShowsTheDetail()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            var cut = OpenSynced(app);
+
+            Assert.Equal(new[] { "Kovárna Podkova s.r.o.", "Mlékárna Bílý hrnek a.s.", "Papírnictví Pero v.o.s.", "Truhlářství Hobl - dílna" }, Names(cut));
+            Assert.Equal("VO;MO;AKCE", Execute(cut, "SELECT Ceny FROM AdresarFirem WHERE Cislo = 104"));
+            Assert.Equal("Truhlářství Hobl", Execute(cut, "SELECT ObchNazev FROM AdresarFirem WHERE Cislo = 103"));
+
+            cut.InvokeAsync(() => cut.FindAll(".list-grid-record, .list-grid-record2")[0].Click());
+            cut.WaitForAssertion(() => Assert.Contains("Karta adresy č. 101", cut.Markup), Wait);
+            Assert.Contains("586 01", cut.Markup);
+            Assert.Contains("Ing. Pavel Kladivo", cut.Markup);
+            Assert.Contains("Sklad Třešť", cut.Markup);
+        }
+
+        [Fact]
+        public void TheNextSyncPicksUpACompanyChangedAtTheServer()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            var cut = OpenSynced(app);
+
+            ChangeAtServer(server, Companies =>
+            {
+                JToken changed = Companies.First(c => (int)c["id"] == 102);
+                changed["deliveryAddress"]["name"] = "Mlékárna Modrý hrnek a.s.";
+                changed["lastChangeDate"] = DateTime.Now.ToString("yyyy-MM-dd'T'00:00:00");
+                changed["lastChangeTime"] = DateTime.Now.ToString("HH:mm:ss");
+            });
+            TestApp.Click(cut, "Aktualizovat");
+
+            cut.WaitForAssertion(() => Assert.Contains("Mlékárna Modrý hrnek a.s.", Names(cut)), Wait);
+            Assert.Equal(4, Names(cut).Count);
+        }
+
+        [Fact]
+        public void ACompanyDeletedAtTheServerIsRemovedWhenItsCardIsOpened()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            var cut = OpenSynced(app);
+
+            ChangeAtServer(server, Companies => Companies.First(c => (int)c["id"] == 101).Remove());
+            cut.InvokeAsync(() => cut.FindAll(".list-grid-record, .list-grid-record2")[0].Click());
+
+            cut.WaitForAssertion(() => Assert.Contains("Tato adresa již byla v Money smazána.", cut.Markup), Wait);
+            Assert.DoesNotContain("Kovárna Podkova s.r.o.", Names(cut));
+            Assert.Equal(0L, Execute(cut, "SELECT COUNT(*) FROM AdresarFirem WHERE Cislo = 101"));
+        }
+    }
+}
