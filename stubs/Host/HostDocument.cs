@@ -1,3 +1,4 @@
+// Part of the host stand-in (Program.cs): the page document that shows the app's web view in a browser.
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
