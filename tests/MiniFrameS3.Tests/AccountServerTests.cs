@@ -86,7 +86,8 @@ namespace MiniFrameS3.Tests
             var cut = app.LoginOnline("petr.dvorak@example.com", "Heslo789");
 
             cut.WaitForAssertion(() => Assert.Contains("zablokován", cut.Markup), Wait);
-            Assert.Empty(Directory.GetFiles(app.AppData, "*.db"));
+            // The message shows before the databases are deleted.
+            cut.WaitForAssertion(() => Assert.Empty(Directory.GetFiles(app.AppData, "*.db")), Wait);
         }
 
         [Fact]
