@@ -1,0 +1,136 @@
+using System.Text.RegularExpressions;
+using Bunit;
+using MiniFrameS3.Components;
+using MiniFrameS3.Components.Shared;
+using Newtonsoft.Json.Linq;
+
+namespace MiniFrameS3.Tests
+{
+    /// <summary>
+    /// The document lists online, against the GraphQL API stand-in's agenda V25
+    /// (stubs/Servers/graphql/5c7e2f1a-...). The stand-in grants no licence, so each test sets
+    /// the licence of its list itself after the online login.
+    /// </summary>
+    public class DocumentOnlineTests
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
+
+        private const string Agenda = "5c7e2f1a-3b4d-4e6f-8a9b-0c1d2e3f4a5b";
+
+        /// <summary>
+        /// The stand-in's sample root moved in time so that its day (14.12.2026) is today,
+        /// changed by Change, as the root file of the stand-in's working folder.
+        /// </summary>
+        private static void DropRoot(AccountServerProcess Server, string Root, Action<JArray> Change = null)
+        {
+            string sample = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Servers/graphql", Agenda, Root + ".json"));
+            int days = (DateTime.Today - new DateTime(2026, 12, 14)).Days;
+            JArray items = JArray.Parse(Regex.Replace(sample, @"\d{4}-\d\d-\d\dT00:00:00", m => DateTime.Parse(m.Value).AddDays(days).ToString("s")));
+            Change?.Invoke(items);
+            Directory.CreateDirectory(Path.Combine(Server.GraphQLFolder, Agenda));
+            File.WriteAllText(Path.Combine(Server.GraphQLFolder, Agenda, Root + ".json"), items.ToString());
+        }
+
+        /// <summary>Logs in online with the account's Přístupové ID, grants the issued invoices' licence and opens their list.</summary>
+        private static IRenderedComponent<Routes> OpenIssuedInvoices(TestApp App)
+        {
+            var cut = App.LoginOnline("jan.novak@example.com", "Heslo123");
+            cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", cut.Markup), Wait);
+            TestApp.Click(cut, "Nastavení aplikace");
+            cut.WaitForElement("#accessid", Wait);
+            cut.InvokeAsync(() => cut.Find("#accessid").Change("A1B2C3D4"));
+            TestApp.Click(cut, "Uložit");
+            cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", App.Navigation.Uri), Wait);
+
+            BaseApplication.LoginInfo.LicFakturyVystavene = true;
+            TestApp.Click(cut, "Faktury vystavené");
+            cut.WaitForAssertion(() => Assert.Contains("Zatím nebyla provedena aktualizace", cut.Markup), Wait);
+            return cut;
+        }
+
+        private static void Sync(IRenderedComponent<Routes> Cut)
+        {
+            TestApp.Click(Cut, "Aktualizovat");
+            Cut.WaitForAssertion(() => Assert.Contains("dnů zpětně", Cut.Find(".top-navbar").TextContent), Wait);
+        }
+
+        private static string[] Rows(IRenderedComponent<Routes> Cut)
+        {
+            return Cut.FindAll(".working-container > .grid-container > div[class^=list-grid-record] span[style*=border-radius]").Select(e => e.TextContent).Where(t => t.Length == 8).ToArray();
+        }
+
+        private static void ClickRow(IRenderedComponent<Routes> Cut, string CisloDokladu)
+        {
+            Cut.InvokeAsync(() => Cut.FindAll(".working-container > .grid-container > div[class^=list-grid-record]").First(e => e.TextContent.Contains(CisloDokladu)).Click());
+        }
+
+        [Fact]
+        public void J15_AFullSyncKeepsTheLastNinetyDaysWithoutTaxDocuments()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            DropRoot(server, "issuedInvoices");
+            var cut = OpenIssuedInvoices(app);
+
+            Sync(cut);
+
+            cut.WaitForAssertion(() => Assert.Equal(new[] { "FV260001", "FV260002", "FV260003" }, Rows(cut)), Wait);
+        }
+
+        [Fact]
+        public void J15_AnIncrementalSyncPicksUpAChangedDocument()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            DropRoot(server, "issuedInvoices");
+            var cut = OpenIssuedInvoices(app);
+            Sync(cut);
+            cut.WaitForAssertion(() => Assert.Contains("Montáž regálů", cut.Markup), Wait);
+
+            DropRoot(server, "issuedInvoices", Items =>
+            {
+                Items[1]["description"] = "Montáž regálů a polic";
+                Items[1]["lastChangeDate"] = DateTime.Today;
+                Items[1]["lastChangeTime"] = DateTime.Now.ToString("HH:mm:ss");
+            });
+            Sync(cut);
+
+            cut.WaitForAssertion(() => Assert.Contains("Montáž regálů a polic", cut.Markup), Wait);
+        }
+
+        [Fact]
+        public void J17_TheCardIsReadOnlineByYearAndID()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            DropRoot(server, "issuedInvoices");
+            var cut = OpenIssuedInvoices(app);
+            Sync(cut);
+
+            ClickRow(cut, "FV260001");
+
+            cut.WaitForAssertion(() => Assert.Contains("Detail faktury vystavené", cut.Markup), Wait);
+            foreach (string text in new[] { "Kovo Brno s.r.o.", "obchod@kovo-brno.example", "Kovo Brno s.r.o. - provozovna", "Fakturujeme vám dodané zboží a práce.", "1. Šroub M8 x 40", "2. Vrták do kovu 6 mm", 283.5m.ToString("N2") })
+            {
+                Assert.Contains(text, cut.Markup);
+            }
+        }
+
+        [Fact]
+        public void J17_ADocumentDeletedInMoneyIsRemovedLocally()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            DropRoot(server, "issuedInvoices");
+            var cut = OpenIssuedInvoices(app);
+            Sync(cut);
+            cut.WaitForAssertion(() => Assert.Equal(3, Rows(cut).Length), Wait);
+
+            DropRoot(server, "issuedInvoices", Items => Items.RemoveAt(1));
+            ClickRow(cut, "FV260002");
+
+            cut.WaitForAssertion(() => Assert.Contains("Tento doklad byl v Money již smazán.", cut.Markup), Wait);
+            Assert.Equal(new[] { "FV260001", "FV260003" }, Rows(cut));
+        }
+    }
+}
