@@ -13,19 +13,6 @@ namespace MiniFrameS3.Tests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
 
-        /// <summary>Logs in and types the account's Přístupové ID on the account card, as a user does.</summary>
-        private static IRenderedComponent<Routes> LoginWithAccessID(TestApp App, string Email, string Password, string AccessID = "A1B2C3D4")
-        {
-            var cut = App.LoginOnline(Email, Password);
-            cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", cut.Markup), Wait);
-            TestApp.Click(cut, "Nastavení aplikace");
-            cut.WaitForElement("#accessid", Wait);
-            cut.InvokeAsync(() => cut.Find("#accessid").Change(AccessID));
-            TestApp.Click(cut, "Uložit");
-            cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", App.Navigation.Uri), Wait);
-            return cut;
-        }
-
         private static void OpenAgendaList(TestApp App, IRenderedComponent<Routes> Cut)
         {
             TestApp.Click(Cut, "Výběr agendy Money");
@@ -37,7 +24,7 @@ namespace MiniFrameS3.Tests
         {
             using var app = new TestApp();
             using var server = new AccountServerProcess();
-            var cut = LoginWithAccessID(app, "jan.novak@example.com", "Heslo123");
+            var cut = app.LoginWithAccessID();
             OpenAgendaList(app, cut);
             Assert.Contains("Vzorová agenda 2024", cut.Markup);
 
@@ -82,7 +69,7 @@ namespace MiniFrameS3.Tests
         {
             using var app = new TestApp();
             using var server = new AccountServerProcess();
-            var cut = LoginWithAccessID(app, "eva.svobodova@example.com", "Heslo456", "FFFF0000");
+            var cut = app.LoginWithAccessID("eva.svobodova@example.com", "Heslo456", "FFFF0000");
 
             TestApp.Click(cut, "Výběr agendy Money");
 
@@ -91,7 +78,7 @@ namespace MiniFrameS3.Tests
 
         private static IRenderedComponent<Routes> OpenUserList(TestApp App)
         {
-            var cut = LoginWithAccessID(App, "jan.novak@example.com", "Heslo123");
+            var cut = App.LoginWithAccessID();
             TestApp.Click(cut, "Seznam uživatelů");
             cut.WaitForAssertion(() => Assert.Contains("eva.svobodova@example.com", cut.Markup), Wait);
             return cut;
@@ -217,7 +204,7 @@ namespace MiniFrameS3.Tests
             using var app = new TestApp();
             using var server = new AccountServerProcess();
             WriteGraphQLFile(server, "api-keys.json", JArray.Parse("[{Domain:'vzorovafirma',ClientID:'vzor-klient',ClientSecret:'vzor-tajny-klic-S3API',TokenLifetime:2}]"));
-            var cut = LoginWithAccessID(app, "jan.novak@example.com", "Heslo123");
+            var cut = app.LoginWithAccessID();
             OpenAgendaList(app, cut);
             string first = Tokens(server).Properties().Single().Name;
 
@@ -236,7 +223,7 @@ namespace MiniFrameS3.Tests
         {
             using var app = new TestApp();
             using var server = new AccountServerProcess();
-            var cut = LoginWithAccessID(app, "jan.novak@example.com", "Heslo123");
+            var cut = app.LoginWithAccessID();
             OpenAgendaList(app, cut);
             string first = Tokens(server).Properties().Single().Name;
 
@@ -257,7 +244,7 @@ namespace MiniFrameS3.Tests
                 ["domain"] = "vzorovafirma", ["guid"] = Guid.NewGuid().ToString(), ["name"] = "Firma", ["displayName"] = $"Agenda {i:000}",
                 ["folder"] = $"Agenda.{i:000}", ["code"] = $"{i:000}", ["identificationNumber"] = "12345678"
             })));
-            var cut = LoginWithAccessID(app, "jan.novak@example.com", "Heslo123");
+            var cut = app.LoginWithAccessID();
 
             OpenAgendaList(app, cut);
 

@@ -19,13 +19,7 @@ namespace MiniFrameS3.Tests
         /// <summary>Online login with the Přístupové ID typed as a user does, the licence set, the tile and the first "Aktualizovat".</summary>
         private static IRenderedComponent<Routes> OpenSynced(TestApp App)
         {
-            var cut = App.LoginOnline("jan.novak@example.com", "Heslo123");
-            cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", cut.Markup), Wait);
-            TestApp.Click(cut, "Nastavení aplikace");
-            cut.WaitForElement("#accessid", Wait);
-            cut.InvokeAsync(() => cut.Find("#accessid").Change("A1B2C3D4"));
-            TestApp.Click(cut, "Uložit");
-            cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", App.Navigation.Uri), Wait);
+            var cut = App.LoginWithAccessID();
 
             BaseApplication.LoginInfo.LicAdresarFirem = true;
             TestApp.Click(cut, "Adresář firem");

@@ -34,13 +34,7 @@ namespace MiniFrameS3.Tests
         /// <summary>Logs in online with the account's Přístupové ID, grants the issued invoices' licence and opens their list.</summary>
         private static IRenderedComponent<Routes> OpenIssuedInvoices(TestApp App)
         {
-            var cut = App.LoginOnline("jan.novak@example.com", "Heslo123");
-            cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", cut.Markup), Wait);
-            TestApp.Click(cut, "Nastavení aplikace");
-            cut.WaitForElement("#accessid", Wait);
-            cut.InvokeAsync(() => cut.Find("#accessid").Change("A1B2C3D4"));
-            TestApp.Click(cut, "Uložit");
-            cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", App.Navigation.Uri), Wait);
+            var cut = App.LoginWithAccessID();
 
             BaseApplication.LoginInfo.LicFakturyVystavene = true;
             TestApp.Click(cut, "Faktury vystavené");

@@ -117,6 +117,20 @@ namespace MiniFrameS3.Tests
             return cut;
         }
 
+        /// <summary>Logs in online and types the account's Přístupové ID on the account card, as a user does.</summary>
+        public IRenderedComponent<Routes> LoginWithAccessID(string Email = "jan.novak@example.com", string Password = "Heslo123", string AccessID = "A1B2C3D4")
+        {
+            TimeSpan wait = TimeSpan.FromSeconds(15);
+            var cut = this.LoginOnline(Email, Password);
+            cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", cut.Markup), wait);
+            Click(cut, "Nastavení aplikace");
+            cut.WaitForElement("#accessid", wait);
+            cut.InvokeAsync(() => cut.Find("#accessid").Change(AccessID));
+            Click(cut, "Uložit");
+            cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", this.Navigation.Uri), wait);
+            return cut;
+        }
+
         /// <summary>Fills in and sends the login form the router shows.</summary>
         public static void SignIn(IRenderedComponent<Routes> Cut, string Email, string Password)
         {

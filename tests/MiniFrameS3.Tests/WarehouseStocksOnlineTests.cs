@@ -18,13 +18,7 @@ namespace MiniFrameS3.Tests
         /// <summary>Online login with the Přístupové ID, licence set by the test, tile, "Aktualizovat" with warehouse 1 chosen.</summary>
         private static IRenderedComponent<Routes> OpenSynced(TestApp App)
         {
-            var cut = App.LoginOnline("jan.novak@example.com", "Heslo123");
-            cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", cut.Markup), Wait);
-            TestApp.Click(cut, "Nastavení aplikace");
-            cut.WaitForElement("#accessid", Wait);
-            cut.InvokeAsync(() => cut.Find("#accessid").Change("A1B2C3D4"));
-            TestApp.Click(cut, "Uložit");
-            cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", App.Navigation.Uri), Wait);
+            var cut = App.LoginWithAccessID();
             BaseApplication.LoginInfo.LicSkladoveZasoby = true;
 
             TestApp.Click(cut, "Zásoby na skladě");
