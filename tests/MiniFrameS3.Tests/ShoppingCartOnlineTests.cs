@@ -1,0 +1,228 @@
+using Bunit;
+using MiniFrameS3.Components;
+using MiniFrameS3.Components.Shared;
+using Newtonsoft.Json.Linq;
+
+namespace MiniFrameS3.Tests
+{
+    /// <summary>
+    /// The cart online against the GraphQL API stand-in (stubs/Servers/graphql, agenda V25), behind
+    /// the licence check: the received order it sends, its check and the bulk send.
+    /// </summary>
+    public class ShoppingCartOnlineTests
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+
+        private const string Agenda = "5c7e2f1a-3b4d-4e6f-8a9b-0c1d2e3f4a5b";
+
+        /// <summary>
+        /// Online login, the licence set by the test, warehouse 1 synced ("Aktualizovat", which logs
+        /// in again) with "Aku šroubovák 12 V" (1500 Kč without VAT).
+        /// </summary>
+        private static IRenderedComponent<Routes> LoginAndSync(TestApp App)
+        {
+            var cut = App.LoginWithAccessID();
+            License();
+            TestApp.Click(cut, "Zásoby na skladě");
+            cut.WaitForAssertion(() => Assert.Contains("Zatím nebyla provedena aktualizace", cut.Markup), Wait);
+            TestApp.Click(cut, "Aktualizovat");
+            cut.WaitForAssertion(() => Assert.Contains("Prodejna Brno (2)", cut.Markup), Wait);
+            cut.InvokeAsync(() => cut.Find("#sklad1").Change(true));
+            TestApp.Click(cut, "Aktualizovat nyní");
+            cut.WaitForAssertion(() => Assert.Contains("Aku šroubovák 12 V", cut.Markup), Wait);
+            License();
+            return cut;
+        }
+
+        /// <summary>The licence of the stock list, the directory and the cart, and the order type "OP" (again after each login).</summary>
+        private static void License()
+        {
+            BaseApplication.LoginInfo.LicSkladoveZasoby = BaseApplication.LoginInfo.LicAdresarFirem = BaseApplication.LoginInfo.LicKosik = true;
+            BaseApplication.LoginInfo.OtherSettings = $"<settings><agenda_{Agenda}><moneytypyop>OP</moneytypyop></agenda_{Agenda}></settings>";
+        }
+
+        /// <summary>
+        /// The stock card's "Vložit do košíku", OK in the item card, the info (after the first item)
+        /// closed, and the cart opened by "Funkce" → "Košík".
+        /// </summary>
+        private static void OpenCartWithItem(IRenderedComponent<Routes> Cut)
+        {
+            Cut.InvokeAsync(() => Cut.FindAll("div.list-grid-record, div.list-grid-record2").First(e => e.TextContent.Contains("Aku šroubovák 12 V")).Click());
+            Cut.WaitForAssertion(() => Assert.Contains("Karta zásoby č.", Cut.Markup), Wait);
+            TestApp.Click(Cut, "Vložit do košíku");
+            Cut.WaitForAssertion(() => Assert.Contains("Položka košíku", Cut.Markup), Wait);
+            TestApp.Click(Cut, "OK");
+            Cut.WaitForAssertion(() => Assert.DoesNotContain("Položka košíku", Cut.Markup), Wait);
+            if (Cut.Markup.Contains("Položka byla vložena do košíku"))
+            {
+                TestApp.Click(Cut, "Zavřít");
+            }
+            Cut.WaitForAssertion(() => Assert.DoesNotContain("Karta zásoby č.", Cut.Markup), Wait);
+            TestApp.Click(Cut, "Funkce");
+            TestApp.Click(Cut, "Košík");
+            Cut.WaitForAssertion(() => Assert.Contains("Položky (1)", Cut.Markup), Wait);
+        }
+
+        /// <summary>Clicks a tab or a row: the last (innermost) div or span whose text is the caption.</summary>
+        private static void Tap(IRenderedComponent<Routes> Cut, string Text)
+        {
+            Cut.InvokeAsync(() => Cut.FindAll("div, span").Last(e => e.TextContent.Trim() == Text).Click());
+        }
+
+        /// <summary>"Uzavřít" and the send dialog's button ("Odeslat" or "Odeslat později").</summary>
+        private static void Close(IRenderedComponent<Routes> Cut, string Button)
+        {
+            TestApp.Click(Cut, "Uzavřít");
+            Cut.WaitForAssertion(() => Assert.Contains("Odeslání košíku", Cut.Markup), Wait);
+            TestApp.Click(Cut, Button);
+        }
+
+        private static JArray Orders(AccountServerProcess Server)
+        {
+            string file = Path.Combine(Server.GraphQLFolder, Agenda, "receivedOrders.json");
+            return File.Exists(file) ? JArray.Parse(File.ReadAllText(file)) : new JArray();
+        }
+
+        private static object Scalar(string Sql)
+        {
+            using var cmd = BaseApplication.AgendaConnection.CreateCommand();
+            cmd.CommandText = Sql;
+            return cmd.ExecuteScalar();
+        }
+
+        /// <summary>The main panel's "Historie košíku" tile.</summary>
+        private static void OpenHistory(TestApp App, IRenderedComponent<Routes> Cut)
+        {
+            Cut.InvokeAsync(() => App.Navigation.NavigateTo("/mainpanel"));
+            Cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", Cut.Markup), Wait);
+            TestApp.Click(Cut, "Historie košíku");
+            Cut.WaitForAssertion(() => Assert.Contains("Najít", Cut.Markup), Wait);
+        }
+
+        [Fact]
+        public void J34_ControllingValuesAreUpdatedFromTheServerForThisAndLastYear()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            var cut = LoginAndSync(app);
+            OpenCartWithItem(cut);
+            Tap(cut, "Hlavička");
+            cut.WaitForElement("#zakazka");
+
+            cut.InvokeAsync(() => cut.Find("#zakazka").Click());
+            cut.WaitForElement("button.modal-btn-update");
+            cut.InvokeAsync(() => cut.Find("button.modal-btn-update").Click());
+            cut.WaitForAssertion(() => Assert.Contains("Dodávka nářadí Stavby Kopec", cut.Markup), Wait);
+            Assert.Contains("Vybavení dílny Slunečná", cut.Markup);
+            Assert.DoesNotContain("Oprava střechy haly", cut.Markup);
+            cut.InvokeAsync(() => cut.FindAll(".modal .list-grid-record, .modal .list-grid-record2").Last(e => e.TextContent.Contains("Dodávka nářadí Stavby Kopec")).Click());
+            cut.WaitForAssertion(() => Assert.Equal("Z2601", cut.Find("#zakazka").GetAttribute("value")), Wait);
+        }
+
+        [Fact]
+        public void J37_J38_TheSentCartIsAReceivedOrderWithItsItemsAmountsAndAddressesWhichOveritFinds()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            var cut = LoginAndSync(app);
+            OpenCartWithItem(cut);
+            Tap(cut, "Adresa");
+            cut.WaitForElement("#adresanazev");
+            foreach (var (id, value) in new[] { ("#adresanazev", "Dílna Pilník s.r.o."), ("#adresaulice", "Ocelová 3"), ("#adresamisto", "Kladno"), ("#adresapsc", "272 01"), ("#adresaico", "34567801") })
+                cut.InvokeAsync(() => cut.Find(id).Change(value));
+            cut.InvokeAsync(() => cut.Find("#pridatmoneyadresu").Change(true));
+
+            Close(cut, "Odeslat");
+            cut.WaitForAssertion(() => Assert.Contains("Objednávka byla odeslána", cut.Markup), Wait);
+            Assert.Equal(1L, Scalar("SELECT Stav FROM Kosik WHERE ID = 1"));
+            JToken order = Orders(server).Last;
+            Assert.Equal(Scalar("SELECT MoneyIdentifikator FROM Kosik WHERE ID = 1"), (string)order["receivedDocumentNumber"]);
+            Assert.Equal("Aku šroubovák 12 V/1/1500/21/WITHOUT_VAT/22", string.Join("/", new[] { "description", "amount", "unitPriceHc", "vatRate", "priceType", "article.id" }.Select(p => order["items"][0].SelectToken(p))));
+            Assert.Equal((1500m, 315m, 1815m), ((decimal)order["vatRateSummaryHc"][0]["totalWithoutVat"], (decimal)order["vatRateSummaryHc"][0]["totalVat"], (decimal)order["totalWithVatHc"]));
+            Assert.Equal("Dílna Pilník s.r.o./272 01/Kladno/34567801", string.Join("/", new[] { "businessAddress.name", "businessAddress.municipalityPostalCode.postalCode", "businessAddress.municipality", "identificationNumber" }.Select(p => order["partnerAddress"].SelectToken(p))));
+            Assert.Equal("Dílna Pilník s.r.o./Ocelová 3", order.SelectToken("deliveryAddress.address.name") + "/" + order.SelectToken("deliveryAddress.address.street"));
+            Assert.Equal(Scalar("SELECT AdresaGUID FROM Kosik WHERE ID = 1"), (string)order.SelectToken("partnerAddress.company.guid"));
+
+            OpenHistory(app, cut);
+            cut.InvokeAsync(() => cut.Find(".working-container .list-grid-record2").Click());
+            cut.WaitForAssertion(() => Assert.Contains("Ověřit", cut.Markup), Wait);
+            TestApp.Click(cut, "Ověřit");
+            cut.WaitForAssertion(() => Assert.Equal(2L, Scalar("SELECT Stav FROM Kosik WHERE ID = 1")), Wait);
+            Assert.Equal((string)order["documentNumber"], Scalar("SELECT MoneyDoklad FROM Kosik WHERE ID = 1"));
+            cut.WaitForAssertion(() => Assert.Contains("odesláno, ověřeno", cut.Find(".working-container").TextContent), Wait);
+            cut.InvokeAsync(() => cut.Find(".working-container .list-grid-record2").Click());
+            Tap(cut, "Souhrn");
+            cut.WaitForAssertion(() => Assert.Equal((string)order["documentNumber"], cut.Find("#moneydoklad").GetAttribute("value")), Wait);
+        }
+
+        [Fact]
+        public void ACustomerFromTheDirectoryGetsItsPostalCodesFromMoneyAndIsUpdatedThere()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            var cut = LoginAndSync(app);
+            OpenCartWithItem(cut);
+            Tap(cut, "Adresa");
+            cut.WaitForElement("#adresanazev");
+            TestApp.Click(cut, "Výběr");
+            cut.WaitForAssertion(() => Assert.EndsWith("/businessdirectorylist", app.Navigation.Uri), Wait);
+            TestApp.Click(cut, "Aktualizovat");
+            cut.WaitForAssertion(() => Assert.Contains("Truhlářství Hobl", cut.Markup), Wait);
+            License();
+            Tap(cut, "Truhlářství Hobl - dílna");
+            cut.WaitForAssertion(() => Assert.Equal("Truhlářství Hobl", cut.Find("#adresanazev").GetAttribute("value")), Wait);
+            Assert.Equal("", cut.Find("#adresapsc").GetAttribute("value"));
+            cut.InvokeAsync(() => cut.Find("#aktualizovatmoneyadresu").Change(true));
+
+            Close(cut, "Odeslat");
+            cut.WaitForAssertion(() => Assert.Contains("Objednávka byla odeslána", cut.Markup), Wait);
+            JToken order = Orders(server).Last;
+            Assert.Equal("393 01/393 01/103", order.SelectToken("partnerAddress.businessAddress.municipalityPostalCode.postalCode") + "/" + order.SelectToken("deliveryAddress.address.municipalityPostalCode.postalCode") + "/" + order.SelectToken("partnerAddress.company.id"));
+            JToken company = JArray.Parse(File.ReadAllText(Path.Combine(server.GraphQLFolder, Agenda, "companies.json"))).Single(c => (string)c["guid"] == "7b2d4e60-0103-4c1a-8e21-000000000103");
+            Assert.Equal("103/STANDARD/393 01", company["id"] + "/" + company["type"] + "/" + company.SelectToken("businessAddress.municipalityPostalCode.postalCode"));
+        }
+
+        [Fact]
+        public void J42_TheBulkSendSendsEverySavedCart()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            var cut = LoginAndSync(app);
+            for (int i = 0; i < 2; i++)
+            {
+                OpenCartWithItem(cut);
+                Close(cut, "Odeslat později");
+                cut.WaitForAssertion(() => Assert.Contains("Objednávka byla uložena do lokálního úložiště", cut.Markup), Wait);
+                TestApp.Click(cut, "Zavřít");
+            }
+            OpenHistory(app, cut);
+            TestApp.Click(cut, "Funkce");
+            TestApp.Click(cut, "Hromadně odeslat do Money");
+
+            cut.WaitForAssertion(() => Assert.Equal(2L, Scalar("SELECT COUNT(*) FROM Kosik WHERE Stav = 1")), Wait);
+            Assert.Equal(new[] { Scalar("SELECT MoneyIdentifikator FROM Kosik WHERE ID = 1"), Scalar("SELECT MoneyIdentifikator FROM Kosik WHERE ID = 2") },
+                Orders(server).TakeLast(2).Select(o => (object)(string)o["receivedDocumentNumber"]));
+        }
+
+        [Fact]
+        public void ASendThatFailsLeavesTheCartSaved()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            var cut = LoginAndSync(app);
+            OpenCartWithItem(cut);
+            // The stock item is deleted in Money meanwhile.
+            string sample = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Servers/graphql", Agenda, "warehouseStocks.json");
+            JArray stocks = JArray.Parse(File.ReadAllText(sample));
+            stocks.Single(i => (int)i["id"] == 202).Remove();
+            Directory.CreateDirectory(Path.Combine(server.GraphQLFolder, Agenda));
+            File.WriteAllText(Path.Combine(server.GraphQLFolder, Agenda, "warehouseStocks.json"), stocks.ToString());
+
+            Close(cut, "Odeslat");
+            cut.WaitForAssertion(() => Assert.Contains("V Money nebyla nalezena skladová zásoba Aku šroubovák 12 V", cut.Markup), Wait);
+            Assert.Contains("automaticky uložena k pozdějšímu odeslání", cut.Markup);
+            Assert.Equal(3L, Scalar("SELECT Stav FROM Kosik WHERE ID = 1"));
+            Assert.Empty(Orders(server));
+        }
+    }
+}
