@@ -5,7 +5,8 @@
 // Licence: it signs in a user whose password matches, but grants no licence: every Lic* is false,
 // no LicExpiration is sent and LicTypeName is empty.
 // Overview reports are made by the customer's communication module, which is not part of it: a
-// requested report is kept in the state the module would move on (0, waiting).
+// requested report stays at state 0 (waiting) till the module writes its state and parts into
+// the data file.
 using System.Reflection;
 using System.Security.Cryptography;
 using MiniFrameS3.Components.Shared;

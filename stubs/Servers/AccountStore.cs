@@ -1,6 +1,7 @@
 // The account server stand-in's data: one JSON file of accounts, users, the documents it hands
 // out and what it has received (orders, forgot-password requests, DEMO logins, report requests).
-// It is read at start and written back after every change.
+// It is read at each request (the customer's communication module writes the state and parts of
+// a requested report into it) and written back after every change.
 using MiniFrameS3.Components.Shared;
 using Newtonsoft.Json;
 
@@ -74,7 +75,6 @@ namespace Servers
     public class AccountStore
     {
         private readonly string fileName;
-        private readonly AccountData data;
 
         /// <summary>Opens the data file; a missing one starts as a copy of the sample file.</summary>
         public AccountStore(string FileName, string SampleFileName)
@@ -85,8 +85,6 @@ namespace Servers
                 Directory.CreateDirectory(Path.GetDirectoryName(this.fileName));
                 File.Copy(SampleFileName, this.fileName);
             }
-
-            this.data = JsonConvert.DeserializeObject<AccountData>(File.ReadAllText(this.fileName));
         }
 
         public string FileName => this.fileName;
@@ -94,21 +92,27 @@ namespace Servers
         /// <summary>Runs the action alone on the data.</summary>
         public T Read<T>(Func<AccountData, T> Action)
         {
-            lock (this.data)
+            lock (this)
             {
-                return Action(this.data);
+                return Action(this.Load());
             }
         }
 
         /// <summary>Runs the action alone on the data and writes the file.</summary>
         public T Change<T>(Func<AccountData, T> Action)
         {
-            lock (this.data)
+            lock (this)
             {
-                T Result = Action(this.data);
-                File.WriteAllText(this.fileName, JsonConvert.SerializeObject(this.data, Formatting.Indented));
+                AccountData Data = this.Load();
+                T Result = Action(Data);
+                File.WriteAllText(this.fileName, JsonConvert.SerializeObject(Data, Formatting.Indented));
                 return Result;
             }
+        }
+
+        private AccountData Load()
+        {
+            return JsonConvert.DeserializeObject<AccountData>(File.ReadAllText(this.fileName));
         }
     }
 }
