@@ -69,19 +69,12 @@ namespace MiniFrameS3.Tests
         }
 
         /// <summary>
-        /// Logs in, types the account's Přístupové ID on the account card, grants the licence and
-        /// opens the report's tile on the overview reports panel.
+        /// Logs in with the Přístupové ID, grants the licence and opens the report's tile on the
+        /// overview reports panel.
         /// </summary>
         private static IRenderedComponent<Routes> OpenReportRequest(TestApp App, string Tile)
         {
-            var cut = App.LoginOnline("jan.novak@example.com", "Heslo123");
-            cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", cut.Markup), Wait);
-            TestApp.Click(cut, "Nastavení aplikace");
-            cut.WaitForElement("#accessid", Wait);
-            cut.InvokeAsync(() => cut.Find("#accessid").Change(AccessID));
-            TestApp.Click(cut, "Uložit");
-            cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", App.Navigation.Uri), Wait);
-
+            var cut = App.LoginWithAccessID(AccessID: AccessID);
             BaseApplication.LoginInfo.LicGlobalSearch = true;
             BaseApplication.LoginInfo.LicCashBankState = true;
             TestApp.Click(cut, "Přehledové sestavy");
