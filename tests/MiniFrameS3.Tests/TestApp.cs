@@ -56,8 +56,7 @@ namespace MiniFrameS3.Tests
         /// <summary>The static state the app starts with.</summary>
         public static void ResetApplicationState()
         {
-            BaseApplication.SystemConnection?.Close();
-            BaseApplication.AgendaConnection?.Close();
+            // The connections are let go, not closed: a page's query may still be running on them.
             BaseApplication.SystemConnection = null;
             BaseApplication.AgendaConnection = null;
             BaseApplication.LoginInfo = null;
