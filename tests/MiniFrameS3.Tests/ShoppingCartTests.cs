@@ -118,16 +118,22 @@ namespace MiniFrameS3.Tests
             TestApp.Click(cut, "Aktualizovat");
             cut.WaitForAssertion(() => Assert.Contains("Zahradnictví Modrý květ s.r.o.", cut.Markup), Wait);
             Tap(cut, "Zahradnictví Modrý květ s.r.o.");
-            cut.WaitForAssertion(() => Assert.Contains("Došlo ke změně adresy", cut.Markup), Wait);
-            Assert.EndsWith("/warehousestockslist", app.Navigation.Uri);
-            Assert.Equal("Zahradnictví Modrý květ s.r.o.", cut.Find("#adresanazev").GetAttribute("value"));
-            Assert.Equal("Zahradnictví Modrý květ s.r.o.", cut.Find("#konprijnazev").GetAttribute("value"));
+            cut.WaitForAssertion(() =>
+            {
+                Assert.Contains("Došlo ke změně adresy", cut.Markup);
+                Assert.EndsWith("/warehousestockslist", app.Navigation.Uri);
+                Assert.Equal("Zahradnictví Modrý květ s.r.o.", cut.Find("#adresanazev").GetAttribute("value"));
+                Assert.Equal("Zahradnictví Modrý květ s.r.o.", cut.Find("#konprijnazev").GetAttribute("value"));
+            }, Wait);
 
             // The customer buys at level VO with 5 % off: 245 → 232.75.
             Tap(cut, "Došlo ke změně adresy. Pokud chcete přepočítat prodejní ceny všech položek, klepněte na tuto zprávu.");
-            cut.WaitForAssertion(() => Assert.DoesNotContain("Došlo ke změně adresy", cut.Markup), Wait);
-            Assert.Equal(232.75m, Convert.ToDecimal(Scalar("SELECT CenaMJ FROM KosikPolozky")));
-            Assert.Equal("VO", Scalar("SELECT HladinaZkratka FROM KosikPolozky"));
+            cut.WaitForAssertion(() =>
+            {
+                Assert.DoesNotContain("Došlo ke změně adresy", cut.Markup);
+                Assert.Equal(232.75m, Convert.ToDecimal(Scalar("SELECT CenaMJ FROM KosikPolozky")));
+                Assert.Equal("VO", Scalar("SELECT HladinaZkratka FROM KosikPolozky"));
+            }, Wait);
 
             // The final recipient followed the customer; unlinked, another company is picked for it.
             cut.InvokeAsync(() => cut.Find("#selectkonprij").Click());
@@ -138,9 +144,12 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.Equal("Autoservis Brzda a syn", cut.Find("#konprijnazev").GetAttribute("value")), Wait);
 
             cut.InvokeAsync(() => cut.Find("#selectadresa").Click());
-            cut.WaitForAssertion(() => Assert.Equal(0L, Scalar("SELECT AdresaCislo + KonPrijCislo FROM Kosik")), Wait);
-            Assert.Equal("Výběr", cut.Find("#selectadresa").TextContent);
-            Assert.Equal("Zahradnictví Modrý květ s.r.o.", cut.Find("#adresanazev").GetAttribute("value"));
+            cut.WaitForAssertion(() =>
+            {
+                Assert.Equal(0L, Scalar("SELECT AdresaCislo + KonPrijCislo FROM Kosik"));
+                Assert.Equal("Výběr", cut.Find("#selectadresa").TextContent);
+                Assert.Equal("Zahradnictví Modrý květ s.r.o.", cut.Find("#adresanazev").GetAttribute("value"));
+            }, Wait);
         }
     
         [Fact]
