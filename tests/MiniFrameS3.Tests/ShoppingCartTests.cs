@@ -115,6 +115,7 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.EndsWith("/businessdirectorylist", app.Navigation.Uri), Wait);
             Assert.Equal("Truhlářství Hobla", Scalar("SELECT AdresaNazev FROM Kosik"));
 
+            cut.WaitForAssertion(() => Assert.Contains("Zatím nebyla provedena aktualizace", cut.Markup), Wait);
             TestApp.Click(cut, "Aktualizovat");
             cut.WaitForAssertion(() => Assert.Contains("Zahradnictví Modrý květ s.r.o.", cut.Markup), Wait);
             Tap(cut, "Zahradnictví Modrý květ s.r.o.");
