@@ -21,15 +21,7 @@ namespace MiniFrameS3.Tests
         /// </summary>
         private static IRenderedComponent<Routes> LoginAndSync(TestApp App)
         {
-            var cut = App.LoginWithAccessID();
-            License();
-            TestApp.Click(cut, "Zásoby na skladě");
-            cut.WaitForAssertion(() => Assert.Contains("Zatím nebyla provedena aktualizace", cut.Markup), Wait);
-            TestApp.Click(cut, "Aktualizovat");
-            cut.WaitForAssertion(() => Assert.Contains("Prodejna Brno (2)", cut.Markup), Wait);
-            cut.InvokeAsync(() => cut.Find("#sklad1").Change(true));
-            TestApp.Click(cut, "Aktualizovat nyní");
-            cut.WaitForAssertion(() => Assert.Contains("Aku šroubovák 12 V", cut.Markup), Wait);
+            var cut = WarehouseStocksOnlineTests.OpenSynced(App);
             License();
             return cut;
         }
@@ -47,17 +39,7 @@ namespace MiniFrameS3.Tests
         /// </summary>
         private static void OpenCartWithItem(IRenderedComponent<Routes> Cut)
         {
-            Cut.InvokeAsync(() => Cut.FindAll("div.list-grid-record, div.list-grid-record2").First(e => e.TextContent.Contains("Aku šroubovák 12 V")).Click());
-            Cut.WaitForAssertion(() => Assert.Contains("Karta zásoby č.", Cut.Markup), Wait);
-            TestApp.Click(Cut, "Vložit do košíku");
-            Cut.WaitForAssertion(() => Assert.Contains("Položka košíku", Cut.Markup), Wait);
-            TestApp.Click(Cut, "OK");
-            Cut.WaitForAssertion(() => Assert.DoesNotContain("Položka košíku", Cut.Markup), Wait);
-            if (Cut.Markup.Contains("Položka byla vložena do košíku"))
-            {
-                TestApp.Click(Cut, "Zavřít");
-            }
-            Cut.WaitForAssertion(() => Assert.DoesNotContain("Karta zásoby č.", Cut.Markup), Wait);
+            ShoppingCartTests.AddItem(Cut, "Aku šroubovák 12 V");
             TestApp.Click(Cut, "Funkce");
             TestApp.Click(Cut, "Košík");
             Cut.WaitForAssertion(() => Assert.Contains("Položky (1)", Cut.Markup), Wait);

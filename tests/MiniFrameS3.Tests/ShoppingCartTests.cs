@@ -29,7 +29,7 @@ namespace MiniFrameS3.Tests
         }
 
         /// <summary>The stock card's "Vložit do košíku", OK in the item card, and the info closed.</summary>
-        static void AddItem(IRenderedComponent<Routes> Cut, string Popis)
+        internal static void AddItem(IRenderedComponent<Routes> Cut, string Popis)
         {
             Cut.InvokeAsync(() => Cut.FindAll("div.list-grid-record, div.list-grid-record2").First(e => e.TextContent.Contains(Popis)).Click());
             Cut.WaitForAssertion(() => Assert.Contains("Karta zásoby č.", Cut.Markup), Wait);

@@ -16,7 +16,7 @@ namespace MiniFrameS3.Tests
         private const string Agenda = "5c7e2f1a-3b4d-4e6f-8a9b-0c1d2e3f4a5b";
 
         /// <summary>Online login with the Přístupové ID, licence set by the test, tile, "Aktualizovat" with warehouse 1 chosen.</summary>
-        private static IRenderedComponent<Routes> OpenSynced(TestApp App)
+        internal static IRenderedComponent<Routes> OpenSynced(TestApp App)
         {
             var cut = App.LoginWithAccessID();
             BaseApplication.LoginInfo.LicSkladoveZasoby = true;
