@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using Bunit;
 using MiniFrameS3.Components;
@@ -74,6 +75,11 @@ namespace MiniFrameS3.Tests
             WaitForText(cut, "Meziroční srovnání za 4. čtvrtletí");
             Assert.Contains("Prodeje za minulý týden", cut.Markup);
             Assert.Contains($"Prodeje za rok {DateTime.Now.Year - 1}", cut.Markup);
+            // The month that holds today sums its days up to today, this month's week rows among them.
+            var rows = cut.FindAll(".objgrid1-row").Where(r => r.QuerySelectorAll("b").Length == 2).Select(r => (Name: r.QuerySelectorAll("b")[0].TextContent,
+                Amount: decimal.Parse(r.QuerySelectorAll("b")[1].TextContent.Split(' ')[0], NumberStyles.Number))).ToList();
+            decimal month = rows.Where(r => r.Name.EndsWith($" {DateTime.Now.Year}")).ElementAt(DateTime.Now.Month - 1).Amount;
+            Assert.True(month > 0 && month >= rows.Where(r => r.Name.EndsWith($".{DateTime.Now:M.yyyy}")).Sum(r => r.Amount), $"{month}");
             Menu(app, cut);
         }
 

@@ -496,7 +496,11 @@ namespace MiniFrameS3.Components.Pages
                 // February gets 28 or 29 iterations.
                 do
                 {
-                    if (CurrentDaysDict.ContainsKey(datum))
+                    // A day after the sync date adds nothing to its month.
+                    if (datum > SyncDate.Date)
+                    {
+                    }
+                    else if (CurrentDaysDict.ContainsKey(datum))
                     {
                         string[] values = CurrentDaysDict[datum].Split(';');
                         trzba.CastkaBDPH_DM += Convert.ToDecimal(values[0], CultureInfo.InvariantCulture);
@@ -510,11 +514,6 @@ namespace MiniFrameS3.Components.Pages
                         decimal castka = new Random().Next(7000, 41000);
                         trzba.CastkaBDPH_DM += castka;
                         trzba.CastkaSDPH_DM += (int)(castka * 1.21m);
-                    }
-                    if (datum > SyncDate.Date)
-                    {
-                        trzba.CastkaBDPH_DM = 0m;
-                        trzba.CastkaSDPH_DM = 0m;
                     }
                     datum = datum.AddDays(1);
                 } while (datum.Month == mesic);
