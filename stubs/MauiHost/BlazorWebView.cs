@@ -29,8 +29,6 @@ namespace Microsoft.AspNetCore.Components.WebView.Maui
         public string Selector { get; set; }
 
         public Type ComponentType { get; set; }
-
-        public IDictionary<string, object> Parameters { get; set; }
     }
 }
 

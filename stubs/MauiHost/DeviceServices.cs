@@ -130,7 +130,7 @@ namespace MauiHost
     {
         public bool KeepScreenOn { get; set; }
 
-        public DisplayInfo MainDisplayInfo { get; } = new DisplayInfo(1080, 1920, 2, DisplayOrientation.Portrait, DisplayRotation.Rotation0);
+        public DisplayInfo MainDisplayInfo { get; }
 
         public event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged { add { } remove { } }
     }

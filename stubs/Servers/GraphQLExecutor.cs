@@ -1,11 +1,10 @@
 // Part of the accounting system's GraphQL API stand-in (GraphQLServer.cs): answers a parsed
 // operation from the data of one agenda (GraphQLStore.cs), as the API answers the app.
 // A query root is the JSON array of its data file. Its arguments: where (field conditions eq, neq,
-// gt, gte, lt, lte, in, nin, contains, startsWith; nested objects as paths, e.g.
-// warehouse: { id: { eq: 1 } }; and/or with a list or an object), order (an object or a list of
-// objects, field: ASC|DESC, nested paths too), skip and take. A selection of totalCount or items
-// gives the paged shape { totalCount, items }, with items: [] past the end; any other selection
-// gives the list itself (e.g. years). Each item carries only the selected fields, nested
+// gte, those the app sends; nested objects as paths, e.g. warehouse: { id: { eq: 1 } }; and with a
+// list or an object), order (an object or a list of objects, field: ASC|DESC, nested paths too),
+// skip and take. A selection of totalCount or items gives the paged shape { totalCount, items },
+// with items: [] past the end; any other selection gives the list itself (e.g. years). Each item carries only the selected fields, nested
 // selections included; a field missing in the data is null.
 // A mutation root is a method marked [GraphQLMutation("name")] anywhere in this project: it gets
 // the agenda's data and the arguments, changes the data and returns its result object, of which
@@ -60,7 +59,7 @@ namespace Servers
             .ToDictionary(Method => Method.GetCustomAttribute<GraphQLMutationAttribute>().Name,
                 Method => Method.CreateDelegate<Func<GraphQLContext, JObject, JToken>>());
 
-        private static readonly string[] operators = { "eq", "neq", "gt", "gte", "lt", "lte", "in", "nin", "contains", "startsWith" };
+        private static readonly string[] operators = { "eq", "neq", "gte" };
 
         /// <summary>The "data" of the answer.</summary>
         public static JObject Execute(GraphQLOperation Operation, GraphQLContext Context)
@@ -72,14 +71,14 @@ namespace Servers
                 {
                     if (!mutations.TryGetValue(Field.Name, out var Mutation))
                         throw new GraphQLException($"The field `{Field.Name}` does not exist on the type `Mutation`.");
-                    Result[Field.ResultName] = Select(Mutation(Context, Field.Arguments), Field.Selection);
+                    Result[Field.Name] = Select(Mutation(Context, Field.Arguments), Field.Selection);
                     continue;
                 }
 
                 JArray Items = Context.Read(Field.Name);
                 if (Items == null)
                     throw new GraphQLException($"The field `{Field.Name}` does not exist on the type `Query`" + (string.IsNullOrEmpty(Context.AgendaID) ? " without the Agendaid header." : "."));
-                Result[Field.ResultName] = Query(Items, Field);
+                Result[Field.Name] = Query(Items, Field);
             }
             return Result;
         }
@@ -109,7 +108,7 @@ namespace Servers
             JObject Result = new JObject();
             foreach (GraphQLField Part in Field.Selection)
             {
-                Result[Part.ResultName] = Part.Name switch
+                Result[Part.Name] = Part.Name switch
                 {
                     "totalCount" => Found.Count(),
                     "items" => Select(new JArray(Page), Part.Selection),
@@ -131,7 +130,7 @@ namespace Servers
 
             JObject Result = new JObject();
             foreach (GraphQLField Field in Selection)
-                Result[Field.ResultName] = Select(Object[Field.Name], Field.Selection);
+                Result[Field.Name] = Select(Object[Field.Name], Field.Selection);
             return Result;
         }
 
@@ -145,7 +144,6 @@ namespace Servers
                 bool Met = Condition.Name switch
                 {
                     "and" => Parts(Condition.Value).All(Part => Matches(Value, Part)),
-                    "or" => Parts(Condition.Value).Any(Part => Matches(Value, Part)),
                     _ when operators.Contains(Condition.Name) => Test(Value, Condition.Name, Condition.Value),
                     _ when Condition.Value is JObject Inner => Matches(Value is JObject Object ? Object[Condition.Name] : null, Inner),
                     _ => throw new GraphQLException($"The filter of `{Condition.Name}` is not an object.")
@@ -167,14 +165,7 @@ namespace Servers
             {
                 case "eq": return Compare(Value, Operand) == 0;
                 case "neq": return Compare(Value, Operand) != 0;
-                case "gt": return Compare(Value, Operand) > 0;
-                case "gte": return Compare(Value, Operand) >= 0;
-                case "lt": return Compare(Value, Operand) < 0;
-                case "lte": return Compare(Value, Operand) <= 0;
-                case "in": return Operand.Any(o => Compare(Value, o) == 0);
-                case "nin": return !Operand.Any(o => Compare(Value, o) == 0);
-                case "contains": return Value?.ToString().Contains(Operand.ToString(), StringComparison.OrdinalIgnoreCase) == true;
-                default: return Value?.ToString().StartsWith(Operand.ToString(), StringComparison.OrdinalIgnoreCase) == true;
+                default: return Compare(Value, Operand) >= 0;
             }
         }
 

@@ -1,6 +1,6 @@
 // Part of the accounting system's GraphQL API stand-in (GraphQLServer.cs): reads the query text
 // the app sends into operations and fields. The subset the app writes: an optional operation
-// keyword ("query"/"mutation") and name, fields with aliases, arguments and nested selections;
+// keyword ("query"/"mutation") and name, fields with arguments and nested selections;
 // argument values are numbers, strings, true/false/null, enum names, lists and objects (kept as
 // JSON: an enum name becomes a string). Commas and # comments are ignored, as GraphQL does.
 // Variables, fragments and directives are not part of it and are refused.
@@ -20,13 +20,10 @@ namespace Servers
     /// <summary>A selected field: its arguments and, for objects and lists, its own selection.</summary>
     public class GraphQLField
     {
-        public string Alias { get; set; }
         public string Name { get; set; }
         public JObject Arguments { get; set; } = new();
         /// <summary>Null for a leaf field.</summary>
         public List<GraphQLField> Selection { get; set; }
-
-        public string ResultName => this.Alias ?? this.Name;
     }
 
     /// <summary>A query the stand-in can not read or answer; sent back in "errors".</summary>
@@ -77,12 +74,6 @@ namespace Servers
             while (this.Peek() != '}')
             {
                 GraphQLField Field = new GraphQLField { Name = this.ReadName() };
-                if (this.Peek() == ':')
-                {
-                    this.position++;
-                    Field.Alias = Field.Name;
-                    Field.Name = this.ReadName();
-                }
                 if (this.Peek() == '(')
                 {
                     this.position++;
@@ -220,16 +211,9 @@ namespace Servers
                 char Escaped = this.position < this.text.Length ? this.text[this.position++] : '\0';
                 switch (Escaped)
                 {
-                    case '"': case '\\': case '/': Result.Append(Escaped); break;
-                    case 'b': Result.Append('\b'); break;
-                    case 'f': Result.Append('\f'); break;
+                    case '"': case '\\': Result.Append(Escaped); break;
                     case 'n': Result.Append('\n'); break;
-                    case 'r': Result.Append('\r'); break;
                     case 't': Result.Append('\t'); break;
-                    case 'u' when this.position + 4 <= this.text.Length:
-                        Result.Append((char)Convert.ToInt32(this.text.Substring(this.position, 4), 16));
-                        this.position += 4;
-                        break;
                     default: throw this.Error("Invalid escape in a string");
                 }
             }

@@ -23,7 +23,6 @@ namespace Servers
 
     public class GraphQLToken
     {
-        public string ClientID { get; set; }
         public string Domain { get; set; }
         public DateTime Expires { get; set; }
     }
@@ -70,7 +69,7 @@ namespace Servers
                 Tokens.Remove(Expired);
 
             string Result = Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(24)).ToLower();
-            Tokens[Result] = new GraphQLToken { ClientID = Client.ClientID, Domain = Client.Domain, Expires = DateTime.UtcNow.AddSeconds(Client.TokenLifetime) };
+            Tokens[Result] = new GraphQLToken { Domain = Client.Domain, Expires = DateTime.UtcNow.AddSeconds(Client.TokenLifetime) };
             this.WriteFile(TokensFile, JObject.FromObject(Tokens));
             return Result;
         }

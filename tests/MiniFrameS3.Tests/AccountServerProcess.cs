@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using MiniFrameS3.Components.Shared;
+using Newtonsoft.Json.Linq;
 
 namespace MiniFrameS3.Tests
 {
@@ -14,7 +15,12 @@ namespace MiniFrameS3.Tests
     {
         private readonly Process process;
 
+        private readonly string serverDir;
+
         public string Address { get; }
+
+        /// <summary>A loopback address where nothing listens: the app's service calls fail at once, on this machine.</summary>
+        public const string NoServer = "http://127.0.0.1:9";
 
         public string DataFile { get; } = Path.Combine(Path.GetTempPath(), "miniframe-tests", Guid.NewGuid().ToString("N") + ".json");
 
@@ -22,10 +28,10 @@ namespace MiniFrameS3.Tests
         {
             // tests/MiniFrameS3.Tests/bin/<configuration>/<framework> -> stubs/Servers/bin/<configuration>/<framework>
             string output = Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory);
-            string serverDir = Path.GetFullPath(Path.Combine(output, "../../../../../stubs/Servers/bin", Path.GetFileName(Path.GetDirectoryName(output)), Path.GetFileName(output)));
+            this.serverDir = Path.GetFullPath(Path.Combine(output, "../../../../../stubs/Servers/bin", Path.GetFileName(Path.GetDirectoryName(output)), Path.GetFileName(output)));
 
             Directory.CreateDirectory(Path.GetDirectoryName(this.DataFile));
-            File.Copy(Path.Combine(serverDir, "accounts.json"), this.DataFile);
+            File.Copy(Path.Combine(this.serverDir, "accounts.json"), this.DataFile);
 
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -38,7 +44,7 @@ namespace MiniFrameS3.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
-            foreach (string arg in new[] { Path.Combine(serverDir, "Servers.dll"), "--urls", this.Address, "--data", this.DataFile })
+            foreach (string arg in new[] { Path.Combine(this.serverDir, "Servers.dll"), "--urls", this.Address, "--data", this.DataFile })
                 info.ArgumentList.Add(arg);
             info.Environment["Logging__LogLevel__Default"] = "Warning";
 
@@ -65,14 +71,25 @@ namespace MiniFrameS3.Tests
 
         public void Dispose()
         {
-            BaseApplication.ServiceAddress = string.Empty;
+            BaseApplication.ServiceAddress = NoServer;
             this.process.Kill(true);
             this.process.WaitForExit();
             this.process.Dispose();
             File.Delete(this.DataFile);
+            if (Directory.Exists(this.GraphQLFolder))
+                Directory.Delete(this.GraphQLFolder, true);
         }
 
         /// <summary>The GraphQL API stand-in's working folder (stubs/Servers/Program.cs: beside the data file).</summary>
         public string GraphQLFolder => Path.Combine(Path.GetDirectoryName(this.DataFile), Path.GetFileNameWithoutExtension(this.DataFile) + "-graphql");
+
+        /// <summary>A sample root of the GraphQL API stand-in (graphql/&lt;agenda&gt;/&lt;root&gt;.json), changed by Change, as the root file of its working folder.</summary>
+        public void ChangeRoot(string Agenda, string Root, Action<JArray> Change)
+        {
+            JArray items = JArray.Parse(File.ReadAllText(Path.Combine(this.serverDir, "graphql", Agenda, Root + ".json")));
+            Change(items);
+            Directory.CreateDirectory(Path.Combine(this.GraphQLFolder, Agenda));
+            File.WriteAllText(Path.Combine(this.GraphQLFolder, Agenda, Root + ".json"), items.ToString());
+        }
     }
 }

@@ -1,9 +1,7 @@
-using System.Net.Http.Json;
 using Bunit;
 using Microsoft.Data.Sqlite;
 using MiniFrameS3.Components;
 using MiniFrameS3.Components.Shared;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace MiniFrameS3.Tests
@@ -88,26 +86,6 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.Contains("zablokován", cut.Markup), Wait);
             // The message shows before the databases are deleted.
             cut.WaitForAssertion(() => Assert.Empty(Directory.GetFiles(app.AppData, "*.db")), Wait);
-        }
-
-        [Fact]
-        public async Task TheDataPayloadEncryptedWithTheSharedKeysIsReadBackByTheServer()
-        {
-            using var server = new AccountServerProcess();
-            using var client = new HttpClient();
-            APICoreHelper helper = new APICoreHelper("jan.novak@example.com", "Heslo123", BaseApplication.CompatibleID, string.Empty);
-
-            string baseURL = await client.GetStringAsync(server.Address + "/api/getbaseurl?loginname=jan.novak%40example.com");
-            var content = new FormUrlEncodedContent(helper.CreateAPIPostParameters(ActionAPIType.Login, "{}"));
-            var reply = await (await client.PostAsync(baseURL + "/data", content)).Content.ReadFromJsonAsync<APIResponseMessage>();
-
-            Assert.Equal(0, reply.ErrorStatus);
-            LoginResponse login = JsonConvert.DeserializeObject<LoginResponse>(reply.Data);
-            Assert.Equal("Jan Novák", login.UserName);
-            Assert.Equal("vzor-tajny-klic-S3API", helper.DecodeClientSecretValue(login.S3APIClientSecret, "A1B2C3D4"));
-            Assert.False(login.LicAdresarFirem);
-            Assert.Equal(DateTime.MinValue, login.LicExpiration);
-            Assert.Equal(string.Empty, login.LicTypeName);
         }
 
         [Fact]

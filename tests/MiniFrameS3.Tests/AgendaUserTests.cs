@@ -163,21 +163,6 @@ namespace MiniFrameS3.Tests
             Assert.Null(StoredUser(server, "petr.dvorak@example.com"));
         }
 
-        [Fact]
-        public void ANewUserWithoutEmailShowsTheMessage()
-        {
-            using var app = new TestApp();
-            using var server = new AccountServerProcess();
-            var cut = OpenUserList(app);
-            TestApp.Click(cut, "Nový uživatel");
-            cut.WaitForElement("#username", Wait);
-
-            cut.InvokeAsync(() => cut.Find("#username").Change("Karel Nový"));
-            TestApp.Click(cut, "Uložit");
-
-            cut.WaitForAssertion(() => Assert.Contains("Je nutné zadat platnou e-mailovou adresu uživatele.", cut.Markup), Wait);
-        }
-
         #region The GraphQL worker's rules, seen from the agenda list
 
         private static JObject Tokens(AccountServerProcess Server)

@@ -34,16 +34,6 @@ namespace MiniFrameS3.Tests
             return Cut.FindAll("span[style='color:gold;']").Select(e => e.TextContent).ToList();
         }
 
-        /// <summary>The stand-in's sample companies of V25, changed by the action, put in its working folder.</summary>
-        private static void ChangeAtServer(AccountServerProcess Server, Action<JArray> Change)
-        {
-            string sample = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Servers/graphql", AgendaV25, "companies.json"));
-            JArray companies = JArray.Parse(File.ReadAllText(sample));
-            Change(companies);
-            Directory.CreateDirectory(Path.Combine(Server.GraphQLFolder, AgendaV25));
-            File.WriteAllText(Path.Combine(Server.GraphQLFolder, AgendaV25, "companies.json"), companies.ToString());
-        }
-
         private static object Execute(IRenderedComponent<Routes> Cut, string Sql)
         {
             return Cut.InvokeAsync(() =>
@@ -79,7 +69,7 @@ namespace MiniFrameS3.Tests
             using var server = new AccountServerProcess();
             var cut = OpenSynced(app);
 
-            ChangeAtServer(server, Companies =>
+            server.ChangeRoot(AgendaV25, "companies", Companies =>
             {
                 JToken changed = Companies.First(c => (int)c["id"] == 102);
                 changed["deliveryAddress"]["name"] = "Mlékárna Modrý hrnek a.s.";
@@ -99,7 +89,7 @@ namespace MiniFrameS3.Tests
             using var server = new AccountServerProcess();
             var cut = OpenSynced(app);
 
-            ChangeAtServer(server, Companies => Companies.First(c => (int)c["id"] == 101).Remove());
+            server.ChangeRoot(AgendaV25, "companies", Companies => Companies.First(c => (int)c["id"] == 101).Remove());
             cut.InvokeAsync(() => cut.FindAll(".list-grid-record, .list-grid-record2")[0].Click());
 
             cut.WaitForAssertion(() => Assert.Contains("Tato adresa již byla v Money smazána.", cut.Markup), Wait);

@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using Bunit;
 using MiniFrameS3.Components;
 using MiniFrameS3.Components.Shared;
@@ -23,12 +22,13 @@ namespace MiniFrameS3.Tests
         /// </summary>
         private static void DropRoot(AccountServerProcess Server, string Root, Action<JArray> Change = null)
         {
-            string sample = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Servers/graphql", Agenda, Root + ".json"));
             int days = (DateTime.Today - new DateTime(2026, 12, 14)).Days;
-            JArray items = JArray.Parse(Regex.Replace(sample, @"\d{4}-\d\d-\d\dT00:00:00", m => DateTime.Parse(m.Value).AddDays(days).ToString("s")));
-            Change?.Invoke(items);
-            Directory.CreateDirectory(Path.Combine(Server.GraphQLFolder, Agenda));
-            File.WriteAllText(Path.Combine(Server.GraphQLFolder, Agenda, Root + ".json"), items.ToString());
+            Server.ChangeRoot(Agenda, Root, Items =>
+            {
+                foreach (JValue Date in Items.Descendants().OfType<JValue>().Where(v => v.Type == JTokenType.Date))
+                    Date.Value = ((DateTime)Date).AddDays(days);
+                Change?.Invoke(Items);
+            });
         }
 
         /// <summary>Logs in online with the account's Přístupové ID, grants the issued invoices' licence and opens their list.</summary>
@@ -48,16 +48,6 @@ namespace MiniFrameS3.Tests
             Cut.WaitForAssertion(() => Assert.Contains("dnů zpětně", Cut.Find(".top-navbar").TextContent), Wait);
         }
 
-        private static string[] Rows(IRenderedComponent<Routes> Cut)
-        {
-            return Cut.FindAll(".working-container > .grid-container > div[class^=list-grid-record] span[style*=border-radius]").Select(e => e.TextContent).Where(t => t.Length == 8).ToArray();
-        }
-
-        private static void ClickRow(IRenderedComponent<Routes> Cut, string CisloDokladu)
-        {
-            Cut.InvokeAsync(() => Cut.FindAll(".working-container > .grid-container > div[class^=list-grid-record]").First(e => e.TextContent.Contains(CisloDokladu)).Click());
-        }
-
         [Fact]
         public void J15_AFullSyncKeepsTheLastNinetyDaysWithoutTaxDocuments()
         {
@@ -68,7 +58,7 @@ namespace MiniFrameS3.Tests
 
             Sync(cut);
 
-            cut.WaitForAssertion(() => Assert.Equal(new[] { "FV260001", "FV260002", "FV260003" }, Rows(cut)), Wait);
+            cut.WaitForAssertion(() => Assert.Equal(new[] { "FV260001", "FV260002", "FV260003" }, TestApp.Rows(cut)), Wait);
         }
 
         [Fact]
@@ -101,7 +91,7 @@ namespace MiniFrameS3.Tests
             var cut = OpenIssuedInvoices(app);
             Sync(cut);
 
-            ClickRow(cut, "FV260001");
+            TestApp.ClickRow(cut, "FV260001");
 
             cut.WaitForAssertion(() => Assert.Contains("Detail faktury vystavené", cut.Markup), Wait);
             foreach (string text in new[] { "Kovo Brno s.r.o.", "obchod@kovo-brno.example", "Kovo Brno s.r.o. - provozovna", "Fakturujeme vám dodané zboží a práce.", "1. Šroub M8 x 40", "2. Vrták do kovu 6 mm", 283.5m.ToString("N2") })
@@ -118,13 +108,13 @@ namespace MiniFrameS3.Tests
             DropRoot(server, "issuedInvoices");
             var cut = OpenIssuedInvoices(app);
             Sync(cut);
-            cut.WaitForAssertion(() => Assert.Equal(3, Rows(cut).Length), Wait);
+            cut.WaitForAssertion(() => Assert.Equal(3, TestApp.Rows(cut).Length), Wait);
 
             DropRoot(server, "issuedInvoices", Items => Items.RemoveAt(1));
-            ClickRow(cut, "FV260002");
+            TestApp.ClickRow(cut, "FV260002");
 
             cut.WaitForAssertion(() => Assert.Contains("Tento doklad byl v Money již smazán.", cut.Markup), Wait);
-            Assert.Equal(new[] { "FV260001", "FV260003" }, Rows(cut));
+            Assert.Equal(new[] { "FV260001", "FV260003" }, TestApp.Rows(cut));
         }
     }
 }

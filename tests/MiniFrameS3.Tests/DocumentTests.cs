@@ -16,18 +16,8 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.Contains("Zatím nebyla provedena aktualizace", cut.Markup), Wait);
             TestApp.Click(cut, "Aktualizovat");
             cut.WaitForAssertion(() => Assert.Contains(Tile + " 90 dnů zpětně", cut.Find(".top-navbar").TextContent), Wait);
-            cut.WaitForAssertion(() => Assert.NotEmpty(Rows(cut)), Wait);
+            cut.WaitForAssertion(() => Assert.NotEmpty(TestApp.Rows(cut)), Wait);
             return cut;
-        }
-
-        private static string[] Rows(IRenderedComponent<Routes> Cut)
-        {
-            return Cut.FindAll(".working-container > .grid-container > div[class^=list-grid-record] span[style*=border-radius]").Select(e => e.TextContent).Where(t => t.Length == 8).ToArray();
-        }
-
-        private static void ClickRow(IRenderedComponent<Routes> Cut, string CisloDokladu)
-        {
-            Cut.InvokeAsync(() => Cut.FindAll(".working-container > .grid-container > div[class^=list-grid-record]").First(e => e.TextContent.Contains(CisloDokladu)).Click());
         }
 
         [Fact]
@@ -44,7 +34,7 @@ namespace MiniFrameS3.Tests
             }
 
             cut = OpenAndSync(app, "Faktury vystavené");
-            Assert.Equal(new[] { "FV250004", "FV250002", "FV250005", "FV250001", "FV250003" }, Rows(cut));
+            Assert.Equal(new[] { "FV250004", "FV250002", "FV250005", "FV250001", "FV250003" }, TestApp.Rows(cut));
             Assert.Contains("Beta Stavby a.s.</span>, Polní 5, Olomouc", cut.Markup);
             Assert.Contains(2756m.ToString("N2"), cut.Markup);
             Assert.Contains("4 dny po splatnosti", cut.Markup);
@@ -62,10 +52,10 @@ namespace MiniFrameS3.Tests
             cut.InvokeAsync(() => cut.Find("#bottom-navbar-button-search").Click());
             cut.InvokeAsync(() => cut.Find("input[name=searchkeyword]").Input("PLZEN"));
             cut.InvokeAsync(() => cut.Find(".modal-btn-ok").Click());
-            cut.WaitForAssertion(() => Assert.Equal(new[] { "FV250003" }, Rows(cut)), Wait);
+            cut.WaitForAssertion(() => Assert.Equal(new[] { "FV250003" }, TestApp.Rows(cut)), Wait);
 
             cut.InvokeAsync(() => cut.Find("#bottom-navbar-button-search").Click());
-            cut.WaitForAssertion(() => Assert.Equal(5, Rows(cut).Length), Wait);
+            cut.WaitForAssertion(() => Assert.Equal(5, TestApp.Rows(cut).Length), Wait);
         }
 
         [Fact]
@@ -78,12 +68,12 @@ namespace MiniFrameS3.Tests
             cut.WaitForElement("#useneuhrazene");
             cut.InvokeAsync(() => cut.Find("#useneuhrazene").Change(true));
             TestApp.Click(cut, "Použít");
-            cut.WaitForAssertion(() => Assert.Equal(new[] { "FV250002", "FV250003" }, Rows(cut)), Wait);
+            cut.WaitForAssertion(() => Assert.Equal(new[] { "FV250002", "FV250003" }, TestApp.Rows(cut)), Wait);
 
             TestApp.Click(cut, "Menu");
             cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", app.Navigation.Uri), Wait);
             TestApp.Click(cut, "Faktury vystavené");
-            cut.WaitForAssertion(() => Assert.Equal(new[] { "FV250002", "FV250003" }, Rows(cut)), Wait);
+            cut.WaitForAssertion(() => Assert.Equal(new[] { "FV250002", "FV250003" }, TestApp.Rows(cut)), Wait);
             Assert.Contains("filter-activebtn.png", cut.Markup);
         }
 
@@ -95,15 +85,15 @@ namespace MiniFrameS3.Tests
             try
             {
                 var cut = OpenAndSync(app, "Faktury vystavené");
-                Assert.Equal(new[] { "FV250004", "FV250002" }, Rows(cut));
+                Assert.Equal(new[] { "FV250004", "FV250002" }, TestApp.Rows(cut));
 
                 cut.InvokeAsync(() => cut.Find("#bottom-navbar-button-next").Click());
-                cut.WaitForAssertion(() => Assert.Equal(new[] { "FV250005", "FV250001" }, Rows(cut)), Wait);
+                cut.WaitForAssertion(() => Assert.Equal(new[] { "FV250005", "FV250001" }, TestApp.Rows(cut)), Wait);
 
                 TestApp.Click(cut, "2/3");
                 cut.WaitForAssertion(() => Assert.Contains("Strana 2 z 3", cut.Markup), Wait);
                 TestApp.Click(cut, "Na poslední stranu");
-                cut.WaitForAssertion(() => Assert.Equal(new[] { "FV250003" }, Rows(cut)), Wait);
+                cut.WaitForAssertion(() => Assert.Equal(new[] { "FV250003" }, TestApp.Rows(cut)), Wait);
                 Assert.DoesNotContain("Strana 2 z 3", cut.Markup);
             }
             finally
@@ -123,13 +113,13 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", app.Navigation.Uri), Wait);
             TestApp.Click(cut, "Prodejky");
             cut.WaitForAssertion(() => Assert.Contains("Prodejky 90 dnů zpětně", cut.Markup), Wait);
-            Assert.Empty(Rows(cut));
+            Assert.Empty(TestApp.Rows(cut));
 
             Execute("UPDATE ProdejkyUpdateSettings SET LastDateTimeUpdate = @Value", DateTime.Now.AddHours(-BaseApplication.AutoUpdateInterval - 1));
             TestApp.Click(cut, "Menu");
             cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", app.Navigation.Uri), Wait);
             TestApp.Click(cut, "Prodejky");
-            cut.WaitForAssertion(() => Assert.Equal(new[] { "PR250003", "PR250002", "PR250001" }, Rows(cut)), Wait);
+            cut.WaitForAssertion(() => Assert.Equal(new[] { "PR250003", "PR250002", "PR250001" }, TestApp.Rows(cut)), Wait);
         }
 
         [Fact]
@@ -145,7 +135,7 @@ namespace MiniFrameS3.Tests
             cut.InvokeAsync(() => cut.Find("#numberofdaysbackwards").Change("30"));
             TestApp.Click(cut, "Aktualizovat nyní");
             cut.WaitForAssertion(() => Assert.Contains("Objednávky přijaté 30 dnů zpětně", cut.Find(".top-navbar").TextContent), Wait);
-            Assert.Equal(3, Rows(cut).Length);
+            Assert.Equal(3, TestApp.Rows(cut).Length);
         }
 
         [Fact]
@@ -154,7 +144,7 @@ namespace MiniFrameS3.Tests
             using var app = new TestApp();
             var cut = OpenAndSync(app, "Faktury vystavené");
 
-            ClickRow(cut, "FV250002");
+            TestApp.ClickRow(cut, "FV250002");
             cut.WaitForAssertion(() => Assert.Contains("Detail faktury vystavené", cut.Markup), Wait);
             foreach (string text in new[] { "Vybavení kanceláře", "Beta Stavby a.s.", "CZ23456789", "beta@beta-stavby.example", "Beta Stavby a.s. - sklad", "Kurýr", "Fakturujeme vám dodané zboží.", "Děkujeme za spolupráci.", "Jana Nováková", DateTime.Today.AddDays(11).ToString("d.M.yyyy"), "DPH tabulka v Kč", 420m.ToString("N2"), "1. Kancelářská židle", "2. Příručka účetnictví" })
             {
@@ -169,26 +159,8 @@ namespace MiniFrameS3.Tests
             TestApp.Click(cut, "Zavřít");
             cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".full-card-modal-content")), Wait);
 
-            ClickRow(cut, "FV250004");
+            TestApp.ClickRow(cut, "FV250004");
             cut.WaitForAssertion(() => Assert.Contains("Detail vystaveného dobropisu", cut.Markup), Wait);
-        }
-
-        [Fact]
-        public void J18_SelectModeReturnsTheChosenDocumentLocalID()
-        {
-            using var app = new TestApp();
-            var cut = OpenAndSync(app, "Nabídky vystavené");
-            TestApp.Click(cut, "Menu");
-            cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", app.Navigation.Uri), Wait);
-
-            BaseApplication.CurrentCallBackObject = new CallBackObject { ShowObject = "/documentlist?moneymodule=4", BackObject = "/mainpanel", Data = string.Empty };
-            cut.InvokeAsync(() => app.Navigation.NavigateTo(BaseApplication.CurrentCallBackObject.ShowObject));
-            cut.WaitForAssertion(() => Assert.Equal(3, Rows(cut).Length), Wait);
-            ClickRow(cut, "NV250002");
-
-            cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", app.Navigation.Uri), Wait);
-            long id = Scalar("SELECT ID FROM VystaveneNabidky WHERE CisloDokladu = 'NV250002'");
-            Assert.Contains(string.Format("<selecteddokladid>{0}</selecteddokladid>", id), BaseApplication.CurrentCallBackObject.Data);
         }
 
         [Fact]
@@ -200,11 +172,11 @@ namespace MiniFrameS3.Tests
             TestApp.Click(cut, "Faktury přijaté");
             cut.WaitForAssertion(() => Assert.Contains("Zatím nebyla provedena aktualizace", cut.Markup), Wait);
             TestApp.Click(cut, "Aktualizovat");
-            cut.WaitForAssertion(() => Assert.Equal(5, Rows(cut).Length), Wait);
+            cut.WaitForAssertion(() => Assert.Equal(5, TestApp.Rows(cut).Length), Wait);
             Assert.Contains("***,**", cut.Markup);
             Assert.DoesNotContain(1210m.ToString("N2"), cut.Markup);
 
-            ClickRow(cut, "FP250001");
+            TestApp.ClickRow(cut, "FP250001");
             cut.WaitForAssertion(() => Assert.Contains("Detail faktury přijaté", cut.Markup), Wait);
             Assert.DoesNotContain("DPH tabulka", cut.Markup);
             Assert.DoesNotContain(100m.ToString("N2"), cut.Markup);
@@ -220,14 +192,14 @@ namespace MiniFrameS3.Tests
             cut.WaitForElement("#usenevyrizene");
             cut.InvokeAsync(() => cut.Find("#usenevyrizene").Change(true));
             TestApp.Click(cut, "Použít");
-            cut.WaitForAssertion(() => Assert.Equal(new[] { "DV250003", "DV250002" }, Rows(cut)), Wait);
+            cut.WaitForAssertion(() => Assert.Equal(new[] { "DV250003", "DV250002" }, TestApp.Rows(cut)), Wait);
 
             TestApp.Click(cut, "Menu");
             cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", app.Navigation.Uri), Wait);
             TestApp.Click(cut, "Prodejky");
             cut.WaitForAssertion(() => Assert.Contains("Zatím nebyla provedena aktualizace", cut.Markup), Wait);
             TestApp.Click(cut, "Aktualizovat");
-            cut.WaitForAssertion(() => Assert.Equal(3, Rows(cut).Length), Wait);
+            cut.WaitForAssertion(() => Assert.Equal(3, TestApp.Rows(cut).Length), Wait);
             Assert.Empty(cut.FindAll("#bottom-navbar-button-filter"));
         }
 

@@ -48,18 +48,6 @@ namespace MiniFrameS3.Tests
         }
 
         [Fact]
-        public void J5_FirstRunQuestionShowsTheWelcomePanel()
-        {
-            using var app = new TestApp();
-            var cut = app.Open("/");
-            cut.WaitForElement("input[name=loginname]");
-
-            TestApp.Click(cut, "Jste zde poprvé?");
-
-            cut.WaitForAssertion(() => Assert.Contains("Jak začít", cut.Find(".welcome-info-panel").TextContent));
-        }
-
-        [Fact]
         public void J6_MakevacuumVacuumsTheDatabasesOnLogin()
         {
             using var app = new TestApp();

@@ -45,12 +45,6 @@ namespace MiniFrameS3.Tests
             Cut.WaitForAssertion(() => Assert.Contains("Položky (1)", Cut.Markup), Wait);
         }
 
-        /// <summary>Clicks a tab or a row: the last (innermost) div or span whose text is the caption.</summary>
-        private static void Tap(IRenderedComponent<Routes> Cut, string Text)
-        {
-            Cut.InvokeAsync(() => Cut.FindAll("div, span").Last(e => e.TextContent.Trim() == Text).Click());
-        }
-
         /// <summary>"Uzavřít" and the send dialog's button ("Odeslat" or "Odeslat později").</summary>
         private static void Close(IRenderedComponent<Routes> Cut, string Button)
         {
@@ -72,15 +66,6 @@ namespace MiniFrameS3.Tests
             return cmd.ExecuteScalar();
         }
 
-        /// <summary>The main panel's "Historie košíku" tile.</summary>
-        private static void OpenHistory(TestApp App, IRenderedComponent<Routes> Cut)
-        {
-            Cut.InvokeAsync(() => App.Navigation.NavigateTo("/mainpanel"));
-            Cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", Cut.Markup), Wait);
-            TestApp.Click(Cut, "Historie košíku");
-            Cut.WaitForAssertion(() => Assert.Contains("Najít", Cut.Markup), Wait);
-        }
-
         [Fact]
         public void J34_ControllingValuesAreUpdatedFromTheServerForThisAndLastYear()
         {
@@ -88,7 +73,7 @@ namespace MiniFrameS3.Tests
             using var server = new AccountServerProcess();
             var cut = LoginAndSync(app);
             OpenCartWithItem(cut);
-            Tap(cut, "Hlavička");
+            TestApp.Tap(cut, "Hlavička");
             cut.WaitForElement("#zakazka");
 
             cut.InvokeAsync(() => cut.Find("#zakazka").Click());
@@ -108,7 +93,7 @@ namespace MiniFrameS3.Tests
             using var server = new AccountServerProcess();
             var cut = LoginAndSync(app);
             OpenCartWithItem(cut);
-            Tap(cut, "Adresa");
+            TestApp.Tap(cut, "Adresa");
             cut.WaitForElement("#adresanazev");
             foreach (var (id, value) in new[] { ("#adresanazev", "Dílna Pilník s.r.o."), ("#adresaulice", "Ocelová 3"), ("#adresamisto", "Kladno"), ("#adresapsc", "272 01"), ("#adresaico", "34567801") })
                 cut.InvokeAsync(() => cut.Find(id).Change(value));
@@ -125,7 +110,7 @@ namespace MiniFrameS3.Tests
             Assert.Equal("Dílna Pilník s.r.o./Ocelová 3", order.SelectToken("deliveryAddress.address.name") + "/" + order.SelectToken("deliveryAddress.address.street"));
             Assert.Equal(Scalar("SELECT AdresaGUID FROM Kosik WHERE ID = 1"), (string)order.SelectToken("partnerAddress.company.guid"));
 
-            OpenHistory(app, cut);
+            app.OpenHistory(cut);
             cut.InvokeAsync(() => cut.Find(".working-container .list-grid-record2").Click());
             cut.WaitForAssertion(() => Assert.Contains("Ověřit", cut.Markup), Wait);
             TestApp.Click(cut, "Ověřit");
@@ -133,8 +118,77 @@ namespace MiniFrameS3.Tests
             Assert.Equal((string)order["documentNumber"], Scalar("SELECT MoneyDoklad FROM Kosik WHERE ID = 1"));
             cut.WaitForAssertion(() => Assert.Contains("odesláno, ověřeno", cut.Find(".working-container").TextContent), Wait);
             cut.InvokeAsync(() => cut.Find(".working-container .list-grid-record2").Click());
-            Tap(cut, "Souhrn");
+            TestApp.Tap(cut, "Souhrn");
             cut.WaitForAssertion(() => Assert.Equal((string)order["documentNumber"], cut.Find("#moneydoklad").GetAttribute("value")), Wait);
+        }
+
+        [Fact]
+        public void J37_J39_J40_J41_SendLaterSavesCartsWhichTheHistoryPagesFindsOpensReadOnlyReopensAndDeletes()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            int maxCountInPage = BaseApplication.MaxCountInPage;
+            try
+            {
+                var cut = LoginAndSync(app);
+                foreach (string odberatel in new[] { "Truhlářství Hobla", "Pila Šťastný" })
+                {
+                    OpenCartWithItem(cut);
+                    TestApp.Tap(cut, "Adresa");
+                    cut.WaitForElement("#adresanazev");
+                    cut.InvokeAsync(() => cut.Find("#adresanazev").Change(odberatel));
+                    Close(cut, "Odeslat později");
+                    cut.WaitForAssertion(() => Assert.Contains("Objednávka byla uložena do lokálního úložiště", cut.Markup), Wait);
+                    TestApp.Click(cut, "Zavřít");
+                }
+                Assert.Equal("3/OP,3/OP", Scalar("SELECT GROUP_CONCAT(Stav || '/' || MoneyTypOP) FROM Kosik"));
+
+                // J40: a cart a page, and the search without diacritics.
+                BaseApplication.MaxCountInPage = 1;
+                app.OpenHistory(cut);
+                Assert.Contains("1/2", cut.Find("div.bottom-navbar").TextContent);
+                Assert.Contains("uloženo, neodesláno", cut.Markup);
+                cut.InvokeAsync(() => cut.Find("#bottom-navbar-button-next").Click());
+                cut.WaitForAssertion(() => Assert.Contains("2/2", cut.Find("div.bottom-navbar").TextContent), Wait);
+                TestApp.Click(cut, "Najít");
+                cut.WaitForElement("input[name=searchkeyword]");
+                cut.InvokeAsync(() => cut.Find("input[name=searchkeyword]").Input("stastny"));
+                TestApp.Click(cut, "Najít");
+                cut.WaitForAssertion(() => Assert.Contains("1/1", cut.Find("div.bottom-navbar").TextContent), Wait);
+                Assert.Contains("Pila Šťastný", cut.Find(".working-container .list-grid-record2").TextContent);
+
+                // J41: the saved cart opens read-only, its item too.
+                cut.InvokeAsync(() => cut.Find(".working-container .list-grid-record2").Click());
+                cut.WaitForAssertion(() => Assert.Contains("Upravit", cut.Markup), Wait);
+                TestApp.Tap(cut, "Souhrn");
+                cut.WaitForAssertion(() => Assert.Equal("uloženo, neodesláno", cut.Find("#stav").GetAttribute("value")), Wait);
+                TestApp.Tap(cut, "Adresa");
+                cut.WaitForElement("#adresanazev");
+                Assert.True(cut.Find("#adresanazev").HasAttribute("readonly"));
+                TestApp.Tap(cut, "Položky (1)");
+                cut.InvokeAsync(() => cut.Find(".modal .list-grid-record2").Click());
+                cut.WaitForAssertion(() => Assert.Contains("Položka košíku", cut.Markup), Wait);
+                Assert.DoesNotContain(cut.FindAll("button"), e => e.TextContent == "OK");
+                TestApp.Click(cut, "Zpět");
+
+                // J39: "Upravit" makes it the cart in progress again; the other saved cart is deleted.
+                TestApp.Click(cut, "Upravit");
+                cut.WaitForAssertion(() => Assert.Contains("Úprava košíku", cut.Markup), Wait);
+                TestApp.Click(cut, "OK");
+                cut.WaitForAssertion(() => Assert.Equal(0L, Scalar("SELECT Stav FROM Kosik WHERE ID = 2")), Wait);
+                BaseApplication.MaxCountInPage = maxCountInPage;
+                app.OpenHistory(cut);
+                cut.InvokeAsync(() => cut.FindAll(".working-container .list-grid-record2").First(e => e.TextContent.Contains("Truhlářství Hobla")).Click());
+                cut.WaitForAssertion(() => Assert.Contains("Upravit", cut.Markup), Wait);
+                TestApp.Click(cut, "Smazat");
+                cut.WaitForAssertion(() => Assert.Contains("opravdu chcete smazat tento uložený košík", cut.Markup), Wait);
+                TestApp.Click(cut, "Smazat");
+                cut.WaitForAssertion(() => Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM Kosik WHERE Stav = 3")), Wait);
+            }
+            finally
+            {
+                BaseApplication.MaxCountInPage = maxCountInPage;
+            }
         }
 
         [Fact]
@@ -144,14 +198,14 @@ namespace MiniFrameS3.Tests
             using var server = new AccountServerProcess();
             var cut = LoginAndSync(app);
             OpenCartWithItem(cut);
-            Tap(cut, "Adresa");
+            TestApp.Tap(cut, "Adresa");
             cut.WaitForElement("#adresanazev");
             TestApp.Click(cut, "Výběr");
             cut.WaitForAssertion(() => Assert.EndsWith("/businessdirectorylist", app.Navigation.Uri), Wait);
             TestApp.Click(cut, "Aktualizovat");
             cut.WaitForAssertion(() => Assert.Contains("Truhlářství Hobl", cut.Markup), Wait);
             License();
-            Tap(cut, "Truhlářství Hobl - dílna");
+            TestApp.Tap(cut, "Truhlářství Hobl - dílna");
             cut.WaitForAssertion(() => Assert.Equal("Truhlářství Hobl", cut.Find("#adresanazev").GetAttribute("value")), Wait);
             Assert.Equal("", cut.Find("#adresapsc").GetAttribute("value"));
             cut.InvokeAsync(() => cut.Find("#aktualizovatmoneyadresu").Change(true));
@@ -177,7 +231,7 @@ namespace MiniFrameS3.Tests
                 cut.WaitForAssertion(() => Assert.Contains("Objednávka byla uložena do lokálního úložiště", cut.Markup), Wait);
                 TestApp.Click(cut, "Zavřít");
             }
-            OpenHistory(app, cut);
+            app.OpenHistory(cut);
             TestApp.Click(cut, "Funkce");
             TestApp.Click(cut, "Hromadně odeslat do Money");
 
@@ -194,11 +248,7 @@ namespace MiniFrameS3.Tests
             var cut = LoginAndSync(app);
             OpenCartWithItem(cut);
             // The stock item is deleted in Money meanwhile.
-            string sample = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Servers/graphql", Agenda, "warehouseStocks.json");
-            JArray stocks = JArray.Parse(File.ReadAllText(sample));
-            stocks.Single(i => (int)i["id"] == 202).Remove();
-            Directory.CreateDirectory(Path.Combine(server.GraphQLFolder, Agenda));
-            File.WriteAllText(Path.Combine(server.GraphQLFolder, Agenda, "warehouseStocks.json"), stocks.ToString());
+            server.ChangeRoot(Agenda, "warehouseStocks", Items => Items.Single(i => (int)i["id"] == 202).Remove());
 
             Close(cut, "Odeslat");
             cut.WaitForAssertion(() => Assert.Contains("V Money nebyla nalezena skladová zásoba Aku šroubovák 12 V", cut.Markup), Wait);

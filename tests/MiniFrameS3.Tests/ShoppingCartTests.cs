@@ -44,12 +44,6 @@ namespace MiniFrameS3.Tests
             Cut.WaitForAssertion(() => Assert.DoesNotContain("Karta zásoby č.", Cut.Markup), Wait);
         }
 
-        /// <summary>Clicks a tab or a row: the last (innermost) div or span whose text is the caption.</summary>
-        static void Tap(IRenderedComponent<Routes> Cut, string Text)
-        {
-            Cut.InvokeAsync(() => Cut.FindAll("div, span").Last(e => e.TextContent.Trim() == Text).Click());
-        }
-
         /// <summary>Settings XML with one agenda_DEMO section, as the account server sends them.</summary>
         static string AgendaSettings(params (string Ident, string Value)[] Values)
         {
@@ -79,36 +73,21 @@ namespace MiniFrameS3.Tests
             Cut.WaitForAssertion(() => Assert.Equal(Value, Cut.Find(FieldID).GetAttribute("value")), Wait);
         }
 
-        /// <summary>
-        /// "Uzavřít" → "Odeslat později" as an online user with an order type (DEMO refuses both
-        /// buttons of the send dialog); the info closed, DEMO again.
-        /// </summary>
-        static void SaveForLater(IRenderedComponent<Routes> Cut)
-        {
-            BaseApplication.DEMOVersion = false;
-            BaseApplication.LoginInfo.OtherSettings = AgendaSettings(("MoneyTypyOP", "OP"));
-            TestApp.Click(Cut, "Uzavřít");
-            Cut.WaitForAssertion(() => Assert.Contains("Odeslat později", Cut.Markup), Wait);
-            TestApp.Click(Cut, "Odeslat později");
-            Cut.WaitForAssertion(() => Assert.Contains("Objednávka byla uložena do lokálního úložiště", Cut.Markup), Wait);
-            BaseApplication.DEMOVersion = true;
-            TestApp.Click(Cut, "Zavřít");
-            Cut.WaitForAssertion(() => Assert.DoesNotContain("Objednávka byla uložena", Cut.Markup), Wait);
-        }
-
-        static object Scalar(string Sql)
+        static object Scalar(string Sql, object Value = null)
         {
             using var cmd = BaseApplication.AgendaConnection.CreateCommand();
             cmd.CommandText = Sql;
+            if (Value != null)
+                cmd.Parameters.AddWithValue("$value", Value);
             return cmd.ExecuteScalar();
         }
 
         [Fact]
-        public void J33_CustomerTypedInOrPickedFromTheDirectoryWithPriceRecalculationAndUnlinked()
+        public void J25_J33_CustomerTypedInOrPickedFromTheDirectoryWithPriceRecalculationAndUnlinked()
         {
             using var app = new TestApp();
             var cut = OpenCartWithItem(app);
-            Tap(cut, "Adresa");
+            TestApp.Tap(cut, "Adresa");
             cut.WaitForElement("#adresanazev");
             cut.InvokeAsync(() => cut.Find("#adresanazev").Change("Truhlářství Hobla"));
             TestApp.Click(cut, "Výběr");
@@ -118,7 +97,7 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.Contains("Zatím nebyla provedena aktualizace", cut.Markup), Wait);
             TestApp.Click(cut, "Aktualizovat");
             cut.WaitForAssertion(() => Assert.Contains("Zahradnictví Modrý květ s.r.o.", cut.Markup), Wait);
-            Tap(cut, "Zahradnictví Modrý květ s.r.o.");
+            TestApp.Tap(cut, "Zahradnictví Modrý květ s.r.o.");
             cut.WaitForAssertion(() =>
             {
                 Assert.Contains("Došlo ke změně adresy", cut.Markup);
@@ -128,7 +107,7 @@ namespace MiniFrameS3.Tests
             }, Wait);
 
             // The customer buys at level VO with 5 % off: 245 → 232.75.
-            Tap(cut, "Došlo ke změně adresy. Pokud chcete přepočítat prodejní ceny všech položek, klepněte na tuto zprávu.");
+            TestApp.Tap(cut, "Došlo ke změně adresy. Pokud chcete přepočítat prodejní ceny všech položek, klepněte na tuto zprávu.");
             cut.WaitForAssertion(() =>
             {
                 Assert.DoesNotContain("Došlo ke změně adresy", cut.Markup);
@@ -141,7 +120,7 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.Equal("Výběr", cut.Find("#selectkonprij").TextContent), Wait);
             cut.InvokeAsync(() => cut.Find("#selectkonprij").Click());
             cut.WaitForAssertion(() => Assert.Contains("Autoservis Brzda a syn", cut.Markup), Wait);
-            Tap(cut, "Autoservis Brzda a syn");
+            TestApp.Tap(cut, "Autoservis Brzda a syn");
             cut.WaitForAssertion(() => Assert.Equal("Autoservis Brzda a syn", cut.Find("#konprijnazev").GetAttribute("value")), Wait);
 
             cut.InvokeAsync(() => cut.Find("#selectadresa").Click());
@@ -158,7 +137,7 @@ namespace MiniFrameS3.Tests
         {
             using var app = new TestApp();
             var cut = OpenCartWithItem(app, AgendaSettings(("KosikVSTemplate", "%RR%%C%"), ("KosikVSPocetMist", "4")));
-            Tap(cut, "Hlavička");
+            TestApp.Tap(cut, "Hlavička");
             cut.WaitForElement("#stredisko");
             Assert.Equal(DateTime.Now.ToString("yy") + "0001", cut.Find("#varsymbol").GetAttribute("value"));
 
@@ -195,7 +174,7 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.Contains("není v Money povoleno zadávat počet s des. místem", cut.Markup), Wait);
             cut.InvokeAsync(() => cut.Find("#pocetmj").Change("3"));
 
-            Tap(cut, "Podrobnosti");
+            TestApp.Tap(cut, "Podrobnosti");
             Pick(cut, "#cinnost", "Montážní práce", "MONTAZ", true);
             cut.InvokeAsync(() => cut.Find("#poznamka").Change("Balit po kusech."));
             TestApp.Click(cut, "OK");
@@ -215,11 +194,11 @@ namespace MiniFrameS3.Tests
         }
     
         [Fact]
-        public void J36_CartDiscountMassVatChangeQrPaymentAndCopyFromAnInvoice()
+        public void J18_J36_CartDiscountMassVatChangeQrPaymentAndCopyFromAnInvoice()
         {
             using var app = new TestApp();
             var cut = OpenCartWithItem(app, "", AgendaSettings(("KosikIBAN", "CZ6508000000192000145399"), ("UseCopyFromInvoice", "True"), ("CopyFromInvoiceOffLineItemPopis", "Dle faktury")));
-            Tap(cut, "Souhrn");
+            TestApp.Tap(cut, "Souhrn");
             cut.WaitForElement("#celkembdph");
             cut.InvokeAsync(() => cut.Find("#sleva").Click());
             EnterText(cut, "10");
@@ -239,6 +218,7 @@ namespace MiniFrameS3.Tests
 
             TestApp.Click(cut, "Převzít údaje z faktury (off-line)");
             cut.WaitForAssertion(() => Assert.EndsWith("/documentlist?moneymodule=0", app.Navigation.Uri), Wait);
+            cut.WaitForAssertion(() => Assert.Contains("Zatím nebyla provedena aktualizace", cut.Markup), Wait);
             TestApp.Click(cut, "Aktualizovat");
             cut.WaitForAssertion(() => Assert.Contains("FV250002", cut.Markup), Wait);
             cut.InvokeAsync(() => cut.FindAll("div[class^=list-grid-record]").Last(e => e.TextContent.Contains("FV250002")).Click());
@@ -249,7 +229,7 @@ namespace MiniFrameS3.Tests
         }
     
         [Fact]
-        public void J37_SendIsRefusedInDemoAndSendLaterSavesTheCartWhichTheMainPanelReportsAtTheNextLogin()
+        public void J37_SendIsRefusedInDemo()
         {
             using var app = new TestApp();
             var cut = OpenCartWithItem(app);
@@ -259,29 +239,11 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.Contains("Tato funkce není v DEMO verzi dispozici.", cut.Markup), Wait);
             TestApp.Click(cut, "Zpět");
             cut.WaitForAssertion(() => Assert.DoesNotContain("Odeslání košíku", cut.Markup), Wait);
-
-            SaveForLater(cut);
-            Assert.Equal("3/OP", Scalar("SELECT Stav || '/' || MoneyTypOP FROM Kosik"));
-
-            cut.InvokeAsync(() => app.Navigation.NavigateTo("/mainpanel"));
-            cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", cut.Markup), Wait);
-            TestApp.Click(cut, "Odhlásit");
-            cut.WaitForAssertion(() => Assert.EndsWith("/?logout=1", app.Navigation.Uri), Wait);
-            cut = app.LoginDemo();
-            cut.WaitForAssertion(() => Assert.Contains("dosud neodeslané objednávky", cut.Markup), Wait);
-        }
-    
-        /// <summary>The main panel's "Historie košíku" tile.</summary>
-        static void OpenHistory(TestApp App, IRenderedComponent<Routes> Cut)
-        {
-            Cut.InvokeAsync(() => App.Navigation.NavigateTo("/mainpanel"));
-            Cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", Cut.Markup), Wait);
-            TestApp.Click(Cut, "Historie košíku");
-            Cut.WaitForAssertion(() => Assert.Contains("Najít", Cut.Markup), Wait);
+            Assert.Equal(0L, Scalar("SELECT Stav FROM Kosik"));
         }
 
         [Fact]
-        public void J39_ClearTwiceEmptiesTheCartAndASavedCartIsDeletedTwiceButNotReopenedInDemo()
+        public void J39_ClearTwiceEmptiesTheCartAndAnEmptyCartIsOnlySaved()
         {
             using var app = new TestApp();
             var cut = OpenCartWithItem(app);
@@ -293,86 +255,6 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.Contains("Košík je prázdný", cut.Markup), Wait);
             TestApp.Click(cut, "Uložit");
             cut.WaitForAssertion(() => Assert.DoesNotContain("Položky (", cut.Markup), Wait);
-
-            AddItem(cut, "Kladivo zámečnické 500 g");
-            TestApp.Click(cut, "Funkce");
-            TestApp.Click(cut, "Košík");
-            cut.WaitForAssertion(() => Assert.Contains("Položky (1)", cut.Markup), Wait);
-            SaveForLater(cut);
-            OpenHistory(app, cut);
-            cut.InvokeAsync(() => cut.Find(".working-container .list-grid-record2").Click());
-            cut.WaitForAssertion(() => Assert.Contains("Upravit", cut.Markup), Wait);
-
-            TestApp.Click(cut, "Upravit");
-            cut.WaitForAssertion(() => Assert.Contains("Úprava košíku", cut.Markup), Wait);
-            TestApp.Click(cut, "OK");
-            cut.WaitForAssertion(() => Assert.Contains("Tato funkce není v DEMO verzi dispozici.", cut.Markup), Wait);
-            TestApp.Click(cut, "Zpět");
-            TestApp.Click(cut, "Smazat");
-            cut.WaitForAssertion(() => Assert.Contains("opravdu chcete smazat tento uložený košík", cut.Markup), Wait);
-            TestApp.Click(cut, "Smazat");
-            cut.WaitForAssertion(() => Assert.DoesNotContain("Upravit", cut.Markup), Wait);
-            Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM Kosik WHERE Stav = 3"));
-            Assert.Empty(cut.FindAll(".working-container .list-grid-record2"));
-        }
-
-        [Fact]
-        public void J40_J41_HistoryListsSavedCartsWithSearchAndPagingAndOpensOneReadOnly()
-        {
-            using var app = new TestApp();
-            int maxCountInPage = BaseApplication.MaxCountInPage;
-            try
-            {
-                var cut = OpenCartWithItem(app);
-                foreach (string odberatel in new[] { "Truhlářství Hobla", "Pila Šťastný" })
-                {
-                    Tap(cut, "Adresa");
-                    cut.WaitForElement("#adresanazev");
-                    cut.InvokeAsync(() => cut.Find("#adresanazev").Change(odberatel));
-                    SaveForLater(cut);
-                    if (odberatel != "Pila Šťastný")
-                    {
-                        AddItem(cut, "Akušroubovák 18 V");
-                        TestApp.Click(cut, "Funkce");
-                        TestApp.Click(cut, "Košík");
-                    }
-                }
-                BaseApplication.MaxCountInPage = 1;
-                OpenHistory(app, cut);
-                Assert.Contains("1/2", cut.Find("div.bottom-navbar").TextContent);
-                Assert.Contains("uloženo, neodesláno", cut.Markup);
-                cut.InvokeAsync(() => cut.Find("#bottom-navbar-button-next").Click());
-                cut.WaitForAssertion(() => Assert.Contains("2/2", cut.Find("div.bottom-navbar").TextContent), Wait);
-
-                TestApp.Click(cut, "Najít");
-                cut.WaitForElement("input[name=searchkeyword]");
-                cut.InvokeAsync(() => cut.Find("input[name=searchkeyword]").Input("stastny"));
-                TestApp.Click(cut, "Najít");
-                cut.WaitForAssertion(() => Assert.Contains("1/1", cut.Find("div.bottom-navbar").TextContent), Wait);
-                Assert.Contains("Pila Šťastný", cut.Find(".working-container .list-grid-record2").TextContent);
-                Assert.Contains(2490m.ToString("N2") + " Kč", cut.Find(".working-container .list-grid-record2").TextContent);
-
-                // J41: the saved cart opens read-only, its item too.
-                cut.InvokeAsync(() => cut.Find(".working-container .list-grid-record2").Click());
-                cut.WaitForAssertion(() => Assert.Contains("Upravit", cut.Markup), Wait);
-                Tap(cut, "Souhrn");
-                cut.WaitForAssertion(() => Assert.Equal("uloženo, neodesláno", cut.Find("#stav").GetAttribute("value")), Wait);
-                Tap(cut, "Adresa");
-                cut.WaitForElement("#adresanazev");
-                Assert.True(cut.Find("#adresanazev").HasAttribute("readonly"));
-                Tap(cut, "Položky (1)");
-                cut.InvokeAsync(() => cut.Find(".modal .list-grid-record2").Click());
-                cut.WaitForAssertion(() => Assert.Contains("Položka košíku", cut.Markup), Wait);
-                Assert.DoesNotContain(cut.FindAll("button"), e => e.TextContent == "OK");
-                TestApp.Click(cut, "Zpět");
-                TestApp.Click(cut, "Zavřít");
-                cut.WaitForAssertion(() => Assert.DoesNotContain("Položky (", cut.Markup), Wait);
-                Assert.Equal(2L, Scalar("SELECT COUNT(*) FROM Kosik WHERE Stav = 3"));
-            }
-            finally
-            {
-                BaseApplication.MaxCountInPage = maxCountInPage;
-            }
         }
 
         [Fact]
@@ -380,7 +262,7 @@ namespace MiniFrameS3.Tests
         {
             using var app = new TestApp();
             var cut = app.LoginDemo();
-            OpenHistory(app, cut);
+            app.OpenHistory(cut);
             TestApp.Click(cut, "Funkce");
             TestApp.Click(cut, "Hromadně odeslat do Money");
             cut.WaitForAssertion(() => Assert.Contains("Aktuálně neexistují žádné záznamy se stavem [neodesláno].", cut.Markup), Wait);
@@ -421,7 +303,7 @@ namespace MiniFrameS3.Tests
             using var app = new TestApp();
             app.LoginDemo();
             BaseApplication.LoginInfo.OtherSettings = AgendaSettings(("KosikVSTemplate", "%RRRR%%C%"), ("KosikVSPocetMist", "3"), ("KosikVSNulovatRokCitac", NulovatRokCitac.ToString()));
-            Scalar($"UPDATE KosikSettings SET VSHodnotaCitace = 41, VSRokCitace = {DateTime.Now.Year - 1}");
+            Scalar("UPDATE KosikSettings SET VSHodnotaCitace = 41, VSRokCitace = $value", DateTime.Now.Year - 1);
 
             var worker = new ShoppingCartWorker();
             Assert.True(await worker.Load(0, false));

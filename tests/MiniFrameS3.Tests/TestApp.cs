@@ -53,6 +53,33 @@ namespace MiniFrameS3.Tests
             Cut.InvokeAsync(() => Cut.FindAll("button, a").First(e => e.TextContent.Trim() == Caption).Click());
         }
 
+        /// <summary>Clicks a tab or a row: the last (innermost) div or span whose text is the caption.</summary>
+        public static void Tap(IRenderedComponent<Routes> Cut, string Text)
+        {
+            Cut.InvokeAsync(() => Cut.FindAll("div, span").Last(e => e.TextContent.Trim() == Text).Click());
+        }
+
+        /// <summary>The main panel's "Historie košíku" tile.</summary>
+        public void OpenHistory(IRenderedComponent<Routes> Cut)
+        {
+            Cut.InvokeAsync(() => this.Navigation.NavigateTo("/mainpanel"));
+            Cut.WaitForAssertion(() => Assert.Contains("Přihlášený uživatel", Cut.Markup), TimeSpan.FromSeconds(20));
+            Click(Cut, "Historie košíku");
+            Cut.WaitForAssertion(() => Assert.Contains("Najít", Cut.Markup), TimeSpan.FromSeconds(20));
+        }
+
+        /// <summary>The document numbers of the document list's rows.</summary>
+        public static string[] Rows(IRenderedComponent<Routes> Cut)
+        {
+            return Cut.FindAll(".working-container > .grid-container > div[class^=list-grid-record] span[style*=border-radius]").Select(e => e.TextContent).Where(t => t.Length == 8).ToArray();
+        }
+
+        /// <summary>Taps the document list's row of the document number.</summary>
+        public static void ClickRow(IRenderedComponent<Routes> Cut, string CisloDokladu)
+        {
+            Cut.InvokeAsync(() => Cut.FindAll(".working-container > .grid-container > div[class^=list-grid-record]").First(e => e.TextContent.Contains(CisloDokladu)).Click());
+        }
+
         /// <summary>The static state the app starts with.</summary>
         public static void ResetApplicationState()
         {
@@ -62,7 +89,7 @@ namespace MiniFrameS3.Tests
             BaseApplication.LoginInfo = null;
             BaseApplication.IsLogin = false;
             BaseApplication.DEMOVersion = false;
-            BaseApplication.ServiceAddress = string.Empty;
+            BaseApplication.ServiceAddress = AccountServerProcess.NoServer;
             BaseApplication.BaseURL = string.Empty;
             BaseApplication.LoginName = string.Empty;
             BaseApplication.LoginPwd = string.Empty;
@@ -87,6 +114,7 @@ namespace MiniFrameS3.Tests
         {
             this.Context.Dispose();
             ResetApplicationState();
+            Directory.Delete(this.AppData, true);
         }
 
         /// <summary>

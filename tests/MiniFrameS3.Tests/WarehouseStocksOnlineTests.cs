@@ -1,7 +1,6 @@
 using Bunit;
 using MiniFrameS3.Components;
 using MiniFrameS3.Components.Shared;
-using Newtonsoft.Json.Linq;
 
 namespace MiniFrameS3.Tests
 {
@@ -75,11 +74,7 @@ namespace MiniFrameS3.Tests
             Assert.Contains(2601.5m.ToString("N4"), cut.Markup);
             TestApp.Click(cut, "Zavřít");
 
-            string sample = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Servers/graphql", Agenda, "warehouseStocks.json");
-            JArray items = JArray.Parse(File.ReadAllText(sample));
-            items.Where(i => (int)i["id"] == 202).Single().Remove();
-            Directory.CreateDirectory(Path.Combine(server.GraphQLFolder, Agenda));
-            File.WriteAllText(Path.Combine(server.GraphQLFolder, Agenda, "warehouseStocks.json"), items.ToString());
+            server.ChangeRoot(Agenda, "warehouseStocks", Items => Items.Single(i => (int)i["id"] == 202).Remove());
             cut.InvokeAsync(() => Rows(cut).First(e => e.TextContent.Contains("Aku šroubovák 12 V")).Click());
 
             cut.WaitForAssertion(() => Assert.Contains("Tato zásoba již byla v Money smazána.", cut.Markup), Wait);

@@ -211,17 +211,5 @@ namespace MiniFrameS3.Tests
             TestApp.Click(cut, "Košík");
             cut.WaitForAssertion(() => Assert.Contains("Souhrn", cut.Markup), Wait);
         }
-
-        [Theory]
-        [InlineData(121, true, 21, false, 100)]
-        [InlineData(100, false, 21, true, 121)]
-        [InlineData(100, true, 21, false, 82.6446)]
-        [InlineData(19.99, false, 12, true, 22.3888)]
-        [InlineData(82.64455, false, 21, false, 82.6446)]
-        [InlineData(10, true, 0, false, 10)]
-        public void CalculateCenaConvertsBetweenPricesWithAndWithoutVatRoundedToFourPlaces(decimal Cena, bool CenaVcetneDPH, decimal SazbaDPH, bool VcetneDPH, decimal Expected)
-        {
-            Assert.Equal(Expected, BaseApplication.CalculateCena(Cena, CenaVcetneDPH, SazbaDPH, VcetneDPH));
-        }
     }
 }

@@ -268,7 +268,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            // The query value is the enum's integer, so renumbering MoneyModulesEnum changes the
+            // The query value is the enum's integer, so renumbering MoneyModuleTypeEnum changes the
             // URLs that the document list receives.
             navManager.NavigateTo("/documentlist?moneymodule=" + (int)MoneyModuleTypeEnum.FakturaVystavena, false);
         }

@@ -272,8 +272,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            // The card's right and licence flag are GlobalAction, but the report type sent is
-            // GlobalActions.
+            // The card's right and licence flag are GlobalAction.
             navManager.NavigateTo($"/overviewreportcard?reporttype={(int)OverviewReportTypeEnum.GlobalAction}", false);
         }
 

@@ -122,10 +122,13 @@ namespace MiniFrameS3.Components.Shared
             return ServiceAddress.TrimEnd('/') + (pathStart < 0 ? "/" : URL.Substring(pathStart));
         }
 
+        /// <summary>A boolean gives its JSON text, lowercase "true" or "false".</summary>
         public static string GetJTokenStringValue(JToken Token, string Path)
         {
             JToken value = Token?.SelectToken(Path);
-            return (value == null || value.Type == JTokenType.Null) ? string.Empty : value.ToString();
+            if (value == null || value.Type == JTokenType.Null)
+                return string.Empty;
+            return value.Type == JTokenType.Boolean ? value.ToString(Newtonsoft.Json.Formatting.None) : value.ToString();
         }
 
         public static int GetJTokenIntegerValue(JToken Token, string Path)

@@ -850,7 +850,7 @@ public class DocumentCard : BaseAppPage
         if ((MoneyModuleType == MoneyModuleTypeEnum.FakturaVystavena) || (MoneyModuleType == MoneyModuleTypeEnum.FakturaPrijata))
         {
             // dobropis
-            dobropis = BaseApplication.GetJTokenBooleanValue(Document, "isCreditNote");
+            dobropis = BaseApplication.GetJTokenStringValue(Document, "isCreditNote") == "true";
             // storno
             storno = BaseApplication.GetJTokenStringValue(Document, "cancel") != "WITHOUT_CANCEL";
             // druh faktury
@@ -915,7 +915,7 @@ public class DocumentCard : BaseAppPage
         if (dobropis == true)
         {
             // The credit-note caption replaces the invoice-type caption, including the one for an
-            // advance invoice. For
+            // advance invoice. isCreditNote must equal the lowercase string "true" exactly. For
             // non-invoice documents dobropis and storno keep the false value set at the top of
             // ParseData.
             detailCaption = MoneyModuleType == MoneyModuleTypeEnum.FakturaVystavena ? "Detail vystaveného dobropisu" : "Detail přijatého dobropisu";
