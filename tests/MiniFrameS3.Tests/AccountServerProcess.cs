@@ -22,6 +22,9 @@ namespace MiniFrameS3.Tests
         /// <summary>A loopback address where nothing listens: the app's service calls fail at once, on this machine.</summary>
         public const string NoServer = "http://127.0.0.1:9";
 
+        /// <summary>The agenda of the stand-in's sample GraphQL data (stubs/Servers/graphql).</summary>
+        public const string AgendaV25 = "5c7e2f1a-3b4d-4e6f-8a9b-0c1d2e3f4a5b";
+
         public string DataFile { get; } = Path.Combine(Path.GetTempPath(), "miniframe-tests", Guid.NewGuid().ToString("N") + ".json");
 
         public AccountServerProcess()
@@ -83,13 +86,16 @@ namespace MiniFrameS3.Tests
         /// <summary>The GraphQL API stand-in's working folder (stubs/Servers/Program.cs: beside the data file).</summary>
         public string GraphQLFolder => Path.Combine(Path.GetDirectoryName(this.DataFile), Path.GetFileNameWithoutExtension(this.DataFile) + "-graphql");
 
-        /// <summary>A sample root of the GraphQL API stand-in (graphql/&lt;agenda&gt;/&lt;root&gt;.json), changed by Change, as the root file of its working folder.</summary>
-        public void ChangeRoot(string Agenda, string Root, Action<JArray> Change)
+        /// <summary>A root file of agenda V25 in the GraphQL API stand-in's working folder.</summary>
+        public string RootFile(string Root) => Path.Combine(this.GraphQLFolder, AgendaV25, Root + ".json");
+
+        /// <summary>A sample root of agenda V25 (graphql/&lt;agenda&gt;/&lt;root&gt;.json), changed by Change, as the root file of the working folder.</summary>
+        public void ChangeRoot(string Root, Action<JArray> Change)
         {
-            JArray items = JArray.Parse(File.ReadAllText(Path.Combine(this.serverDir, "graphql", Agenda, Root + ".json")));
+            JArray items = JArray.Parse(File.ReadAllText(Path.Combine(this.serverDir, "graphql", AgendaV25, Root + ".json")));
             Change(items);
-            Directory.CreateDirectory(Path.Combine(this.GraphQLFolder, Agenda));
-            File.WriteAllText(Path.Combine(this.GraphQLFolder, Agenda, Root + ".json"), items.ToString());
+            Directory.CreateDirectory(Path.GetDirectoryName(this.RootFile(Root)));
+            File.WriteAllText(this.RootFile(Root), items.ToString());
         }
     }
 }

@@ -14,8 +14,6 @@ namespace MiniFrameS3.Tests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
 
-        private const string AgendaV25 = "5c7e2f1a-3b4d-4e6f-8a9b-0c1d2e3f4a5b";
-
         /// <summary>Online login with the Přístupové ID typed as a user does, the licence set, the tile and the first "Aktualizovat".</summary>
         private static IRenderedComponent<Routes> OpenSynced(TestApp App)
         {
@@ -36,12 +34,7 @@ namespace MiniFrameS3.Tests
 
         private static object Execute(IRenderedComponent<Routes> Cut, string Sql)
         {
-            return Cut.InvokeAsync(() =>
-            {
-                using var cmd = BaseApplication.AgendaConnection.CreateCommand();
-                cmd.CommandText = Sql;
-                return cmd.ExecuteScalar();
-            }).Result;
+            return Cut.InvokeAsync(() => TestApp.Scalar(Sql)).Result;
         }
 
         [Fact]
@@ -69,7 +62,7 @@ namespace MiniFrameS3.Tests
             using var server = new AccountServerProcess();
             var cut = OpenSynced(app);
 
-            server.ChangeRoot(AgendaV25, "companies", Companies =>
+            server.ChangeRoot("companies", Companies =>
             {
                 JToken changed = Companies.First(c => (int)c["id"] == 102);
                 changed["deliveryAddress"]["name"] = "Mlékárna Modrý hrnek a.s.";
@@ -89,7 +82,7 @@ namespace MiniFrameS3.Tests
             using var server = new AccountServerProcess();
             var cut = OpenSynced(app);
 
-            server.ChangeRoot(AgendaV25, "companies", Companies => Companies.First(c => (int)c["id"] == 101).Remove());
+            server.ChangeRoot("companies", Companies => Companies.First(c => (int)c["id"] == 101).Remove());
             cut.InvokeAsync(() => cut.FindAll(".list-grid-record, .list-grid-record2")[0].Click());
 
             cut.WaitForAssertion(() => Assert.Contains("Tato adresa již byla v Money smazána.", cut.Markup), Wait);

@@ -24,13 +24,6 @@ namespace MiniFrameS3.Tests
             return Cut.FindAll("span[style='color:gold;']").Select(e => e.TextContent).ToList();
         }
 
-        static object Execute(string Sql)
-        {
-            using var cmd = BaseApplication.AgendaConnection.CreateCommand();
-            cmd.CommandText = Sql;
-            return cmd.ExecuteScalar();
-        }
-
         [Fact]
         public void J19_SyncShowsCompaniesSortedAndSearchNarrowsAndClears()
         {
@@ -106,12 +99,12 @@ namespace MiniFrameS3.Tests
         {
             using var app = new TestApp();
             var cut = OpenSynced(app);
-            Execute("UPDATE AdresarFirem SET Nazev = 'Přepsáno' WHERE Cislo = 4");
+            TestApp.Scalar("UPDATE AdresarFirem SET Nazev = 'Přepsáno' WHERE Cislo = 4");
 
             TestApp.Click(cut, "Aktualizovat");
             cut.WaitForAssertion(() => Assert.Contains("Bednářství Dub", Names(cut)), Wait);
             Assert.Equal(6, Names(cut).Count);
-            Assert.Equal(6L, Execute("SELECT COUNT(*) FROM AdresarFirem"));
+            Assert.Equal(6L, TestApp.Scalar("SELECT COUNT(*) FROM AdresarFirem"));
         }
 
         [Fact]
@@ -119,14 +112,14 @@ namespace MiniFrameS3.Tests
         {
             using var app = new TestApp();
             var cut = OpenSynced(app);
-            Execute("DELETE FROM AdresarFirem WHERE Cislo = 4");
+            TestApp.Scalar("DELETE FROM AdresarFirem WHERE Cislo = 4");
 
             TestApp.Click(cut, "Funkce");
             TestApp.Click(cut, "Nastavení aktualizace");
             cut.WaitForElement("#useupdatereset");
             cut.InvokeAsync(() => cut.Find("#useupdatereset").Change(true));
             TestApp.Click(cut, "Aktualizovat nyní");
-            cut.WaitForAssertion(() => Assert.Equal(6L, cut.InvokeAsync(() => Execute("SELECT COUNT(*) FROM AdresarFirem")).Result), Wait);
+            cut.WaitForAssertion(() => Assert.Equal(6L, cut.InvokeAsync(() => TestApp.Scalar("SELECT COUNT(*) FROM AdresarFirem")).Result), Wait);
         }
 
         [Fact]

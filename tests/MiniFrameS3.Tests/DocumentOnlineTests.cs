@@ -14,8 +14,6 @@ namespace MiniFrameS3.Tests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
 
-        private const string Agenda = "5c7e2f1a-3b4d-4e6f-8a9b-0c1d2e3f4a5b";
-
         /// <summary>
         /// The stand-in's sample root moved in time so that its day (14.12.2026) is today,
         /// changed by Change, as the root file of the stand-in's working folder.
@@ -23,7 +21,7 @@ namespace MiniFrameS3.Tests
         private static void DropRoot(AccountServerProcess Server, string Root, Action<JArray> Change = null)
         {
             int days = (DateTime.Today - new DateTime(2026, 12, 14)).Days;
-            Server.ChangeRoot(Agenda, Root, Items =>
+            Server.ChangeRoot(Root, Items =>
             {
                 foreach (JValue Date in Items.Descendants().OfType<JValue>().Where(v => v.Type == JTokenType.Date))
                     Date.Value = ((DateTime)Date).AddDays(days);

@@ -107,7 +107,7 @@ namespace MiniFrameS3.Tests
         {
             using var app = new TestApp();
             var cut = OpenAndSync(app, "Prodejky");
-            Execute("DELETE FROM Prodejky");
+            TestApp.Scalar("DELETE FROM Prodejky");
 
             TestApp.Click(cut, "Menu");
             cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", app.Navigation.Uri), Wait);
@@ -115,7 +115,7 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.Contains("Prodejky 90 dnů zpětně", cut.Markup), Wait);
             Assert.Empty(TestApp.Rows(cut));
 
-            Execute("UPDATE ProdejkyUpdateSettings SET LastDateTimeUpdate = @Value", DateTime.Now.AddHours(-BaseApplication.AutoUpdateInterval - 1));
+            TestApp.Scalar("UPDATE ProdejkyUpdateSettings SET LastDateTimeUpdate = $value", DateTime.Now.AddHours(-BaseApplication.AutoUpdateInterval - 1));
             TestApp.Click(cut, "Menu");
             cut.WaitForAssertion(() => Assert.EndsWith("/mainpanel", app.Navigation.Uri), Wait);
             TestApp.Click(cut, "Prodejky");
@@ -215,21 +215,6 @@ namespace MiniFrameS3.Tests
             cut.InvokeAsync(() => cut.Find("#numberofdaysbackwards").Change("-5"));
             TestApp.Click(cut, "Aktualizovat nyní");
             cut.WaitForAssertion(() => Assert.Contains("Prodejky 0 dnů zpětně", cut.Find(".top-navbar").TextContent), Wait);
-        }
-
-        private static void Execute(string Sql, object Value = null)
-        {
-            using var cmd = BaseApplication.AgendaConnection.CreateCommand();
-            cmd.CommandText = Sql;
-            if (Value != null) { cmd.Parameters.AddWithValue("@Value", Value); }
-            cmd.ExecuteNonQuery();
-        }
-
-        private static long Scalar(string Sql)
-        {
-            using var cmd = BaseApplication.AgendaConnection.CreateCommand();
-            cmd.CommandText = Sql;
-            return (long)cmd.ExecuteScalar();
         }
     }
 }

@@ -18,8 +18,6 @@ namespace MiniFrameS3.Tests
 
         private const string AccessID = "A1B2C3D4";
 
-        private const string Agenda = "5c7e2f1a-3b4d-4e6f-8a9b-0c1d2e3f4a5b";
-
         [Fact]
         public void J43_ARequestReachesBothStandInsWithItsSettingsAndIsStillProcessing()
         {
@@ -32,7 +30,7 @@ namespace MiniFrameS3.Tests
 
             JToken report = StoredReport(server);
             Assert.Equal((int)OverviewReportTypeEnum.GlobalSearch, (int)report["ReportType"]);
-            JToken company = JArray.Parse(File.ReadAllText(Path.Combine(server.GraphQLFolder, Agenda, "companies.json"))).Last;
+            JToken company = JArray.Parse(File.ReadAllText(server.RootFile("companies"))).Last;
             string contact = TextCipher.SecurityDecode((string)company["contact"], SharedImplementations.SecurityDefaultCompileTimeString());
             Assert.StartsWith((string)report["ReportID"] + ";", contact);
             Assert.Contains("<searchtext>stan</searchtext>", BaseApplication.APIHelper.DecodeOverviewReportData((string)company["note"], AccessID));

@@ -13,8 +13,6 @@ namespace MiniFrameS3.Tests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 
-        private const string Agenda = "5c7e2f1a-3b4d-4e6f-8a9b-0c1d2e3f4a5b";
-
         /// <summary>
         /// Online login, the licence set by the test, warehouse 1 synced ("Aktualizovat", which logs
         /// in again) with "Aku šroubovák 12 V" (1500 Kč without VAT).
@@ -30,7 +28,7 @@ namespace MiniFrameS3.Tests
         private static void License()
         {
             BaseApplication.LoginInfo.LicSkladoveZasoby = BaseApplication.LoginInfo.LicAdresarFirem = BaseApplication.LoginInfo.LicKosik = true;
-            BaseApplication.LoginInfo.OtherSettings = $"<settings><agenda_{Agenda}><moneytypyop>OP</moneytypyop></agenda_{Agenda}></settings>";
+            BaseApplication.LoginInfo.OtherSettings = $"<settings><agenda_{AccountServerProcess.AgendaV25}><moneytypyop>OP</moneytypyop></agenda_{AccountServerProcess.AgendaV25}></settings>";
         }
 
         /// <summary>
@@ -55,15 +53,8 @@ namespace MiniFrameS3.Tests
 
         private static JArray Orders(AccountServerProcess Server)
         {
-            string file = Path.Combine(Server.GraphQLFolder, Agenda, "receivedOrders.json");
+            string file = Server.RootFile("receivedOrders");
             return File.Exists(file) ? JArray.Parse(File.ReadAllText(file)) : new JArray();
-        }
-
-        private static object Scalar(string Sql)
-        {
-            using var cmd = BaseApplication.AgendaConnection.CreateCommand();
-            cmd.CommandText = Sql;
-            return cmd.ExecuteScalar();
         }
 
         [Fact]
@@ -101,21 +92,21 @@ namespace MiniFrameS3.Tests
 
             Close(cut, "Odeslat");
             cut.WaitForAssertion(() => Assert.Contains("Objednávka byla odeslána", cut.Markup), Wait);
-            Assert.Equal(1L, Scalar("SELECT Stav FROM Kosik WHERE ID = 1"));
+            Assert.Equal(1L, TestApp.Scalar("SELECT Stav FROM Kosik WHERE ID = 1"));
             JToken order = Orders(server).Last;
-            Assert.Equal(Scalar("SELECT MoneyIdentifikator FROM Kosik WHERE ID = 1"), (string)order["receivedDocumentNumber"]);
+            Assert.Equal(TestApp.Scalar("SELECT MoneyIdentifikator FROM Kosik WHERE ID = 1"), (string)order["receivedDocumentNumber"]);
             Assert.Equal("Aku šroubovák 12 V/1/1500/21/WITHOUT_VAT/22", string.Join("/", new[] { "description", "amount", "unitPriceHc", "vatRate", "priceType", "article.id" }.Select(p => order["items"][0].SelectToken(p))));
             Assert.Equal((1500m, 315m, 1815m), ((decimal)order["vatRateSummaryHc"][0]["totalWithoutVat"], (decimal)order["vatRateSummaryHc"][0]["totalVat"], (decimal)order["totalWithVatHc"]));
             Assert.Equal("Dílna Pilník s.r.o./272 01/Kladno/34567801", string.Join("/", new[] { "businessAddress.name", "businessAddress.municipalityPostalCode.postalCode", "businessAddress.municipality", "identificationNumber" }.Select(p => order["partnerAddress"].SelectToken(p))));
             Assert.Equal("Dílna Pilník s.r.o./Ocelová 3", order.SelectToken("deliveryAddress.address.name") + "/" + order.SelectToken("deliveryAddress.address.street"));
-            Assert.Equal(Scalar("SELECT AdresaGUID FROM Kosik WHERE ID = 1"), (string)order.SelectToken("partnerAddress.company.guid"));
+            Assert.Equal(TestApp.Scalar("SELECT AdresaGUID FROM Kosik WHERE ID = 1"), (string)order.SelectToken("partnerAddress.company.guid"));
 
             app.OpenHistory(cut);
             cut.InvokeAsync(() => cut.Find(".working-container .list-grid-record2").Click());
             cut.WaitForAssertion(() => Assert.Contains("Ověřit", cut.Markup), Wait);
             TestApp.Click(cut, "Ověřit");
-            cut.WaitForAssertion(() => Assert.Equal(2L, Scalar("SELECT Stav FROM Kosik WHERE ID = 1")), Wait);
-            Assert.Equal((string)order["documentNumber"], Scalar("SELECT MoneyDoklad FROM Kosik WHERE ID = 1"));
+            cut.WaitForAssertion(() => Assert.Equal(2L, TestApp.Scalar("SELECT Stav FROM Kosik WHERE ID = 1")), Wait);
+            Assert.Equal((string)order["documentNumber"], TestApp.Scalar("SELECT MoneyDoklad FROM Kosik WHERE ID = 1"));
             cut.WaitForAssertion(() => Assert.Contains("odesláno, ověřeno", cut.Find(".working-container").TextContent), Wait);
             cut.InvokeAsync(() => cut.Find(".working-container .list-grid-record2").Click());
             TestApp.Tap(cut, "Souhrn");
@@ -141,7 +132,7 @@ namespace MiniFrameS3.Tests
                     cut.WaitForAssertion(() => Assert.Contains("Objednávka byla uložena do lokálního úložiště", cut.Markup), Wait);
                     TestApp.Click(cut, "Zavřít");
                 }
-                Assert.Equal("3/OP,3/OP", Scalar("SELECT GROUP_CONCAT(Stav || '/' || MoneyTypOP) FROM Kosik"));
+                Assert.Equal("3/OP,3/OP", TestApp.Scalar("SELECT GROUP_CONCAT(Stav || '/' || MoneyTypOP) FROM Kosik"));
 
                 // J40: a cart a page, and the search without diacritics.
                 BaseApplication.MaxCountInPage = 1;
@@ -175,7 +166,7 @@ namespace MiniFrameS3.Tests
                 TestApp.Click(cut, "Upravit");
                 cut.WaitForAssertion(() => Assert.Contains("Úprava košíku", cut.Markup), Wait);
                 TestApp.Click(cut, "OK");
-                cut.WaitForAssertion(() => Assert.Equal(0L, Scalar("SELECT Stav FROM Kosik WHERE ID = 2")), Wait);
+                cut.WaitForAssertion(() => Assert.Equal(0L, TestApp.Scalar("SELECT Stav FROM Kosik WHERE ID = 2")), Wait);
                 BaseApplication.MaxCountInPage = maxCountInPage;
                 app.OpenHistory(cut);
                 cut.InvokeAsync(() => cut.FindAll(".working-container .list-grid-record2").First(e => e.TextContent.Contains("Truhlářství Hobla")).Click());
@@ -183,7 +174,7 @@ namespace MiniFrameS3.Tests
                 TestApp.Click(cut, "Smazat");
                 cut.WaitForAssertion(() => Assert.Contains("opravdu chcete smazat tento uložený košík", cut.Markup), Wait);
                 TestApp.Click(cut, "Smazat");
-                cut.WaitForAssertion(() => Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM Kosik WHERE Stav = 3")), Wait);
+                cut.WaitForAssertion(() => Assert.Equal(0L, TestApp.Scalar("SELECT COUNT(*) FROM Kosik WHERE Stav = 3")), Wait);
             }
             finally
             {
@@ -214,7 +205,7 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.Contains("Objednávka byla odeslána", cut.Markup), Wait);
             JToken order = Orders(server).Last;
             Assert.Equal("393 01/393 01/103", order.SelectToken("partnerAddress.businessAddress.municipalityPostalCode.postalCode") + "/" + order.SelectToken("deliveryAddress.address.municipalityPostalCode.postalCode") + "/" + order.SelectToken("partnerAddress.company.id"));
-            JToken company = JArray.Parse(File.ReadAllText(Path.Combine(server.GraphQLFolder, Agenda, "companies.json"))).Single(c => (string)c["guid"] == "7b2d4e60-0103-4c1a-8e21-000000000103");
+            JToken company = JArray.Parse(File.ReadAllText(server.RootFile("companies"))).Single(c => (string)c["guid"] == "7b2d4e60-0103-4c1a-8e21-000000000103");
             Assert.Equal("103/STANDARD/393 01", company["id"] + "/" + company["type"] + "/" + company.SelectToken("businessAddress.municipalityPostalCode.postalCode"));
         }
 
@@ -235,8 +226,8 @@ namespace MiniFrameS3.Tests
             TestApp.Click(cut, "Funkce");
             TestApp.Click(cut, "Hromadně odeslat do Money");
 
-            cut.WaitForAssertion(() => Assert.Equal(2L, Scalar("SELECT COUNT(*) FROM Kosik WHERE Stav = 1")), Wait);
-            Assert.Equal(new[] { Scalar("SELECT MoneyIdentifikator FROM Kosik WHERE ID = 1"), Scalar("SELECT MoneyIdentifikator FROM Kosik WHERE ID = 2") },
+            cut.WaitForAssertion(() => Assert.Equal(2L, TestApp.Scalar("SELECT COUNT(*) FROM Kosik WHERE Stav = 1")), Wait);
+            Assert.Equal(new[] { TestApp.Scalar("SELECT MoneyIdentifikator FROM Kosik WHERE ID = 1"), TestApp.Scalar("SELECT MoneyIdentifikator FROM Kosik WHERE ID = 2") },
                 Orders(server).TakeLast(2).Select(o => (object)(string)o["receivedDocumentNumber"]));
         }
 
@@ -248,12 +239,12 @@ namespace MiniFrameS3.Tests
             var cut = LoginAndSync(app);
             OpenCartWithItem(cut);
             // The stock item is deleted in Money meanwhile.
-            server.ChangeRoot(Agenda, "warehouseStocks", Items => Items.Single(i => (int)i["id"] == 202).Remove());
+            server.ChangeRoot("warehouseStocks", Items => Items.Single(i => (int)i["id"] == 202).Remove());
 
             Close(cut, "Odeslat");
             cut.WaitForAssertion(() => Assert.Contains("V Money nebyla nalezena skladová zásoba Aku šroubovák 12 V", cut.Markup), Wait);
             Assert.Contains("automaticky uložena k pozdějšímu odeslání", cut.Markup);
-            Assert.Equal(3L, Scalar("SELECT Stav FROM Kosik WHERE ID = 1"));
+            Assert.Equal(3L, TestApp.Scalar("SELECT Stav FROM Kosik WHERE ID = 1"));
             Assert.Empty(Orders(server));
         }
     }

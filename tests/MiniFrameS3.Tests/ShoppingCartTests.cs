@@ -73,15 +73,6 @@ namespace MiniFrameS3.Tests
             Cut.WaitForAssertion(() => Assert.Equal(Value, Cut.Find(FieldID).GetAttribute("value")), Wait);
         }
 
-        static object Scalar(string Sql, object Value = null)
-        {
-            using var cmd = BaseApplication.AgendaConnection.CreateCommand();
-            cmd.CommandText = Sql;
-            if (Value != null)
-                cmd.Parameters.AddWithValue("$value", Value);
-            return cmd.ExecuteScalar();
-        }
-
         [Fact]
         public void J25_J33_CustomerTypedInOrPickedFromTheDirectoryWithPriceRecalculationAndUnlinked()
         {
@@ -92,7 +83,7 @@ namespace MiniFrameS3.Tests
             cut.InvokeAsync(() => cut.Find("#adresanazev").Change("Truhlářství Hobla"));
             TestApp.Click(cut, "Výběr");
             cut.WaitForAssertion(() => Assert.EndsWith("/businessdirectorylist", app.Navigation.Uri), Wait);
-            Assert.Equal("Truhlářství Hobla", Scalar("SELECT AdresaNazev FROM Kosik"));
+            Assert.Equal("Truhlářství Hobla", TestApp.Scalar("SELECT AdresaNazev FROM Kosik"));
 
             cut.WaitForAssertion(() => Assert.Contains("Zatím nebyla provedena aktualizace", cut.Markup), Wait);
             TestApp.Click(cut, "Aktualizovat");
@@ -111,8 +102,8 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() =>
             {
                 Assert.DoesNotContain("Došlo ke změně adresy", cut.Markup);
-                Assert.Equal(232.75m, Convert.ToDecimal(Scalar("SELECT CenaMJ FROM KosikPolozky")));
-                Assert.Equal("VO", Scalar("SELECT HladinaZkratka FROM KosikPolozky"));
+                Assert.Equal(232.75m, Convert.ToDecimal(TestApp.Scalar("SELECT CenaMJ FROM KosikPolozky")));
+                Assert.Equal("VO", TestApp.Scalar("SELECT HladinaZkratka FROM KosikPolozky"));
             }, Wait);
 
             // The final recipient followed the customer; unlinked, another company is picked for it.
@@ -126,7 +117,7 @@ namespace MiniFrameS3.Tests
             cut.InvokeAsync(() => cut.Find("#selectadresa").Click());
             cut.WaitForAssertion(() =>
             {
-                Assert.Equal(0L, Scalar("SELECT AdresaCislo + KonPrijCislo FROM Kosik"));
+                Assert.Equal(0L, TestApp.Scalar("SELECT AdresaCislo + KonPrijCislo FROM Kosik"));
                 Assert.Equal("Výběr", cut.Find("#selectadresa").TextContent);
                 Assert.Equal("Zahradnictví Modrý květ s.r.o.", cut.Find("#adresanazev").GetAttribute("value"));
             }, Wait);
@@ -148,7 +139,7 @@ namespace MiniFrameS3.Tests
             TestApp.Click(cut, "Uložit");
             cut.WaitForAssertion(() => Assert.DoesNotContain("Hlavička", cut.Markup), Wait);
 
-            Assert.Equal("BRNO/Z2402/DOPRAVA/Doručit do 10 hodin.", Scalar("SELECT Stredisko || '/' || Zakazka || '/' || Cinnost || '/' || Poznamka FROM Kosik"));
+            Assert.Equal("BRNO/Z2402/DOPRAVA/Doručit do 10 hodin.", TestApp.Scalar("SELECT Stredisko || '/' || Zakazka || '/' || Cinnost || '/' || Poznamka FROM Kosik"));
         }
 
         [Fact]
@@ -180,17 +171,17 @@ namespace MiniFrameS3.Tests
             TestApp.Click(cut, "OK");
             cut.WaitForAssertion(() => Assert.DoesNotContain("Položka košíku", cut.Markup), Wait);
 
-            Assert.Equal("VO/10/3/12/MONTAZ/Balit po kusech.", Scalar("SELECT HladinaZkratka || '/' || Sleva || '/' || PocetMJ || '/' || SazbaDPH || '/' || Cinnost || '/' || Poznamka FROM KosikPolozky"));
-            Assert.Equal(661.5m, Convert.ToDecimal(Scalar("SELECT CelkemBDPH FROM Kosik")));
-            Assert.Equal(740.88m, Convert.ToDecimal(Scalar("SELECT CelkemSDPH FROM Kosik")));
+            Assert.Equal("VO/10/3/12/MONTAZ/Balit po kusech.", TestApp.Scalar("SELECT HladinaZkratka || '/' || Sleva || '/' || PocetMJ || '/' || SazbaDPH || '/' || Cinnost || '/' || Poznamka FROM KosikPolozky"));
+            Assert.Equal(661.5m, Convert.ToDecimal(TestApp.Scalar("SELECT CelkemBDPH FROM Kosik")));
+            Assert.Equal(740.88m, Convert.ToDecimal(TestApp.Scalar("SELECT CelkemSDPH FROM Kosik")));
             Assert.Contains(3m.ToString("N2"), cut.Find(".modal .list-grid-record2").TextContent);
 
             cut.InvokeAsync(() => cut.Find(".modal .list-grid-record2").Click());
             cut.WaitForAssertion(() => Assert.Contains("Položka košíku", cut.Markup), Wait);
             TestApp.Click(cut, "Smazat");
             cut.WaitForAssertion(() => Assert.Contains("Položky (0)", cut.Markup), Wait);
-            Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM KosikPolozky"));
-            Assert.Equal(0m, Convert.ToDecimal(Scalar("SELECT CelkemSDPH FROM Kosik")));
+            Assert.Equal(0L, TestApp.Scalar("SELECT COUNT(*) FROM KosikPolozky"));
+            Assert.Equal(0m, Convert.ToDecimal(TestApp.Scalar("SELECT CelkemSDPH FROM Kosik")));
         }
     
         [Fact]
@@ -222,9 +213,9 @@ namespace MiniFrameS3.Tests
             TestApp.Click(cut, "Aktualizovat");
             cut.WaitForAssertion(() => Assert.Contains("FV250002", cut.Markup), Wait);
             cut.InvokeAsync(() => cut.FindAll("div[class^=list-grid-record]").Last(e => e.TextContent.Contains("FV250002")).Click());
-            cut.WaitForAssertion(() => Assert.Contains("Zkopírováno z faktury FV250002", Scalar("SELECT Poznamka FROM Kosik").ToString()), Wait);
+            cut.WaitForAssertion(() => Assert.Contains("Zkopírováno z faktury FV250002", TestApp.Scalar("SELECT Poznamka FROM Kosik").ToString()), Wait);
             Assert.EndsWith("/warehousestockslist", app.Navigation.Uri);
-            Assert.Equal("Beta Stavby a.s./Dle faktury", Scalar("SELECT AdresaNazev || '/' || Popis FROM Kosik JOIN KosikPolozky ON ParentID = Kosik.ID"));
+            Assert.Equal("Beta Stavby a.s./Dle faktury", TestApp.Scalar("SELECT AdresaNazev || '/' || Popis FROM Kosik JOIN KosikPolozky ON ParentID = Kosik.ID"));
             cut.WaitForAssertion(() => Assert.Contains("Položky (1)", cut.Markup), Wait);
         }
     
@@ -239,7 +230,7 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.Contains("Tato funkce není v DEMO verzi dispozici.", cut.Markup), Wait);
             TestApp.Click(cut, "Zpět");
             cut.WaitForAssertion(() => Assert.DoesNotContain("Odeslání košíku", cut.Markup), Wait);
-            Assert.Equal(0L, Scalar("SELECT Stav FROM Kosik"));
+            Assert.Equal(0L, TestApp.Scalar("SELECT Stav FROM Kosik"));
         }
 
         [Fact]
@@ -292,7 +283,7 @@ namespace MiniFrameS3.Tests
 
             Assert.True(await worker.SetNewSazbaDPH(21m, MoneyTypCeny.JenZaklad));
             Assert.Equal((457.76m, 457.76m, "21% PDP"), (worker.CurrentShoppingCart.CelkemBDPH, worker.CurrentShoppingCart.CelkemSDPH, worker.CurrentShoppingCart.SazbyDPHText));
-            Assert.Equal(457.76m, Convert.ToDecimal(Scalar("SELECT CelkemSDPH FROM Kosik")));
+            Assert.Equal(457.76m, Convert.ToDecimal(TestApp.Scalar("SELECT CelkemSDPH FROM Kosik")));
         }
 
         [Theory]
@@ -303,7 +294,7 @@ namespace MiniFrameS3.Tests
             using var app = new TestApp();
             app.LoginDemo();
             BaseApplication.LoginInfo.OtherSettings = AgendaSettings(("KosikVSTemplate", "%RRRR%%C%"), ("KosikVSPocetMist", "3"), ("KosikVSNulovatRokCitac", NulovatRokCitac.ToString()));
-            Scalar("UPDATE KosikSettings SET VSHodnotaCitace = 41, VSRokCitace = $value", DateTime.Now.Year - 1);
+            TestApp.Scalar("UPDATE KosikSettings SET VSHodnotaCitace = 41, VSRokCitace = $value", DateTime.Now.Year - 1);
 
             var worker = new ShoppingCartWorker();
             Assert.True(await worker.Load(0, false));

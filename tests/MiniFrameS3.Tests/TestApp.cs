@@ -80,6 +80,16 @@ namespace MiniFrameS3.Tests
             Cut.InvokeAsync(() => Cut.FindAll(".working-container > .grid-container > div[class^=list-grid-record]").First(e => e.TextContent.Contains(CisloDokladu)).Click());
         }
 
+        /// <summary>Runs the SQL on the agenda database, with $value as its parameter when given; returns the first column of the first row.</summary>
+        public static object Scalar(string Sql, object Value = null)
+        {
+            using var cmd = BaseApplication.AgendaConnection.CreateCommand();
+            cmd.CommandText = Sql;
+            if (Value != null)
+                cmd.Parameters.AddWithValue("$value", Value);
+            return cmd.ExecuteScalar();
+        }
+
         /// <summary>The static state the app starts with.</summary>
         public static void ResetApplicationState()
         {

@@ -12,8 +12,6 @@ namespace MiniFrameS3.Tests
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 
-        private const string Agenda = "5c7e2f1a-3b4d-4e6f-8a9b-0c1d2e3f4a5b";
-
         /// <summary>Online login with the Přístupové ID, licence set by the test, tile, "Aktualizovat" with warehouse 1 chosen.</summary>
         internal static IRenderedComponent<Routes> OpenSynced(TestApp App)
         {
@@ -74,7 +72,7 @@ namespace MiniFrameS3.Tests
             Assert.Contains(2601.5m.ToString("N4"), cut.Markup);
             TestApp.Click(cut, "Zavřít");
 
-            server.ChangeRoot(Agenda, "warehouseStocks", Items => Items.Single(i => (int)i["id"] == 202).Remove());
+            server.ChangeRoot("warehouseStocks", Items => Items.Single(i => (int)i["id"] == 202).Remove());
             cut.InvokeAsync(() => Rows(cut).First(e => e.TextContent.Contains("Aku šroubovák 12 V")).Click());
 
             cut.WaitForAssertion(() => Assert.Contains("Tato zásoba již byla v Money smazána.", cut.Markup), Wait);

@@ -41,13 +41,6 @@ namespace MiniFrameS3.Tests
             Cut.WaitForAssertion(() => Assert.Contains("Karta zásoby č.", Cut.Markup), Wait);
         }
 
-        static long Count(string Sql)
-        {
-            using var cmd = BaseApplication.AgendaConnection.CreateCommand();
-            cmd.CommandText = Sql;
-            return (long)cmd.ExecuteScalar();
-        }
-
         [Fact]
         public void J26_FirstSyncListsTheItemsAndSearchAndPagingWork()
         {
@@ -110,7 +103,7 @@ namespace MiniFrameS3.Tests
             TestApp.Click(cut, "Použít");
             cut.WaitForAssertion(() => Assert.Contains("Cena bez DPH", cut.Markup), Wait);
             Assert.Contains(145.9m.ToString("N2"), Rows(cut)[1].TextContent);
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM Filtry WHERE ObjectName = 'SkladoveZasoby'"));
+            Assert.Equal(1L, TestApp.Scalar("SELECT COUNT(*) FROM Filtry WHERE ObjectName = 'SkladoveZasoby'"));
         }
 
         [Fact]
@@ -129,8 +122,8 @@ namespace MiniFrameS3.Tests
             TestApp.Click(cut, "Aktualizovat nyní");
 
             cut.WaitForAssertion(() => Assert.Equal(6, Rows(cut).Count), Wait);
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM SkladoveZasobyUpdateSettings WHERE SkladyIDs = '<1>' AND NOT FirstUpdate"));
-            Assert.Equal(2, Count("SELECT COUNT(*) FROM SkladoveSkupiny"));
+            Assert.Equal(1L, TestApp.Scalar("SELECT COUNT(*) FROM SkladoveZasobyUpdateSettings WHERE SkladyIDs = '<1>' AND NOT FirstUpdate"));
+            Assert.Equal(2L, TestApp.Scalar("SELECT COUNT(*) FROM SkladoveSkupiny"));
         }
 
         [Fact]
@@ -186,7 +179,7 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.Contains("Položka košíku", cut.Markup), Wait);
             TestApp.Click(cut, "OK");
             cut.WaitForAssertion(() => Assert.Contains("Položka byla vložena do košíku", cut.Markup), Wait);
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM KosikPolozky WHERE Popis = 'Kladivo zámečnické 500 g' AND CisloSkladu = 1 AND CisloKmKarty = 12"));
+            Assert.Equal(1L, TestApp.Scalar("SELECT COUNT(*) FROM KosikPolozky WHERE Popis = 'Kladivo zámečnické 500 g' AND CisloSkladu = 1 AND CisloKmKarty = 12"));
             TestApp.Click(cut, "Zavřít");
 
             TestApp.Click(cut, "Filtr");
@@ -197,8 +190,8 @@ namespace MiniFrameS3.Tests
             Tap(cut, "Vrut do dřeva 4x40");
             cut.WaitForAssertion(() => Assert.Contains("Položka košíku", cut.Markup), Wait);
             TestApp.Click(cut, "OK");
-            cut.WaitForAssertion(() => Assert.Equal(2, Count("SELECT COUNT(*) FROM KosikPolozky")), Wait);
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM Kosik"));
+            cut.WaitForAssertion(() => Assert.Equal(2L, TestApp.Scalar("SELECT COUNT(*) FROM KosikPolozky")), Wait);
+            Assert.Equal(1L, TestApp.Scalar("SELECT COUNT(*) FROM Kosik"));
         }
 
         [Fact]
