@@ -195,12 +195,24 @@ namespace MiniFrameS3.Components.Pages
             // The keyword is wrapped in % so it matches anywhere in the name, e.g. "abc" becomes
             // "[DisplayName] LIKE '%abc%'". A % the user already typed at either end is kept, not
             // doubled.
-            if (!strKeyword.StartsWith("%")) strKeyword = "%" + strKeyword;
-            if (!strKeyword.EndsWith("%")) strKeyword = strKeyword + "%";
+            if (strKeyword.StartsWith("%")) strKeyword = strKeyword.Substring(1);
+            if (strKeyword.EndsWith("%")) strKeyword = strKeyword.Substring(0, strKeyword.Length - 1);
+            strKeyword = "%" + EscapeLikeValue(strKeyword) + "%";
             // Single quotes are doubled so that a name containing an apostrophe still forms a
             // valid Select filter expression.
             string wrkKeyword = string.Format("[DisplayName] LIKE '{0}'", strKeyword.Replace("'", "''"));
             agendyRows = dtAgendy.Select(wrkKeyword, sortOrder);
+        }
+
+        private static string EscapeLikeValue(string value)
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder(value.Length);
+            foreach (char c in value)
+            {
+                if (c == '*' || c == '%' || c == '[' || c == ']') sb.Append('[').Append(c).Append(']');
+                else sb.Append(c);
+            }
+            return sb.ToString();
         }
 
         private async Task AgendaDetailClick(DataRow CurrentAgendaRow)
