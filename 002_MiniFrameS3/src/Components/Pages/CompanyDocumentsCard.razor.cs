@@ -122,7 +122,9 @@ namespace MiniFrameS3.Components.Pages
                 // Masked prices still show the currency, e.g. "***,** Kč". Unmasked amounts use N2
                 // in the current culture, so 7067.2 becomes 7,067.20 or 7 067,20 depending on the
                 // culture.
-                string priceText = $"{(hideNakupniCena ? "***,**" : companyDocument.CenaCelkemSDPH.ToString("N2"))} {companyDocument.Mena}";
+                MoneyModuleTypeEnum recordType = (MoneyModuleTypeEnum)companyDocument.ModuleType;
+                bool hideRecordPrice = ((recordType == MoneyModuleTypeEnum.Prodejka) || (recordType == MoneyModuleTypeEnum.DodaciListVystaveny) || (recordType == MoneyModuleTypeEnum.DodaciListPrijaty) || (recordType == MoneyModuleTypeEnum.ObjednavkaPrijata)) && !BaseApplication.LoginInfo.AR_PorizovaciCeny;
+                string priceText = $"{(hideRecordPrice ? "***,**" : companyDocument.CenaCelkemSDPH.ToString("N2"))} {companyDocument.Mena}";
 
                 builder.OpenElement(21, "div");
                 builder.AddAttribute(22, "class", "objgrid1-row");
