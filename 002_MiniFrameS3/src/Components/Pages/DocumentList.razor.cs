@@ -1746,21 +1746,21 @@ namespace MiniFrameS3.Components.Pages
                 case MoneyModuleTypeEnum.NabidkaPrijata:
                 case MoneyModuleTypeEnum.PoptavkaVystavena:
 
-                    graphQLQueryTemplate = @"{ #s3apiobjectname#(take: #take# skip: #skip# where: { year: {  gte: #yearfrom# } } order: { #order# }) { items { lastChangeDate lastChangeTime id year documentNumber description partnerAddress { businessAddress { name street municipality } }  deliveryAddress { address { name street municipality } }  dateOfIssue dateOfSettled totalWithVatHc totalWithVat  issuedUser  currency { code }   }  }}".Replace("#order#", fullUpdate ? "dateOfIssue: DESC" : "lastChangeDate: DESC, lastChangeTime: DESC");
+                    graphQLQueryTemplate = @"{ #s3apiobjectname#(take: #take# skip: #skip# where: { year: {  gte: #yearfrom# } } order: { #order# }) { items { lastChangeDate lastChangeTime id year documentNumber receivedDocumentNumber description partnerAddress { businessAddress { name street municipality } }  deliveryAddress { address { name street municipality } }  dateOfIssue dateOfSettled totalWithVatHc totalWithVat  issuedUser  currency { code }   }  }}".Replace("#order#", fullUpdate ? "dateOfIssue: DESC" : "lastChangeDate: DESC, lastChangeTime: DESC");
                     break;
 
                 case MoneyModuleTypeEnum.ObjednavkaPrijata:
                 case MoneyModuleTypeEnum.NabidkaVystavena:
                 case MoneyModuleTypeEnum.PoptavkaPrijata:
 
-                    graphQLQueryTemplate = @"{ #s3apiobjectname#(take: #take# skip: #skip# where: { year: {  gte: #yearfrom# } } order: { #order# }) { items { lastChangeDate lastChangeTime id year documentNumber receivedDocumentNumber description partnerAddress { businessAddress { name street municipality } }  dateOfIssue dateOfSettled totalWithVatHc totalWithVat  issuedUser currency { code }   }  }}".Replace("#order#", fullUpdate ? "dateOfIssue: DESC" : "lastChangeDate: DESC, lastChangeTime: DESC");
+                    graphQLQueryTemplate = @"{ #s3apiobjectname#(take: #take# skip: #skip# where: { year: {  gte: #yearfrom# } } order: { #order# }) { items { lastChangeDate lastChangeTime id year documentNumber receivedDocumentNumber description partnerAddress { businessAddress { name street municipality } }  deliveryAddress { address { name street municipality } }  dateOfIssue dateOfSettled totalWithVatHc totalWithVat  issuedUser currency { code }   }  }}".Replace("#order#", fullUpdate ? "dateOfIssue: DESC" : "lastChangeDate: DESC, lastChangeTime: DESC");
 
                     break;
 
                 case MoneyModuleTypeEnum.Prodejka:
                 case MoneyModuleTypeEnum.DodaciListVystaveny:
                 case MoneyModuleTypeEnum.DodaciListPrijaty:
-                    graphQLQueryTemplate = @"{ #s3apiobjectname#(take: #take# skip: #skip# where: { year: {  gte: #yearfrom# } } order: { #order# }) { items { lastChangeDate lastChangeTime id year documentNumber receivedDocumentNumber invoiceDocumentNumber description partnerAddress { businessAddress { name street municipality } }  dateOfIssue totalWithVatHc totalWithVat  issuedUser currency { code }   }  }}".Replace("#order#", fullUpdate ? "dateOfIssue: DESC" : "lastChangeDate: DESC, lastChangeTime: DESC");
+                    graphQLQueryTemplate = @"{ #s3apiobjectname#(take: #take# skip: #skip# where: { year: {  gte: #yearfrom# } } order: { #order# }) { items { lastChangeDate lastChangeTime id year documentNumber orderNumber receivedDocumentNumber invoiceDocumentNumber description partnerAddress { businessAddress { name street municipality } }  deliveryAddress { address { name street municipality } }  dateOfIssue totalWithVatHc totalWithVat  issuedUser currency { code }   }  }}".Replace("#order#", fullUpdate ? "dateOfIssue: DESC" : "lastChangeDate: DESC, lastChangeTime: DESC");
                     break;
             }
 
