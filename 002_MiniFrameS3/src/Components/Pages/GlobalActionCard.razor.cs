@@ -74,7 +74,8 @@ namespace MiniFrameS3.Components.Pages
                 bool hasDoklad = glAkce.DokladID != 0;
                 // Cena is formatted with the current culture. When purchase prices are hidden, a
                 // fixed mask replaces the amount and the currency symbol is still appended.
-                string cenaText = string.Format("{0} {1}", hideNakupniCena ? "***,**" : glAkce.Cena.ToString("N2"), BaseApplication.LoginInfo.SymbolDomaciMeny);
+                bool rowHideNakupniCena = HideNakupniCenaForModule(GetModuleType((GlAkceSeznamTypeEnum)glAkce.TypSeznamu));
+                string cenaText = string.Format("{0} {1}", rowHideNakupniCena ? "***,**" : glAkce.Cena.ToString("N2"), BaseApplication.LoginInfo.SymbolDomaciMeny);
 
                 builder.OpenElement(14, "div");
                 builder.AddAttribute(15, "class", "objgrid1-row");
@@ -642,6 +643,24 @@ namespace MiniFrameS3.Components.Pages
 
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Same masking rule as hideNakupniCena, applied to the given module type.
+        /// </summary>
+        private bool HideNakupniCenaForModule(MoneyModuleTypeEnum moduleType)
+        {
+            switch (moduleType)
+            {
+                case MoneyModuleTypeEnum.DodaciListPrijaty:
+                case MoneyModuleTypeEnum.DodaciListVystaveny:
+                case MoneyModuleTypeEnum.FakturaPrijata:
+                case MoneyModuleTypeEnum.ObjednavkaPrijata:
+                case MoneyModuleTypeEnum.ObjednavkaVystavena:
+                    return !BaseApplication.LoginInfo.AR_PorizovaciCeny;
+            }
+
+            return false;
         }
 
         /// <summary>
