@@ -276,8 +276,8 @@ namespace MiniFrameS3.Components.Pages
                 // without the tax.
                 SimpleSettings sSettings = new SimpleSettings(reportData, false);
 
-                obratOdberateleList = JsonConvert.DeserializeObject<List<ObratOdberateleRecord>>(sSettings.ReadString("main", "ObratOdberateleList", string.Empty))!;
-                obratOdberateleSoucetList = JsonConvert.DeserializeObject<List<ObratOdberateleSoucetRecord>>(sSettings.ReadString("main", "ObratOdberateleSoucetList", string.Empty))!;
+                obratOdberateleList = JsonConvert.DeserializeObject<List<ObratOdberateleRecord>>(sSettings.ReadString("main", "ObratOdberateleList", string.Empty)) ?? new List<ObratOdberateleRecord>();
+                obratOdberateleSoucetList = JsonConvert.DeserializeObject<List<ObratOdberateleSoucetRecord>>(sSettings.ReadString("main", "ObratOdberateleSoucetList", string.Empty)) ?? new List<ObratOdberateleSoucetRecord>();
                 obratOdberateleInfoText = sSettings.ReadString("main", "ObratOdberateleInfoText", string.Empty);
                 useCenyVcetneDPH = sSettings.ReadBool("main", "UseCenyVcetneDPH", false);
             }
