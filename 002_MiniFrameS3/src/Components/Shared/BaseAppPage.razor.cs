@@ -546,6 +546,18 @@ namespace MiniFrameS3.Components.Shared
             this.RefreshBaseAppRoutinesSign = Guid.NewGuid().ToString();
         }
 
+        private void ResetSystemConnection()
+        {
+            BaseApplication.SystemConnection?.Dispose();
+            BaseApplication.SystemConnection = null;
+        }
+
+        private void ResetAgendaConnection()
+        {
+            BaseApplication.AgendaConnection?.Dispose();
+            BaseApplication.AgendaConnection = null;
+        }
+
         protected async Task<bool> ConnectSystemDatabase()
         {
             bool Result = false;
@@ -573,6 +585,7 @@ namespace MiniFrameS3.Components.Shared
                 catch (Exception ex)
                 {
                     this.ShowErrorMessage(string.Format("Připojení k systémové databázi selhalo. {0}", ex.Message));
+                    ResetSystemConnection();
                     return Result;
                 }
                 
@@ -582,17 +595,20 @@ namespace MiniFrameS3.Components.Shared
                 {
                     if (!await this.CreateSystemDatabase())
                     {
+                        ResetSystemConnection();
                         return Result;
                     }
                 }
 
                 if (!await this.CheckOrMakeVACUUMSystemDatabase())
                 {
+                    ResetSystemConnection();
                     return Result;
                 }
 
                 if (!await this.CheckUpdateSystemDatabase())
                 {
+                    ResetSystemConnection();
                     return Result;
                 }
             }
@@ -652,6 +668,7 @@ namespace MiniFrameS3.Components.Shared
             catch (Exception ex)
             {
                 this.ShowErrorMessage(string.Format("Připojení k databázi agendy selhalo. {0}", ex.Message));
+                ResetAgendaConnection();
                 return Result;
             }
 
@@ -659,17 +676,20 @@ namespace MiniFrameS3.Components.Shared
             {
                 if (!await this.CreateAgendaDatabase())
                 {
+                    ResetAgendaConnection();
                     return Result;
                 }
             }
 
             if (!await this.CheckOrMakeVACUUMAgendaDatabase())
             {
+                ResetAgendaConnection();
                 return Result;
             }
 
             if (!await this.CheckUpdateAgendaDatabase())
             {
+                ResetAgendaConnection();
                 return Result;
             }
 
