@@ -534,7 +534,7 @@ namespace MiniFrameS3.Components.Shared
                     "/overviewreportcard?reporttype={0}&cisloadresy={1}&nazevadresy={2}",
                     0,
                     cislo,
-                    System.Convert.ToBase64String(nazevBytes)),
+                    Uri.EscapeDataString(System.Convert.ToBase64String(nazevBytes))),
                     false,
                     false);
         }
