@@ -68,8 +68,8 @@ namespace MiniFrameS3.Components.Shared
             builder.OpenElement(6, "tr");
             foreach (string item in ValuesList)
             {
-                // Every item needs a '|' followed by a number with '.' as decimal separator. An
-                // item without '|', including an empty one from a trailing ';', throws.
+                // Every item needs a '|' followed by a number with '.' as decimal separator. Items
+                // without '|', including an empty one from a trailing ';', are left out when parsed.
                 decimal value = Convert.ToDecimal(item.Split('|')[1], CultureInfo.InvariantCulture);
                 // N2 uses the current culture, unlike the invariant parse above.
                 string valueText = ShowValue ? value.ToString("N2") : string.Empty;
@@ -130,7 +130,10 @@ namespace MiniFrameS3.Components.Shared
             // ValuesForGraph must not be null.
             foreach (string value in this.ValuesForGraph.Split(';'))
             {
-                ValuesList.Add(value);
+                if (value.Contains("|"))
+                {
+                    ValuesList.Add(value);
+                }
             }
 
             formIsPrepare = false;
