@@ -132,11 +132,11 @@ namespace MiniFrameS3.Components.Shared
         }
 
         /// <summary>
-        /// On Initialized.
+        /// On Parameters Set.
         /// </summary>
-        protected override void OnInitialized()
+        protected override void OnParametersSet()
         {
-            base.OnInitialized();
+            base.OnParametersSet();
 
             ValuesList = new List<string>();
             foreach (string value in this.ValuesForGraph.Split(';'))
