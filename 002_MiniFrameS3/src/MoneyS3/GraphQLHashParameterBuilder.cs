@@ -49,7 +49,9 @@ namespace MoneyS3
                 .Replace("#", hashReplaceString)
                 .Replace("\\", @"\\")
                 .Replace("\"", @"\""")
-                .Replace(Environment.NewLine, @"\n")
+                .Replace("\r\n", @"\n")
+                .Replace("\n", @"\n")
+                .Replace("\r", @"\r")
                 .Replace("\t", @"\t");
 
             inputString = StringReplace(inputString, ParameterName, valueModified);
