@@ -147,8 +147,6 @@ namespace MoneyS3
 
         private void BuildNode(XmlNode CurrentNode)
         {
-            string ls = System.Environment.NewLine;
-
             string brace1 = "{";
             string brace2 = "}";
 
@@ -201,9 +199,10 @@ namespace MoneyS3
                     // quotes, newlines and tabs would be doubled too.
                     tResult = tResult.Replace(@"\", @"\\");
                     tResult = tResult.Replace(@"""", @"\""");
-                    // Only Environment.NewLine is replaced; on Windows that is "\r\n", so a lone
-                    // "\n" passes through unescaped.
-                    tResult = tResult.Replace(ls, @"\n");
+                    // "\r\n" is replaced first, then any lone "\n" or "\r".
+                    tResult = tResult.Replace("\r\n", @"\n");
+                    tResult = tResult.Replace("\n", @"\n");
+                    tResult = tResult.Replace("\r", @"\r");
                     tResult = tResult.Replace("\t", @"\t");
 
 
