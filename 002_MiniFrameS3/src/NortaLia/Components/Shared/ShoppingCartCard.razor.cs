@@ -1276,6 +1276,12 @@ public class ShoppingCartCard : BaseAppPage
                     StateHasChanged();
                     return Result;
                 }
+                if (documentDetail == null)
+                {
+                    ShowErrorMessage($"Doklad ID {DokladID} nebyl nalezen.");
+                    StateHasChanged();
+                    return Result;
+                }
                 bool isZalohovaFaktura = false;
                 switch (MoneyModuleType)
                 {
