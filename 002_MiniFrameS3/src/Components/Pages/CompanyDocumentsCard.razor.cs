@@ -295,7 +295,7 @@ namespace MiniFrameS3.Components.Pages
                 await DeleteOverviewReportFromLocalDB(ReportID);
 
                 SimpleSettings ss = new SimpleSettings(reportData, false);
-                companyDocumentsList = JsonConvert.DeserializeObject<List<CompanyDocumentsRecord>>(ss.ReadString("main", "CompanyDocumentsRecordList", string.Empty));
+                companyDocumentsList = JsonConvert.DeserializeObject<List<CompanyDocumentsRecord>>(ss.ReadString("main", "CompanyDocumentsRecordList", string.Empty)) ?? new List<CompanyDocumentsRecord>();
                 companyDocumentsInfo = JsonConvert.DeserializeObject<CompanyDocumentsInfo>(ss.ReadString("main", "CompanyDocumentsInfoObject", string.Empty));
             }
 

@@ -481,9 +481,9 @@ namespace MiniFrameS3.Components.Pages
                 // lists are JSON and the info text is plain text.
                 SimpleSettings Settings = new SimpleSettings(ReportData, false);
 
-                this.ziskFirmyList = JsonConvert.DeserializeObject<List<ZiskFirmyRecord>>(Settings.ReadString("main", "ZiskFirmyList", string.Empty));
-                this.ziskFirmySoucetList = JsonConvert.DeserializeObject<List<ZiskFirmySoucetRecord>>(Settings.ReadString("main", "ZiskFirmySoucetList", string.Empty));
-                this.ziskFirmyPrehledList = JsonConvert.DeserializeObject<List<ZiskFirmyPrehledRecord>>(Settings.ReadString("main", "ZiskFirmyPrehledList", string.Empty));
+                this.ziskFirmyList = JsonConvert.DeserializeObject<List<ZiskFirmyRecord>>(Settings.ReadString("main", "ZiskFirmyList", string.Empty)) ?? new List<ZiskFirmyRecord>();
+                this.ziskFirmySoucetList = JsonConvert.DeserializeObject<List<ZiskFirmySoucetRecord>>(Settings.ReadString("main", "ZiskFirmySoucetList", string.Empty)) ?? new List<ZiskFirmySoucetRecord>();
+                this.ziskFirmyPrehledList = JsonConvert.DeserializeObject<List<ZiskFirmyPrehledRecord>>(Settings.ReadString("main", "ZiskFirmyPrehledList", string.Empty)) ?? new List<ZiskFirmyPrehledRecord>();
                 this.ziskFirmyInfoText = Settings.ReadString("main", "ZiskFirmyInfoText", string.Empty);
             }
 

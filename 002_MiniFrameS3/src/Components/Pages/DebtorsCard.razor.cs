@@ -329,8 +329,8 @@ namespace MiniFrameS3.Components.Pages
                 await DeleteOverviewReportFromLocalDB(ReportID);
 
                 SimpleSettings ss = new(reportData, false);
-                dluznikList = JsonConvert.DeserializeObject<List<DluznikRecord>>(ss.ReadString("main", "DluznikList", string.Empty));
-                dluznikSoucetList = JsonConvert.DeserializeObject<List<DluznikSoucetRecord>>(ss.ReadString("main", "DluznikSoucetList", string.Empty));
+                dluznikList = JsonConvert.DeserializeObject<List<DluznikRecord>>(ss.ReadString("main", "DluznikList", string.Empty)) ?? new List<DluznikRecord>();
+                dluznikSoucetList = JsonConvert.DeserializeObject<List<DluznikSoucetRecord>>(ss.ReadString("main", "DluznikSoucetList", string.Empty)) ?? new List<DluznikSoucetRecord>();
                 dluznikInfoText = ss.ReadString("main", "DluznikInfoText", string.Empty);
             }
 

@@ -257,7 +257,7 @@ namespace MiniFrameS3.Components.Pages
 
                 // Replaces the whole list with the records stored under section "main", key
                 // "GlAkceList".
-                this.glAkceList = JsonConvert.DeserializeObject<List<GlAkceRecord>>(settings.ReadString("main", "GlAkceList", string.Empty));
+                this.glAkceList = JsonConvert.DeserializeObject<List<GlAkceRecord>>(settings.ReadString("main", "GlAkceList", string.Empty)) ?? new List<GlAkceRecord>();
             }
 
             Result = true;

@@ -353,7 +353,7 @@ namespace MiniFrameS3.Components.Pages
                 await DeleteOverviewReportFromLocalDB(ReportID);
 
                 SimpleSettings sett = new SimpleSettings(ReportData, false);
-                globalSearchList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GlobalSearchRecord>>(sett.ReadString("main", "GlobalSearchRecordList", string.Empty));
+                globalSearchList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<GlobalSearchRecord>>(sett.ReadString("main", "GlobalSearchRecordList", string.Empty)) ?? new List<GlobalSearchRecord>();
                 globalSearchInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<GlobalSearchInfo>(sett.ReadString("main", "GlobalSearchInfoObject", string.Empty));
             }
 

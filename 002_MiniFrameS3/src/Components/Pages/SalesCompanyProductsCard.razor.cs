@@ -385,7 +385,7 @@ namespace MiniFrameS3.Components.Pages
                 SimpleSettings dataini = new SimpleSettings(reportData, false);
                 // Both values are JSON stored under "main" with these exact key names. The code
                 // that builds the report must use the same names.
-                adresaProduktList = JsonConvert.DeserializeObject<List<AdresaProdukt>>(dataini.ReadString("main", "AdresaProduktList", string.Empty));
+                adresaProduktList = JsonConvert.DeserializeObject<List<AdresaProdukt>>(dataini.ReadString("main", "AdresaProduktList", string.Empty)) ?? new List<AdresaProdukt>();
                 adresaProduktInfoObject = JsonConvert.DeserializeObject<AdresaProduktInfo>(dataini.ReadString("main", "AdresaProduktInfoObject", string.Empty));
 
             }

@@ -303,9 +303,9 @@ namespace MiniFrameS3.Components.Pages
 
                 SimpleSettings settings = new SimpleSettings(reportData, false);
                 // All values are read from the "main" section of the downloaded report.
-                trzbaList = JsonConvert.DeserializeObject<List<TrzbaRecord>>(settings.ReadString("main", "TrzbaList", string.Empty));
-                trzbaSoucetList = JsonConvert.DeserializeObject<List<TrzbaSoucetRecord>>(settings.ReadString("main", "TrzbaSoucetList", string.Empty));
-                trzbaMezirocniMesiceList = JsonConvert.DeserializeObject<List<TrzbaMezirocniMesiceRecord>>(settings.ReadString("main", "TrzbaMezirocniMesiceList", string.Empty));
+                trzbaList = JsonConvert.DeserializeObject<List<TrzbaRecord>>(settings.ReadString("main", "TrzbaList", string.Empty)) ?? new List<TrzbaRecord>();
+                trzbaSoucetList = JsonConvert.DeserializeObject<List<TrzbaSoucetRecord>>(settings.ReadString("main", "TrzbaSoucetList", string.Empty)) ?? new List<TrzbaSoucetRecord>();
+                trzbaMezirocniMesiceList = JsonConvert.DeserializeObject<List<TrzbaMezirocniMesiceRecord>>(settings.ReadString("main", "TrzbaMezirocniMesiceList", string.Empty)) ?? new List<TrzbaMezirocniMesiceRecord>();
                 reportCaption = settings.ReadString("main", "ReportCaption", string.Empty);
                 trzbaInfoText = settings.ReadString("main", "TrzbaInfoText", string.Empty);
                 useCenyVcetneDPH = settings.ReadBool("main", "UseCenyVcetneDPH", false);
