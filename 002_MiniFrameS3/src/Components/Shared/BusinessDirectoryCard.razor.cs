@@ -562,7 +562,7 @@ namespace MiniFrameS3.Components.Shared
                     "/overviewreportcard?reporttype={0}&cisloadresy={1}&nazevadresy={2}",
                     8,
                     cislo,
-                    System.Convert.ToBase64String(nazevBytes)),
+                    Uri.EscapeDataString(System.Convert.ToBase64String(nazevBytes))),
                     false,
                     false);
         }
@@ -589,7 +589,7 @@ namespace MiniFrameS3.Components.Shared
                     "/overviewreportcard?reporttype={0}&cisloadresy={1}&nazevadresy={2}",
                     9,
                     cislo,
-                    System.Convert.ToBase64String(nazevBytes)),
+                    Uri.EscapeDataString(System.Convert.ToBase64String(nazevBytes))),
                     false,
                     false);
         }
@@ -616,7 +616,7 @@ namespace MiniFrameS3.Components.Shared
                     "/overviewreportcard?reporttype={0}&cisloadresy={1}&nazevadresy={2}",
                     10,
                     cislo,
-                    System.Convert.ToBase64String(nazevBytes)),
+                    Uri.EscapeDataString(System.Convert.ToBase64String(nazevBytes))),
                     false,
                     false);
         }
