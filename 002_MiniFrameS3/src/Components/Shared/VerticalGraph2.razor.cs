@@ -141,7 +141,10 @@ namespace MiniFrameS3.Components.Shared
             ValuesList = new List<string>();
             foreach (string value in this.ValuesForGraph.Split(';'))
             {
-                this.ValuesList.Add(value);
+                if (value.Contains("|"))
+                {
+                    this.ValuesList.Add(value);
+                }
             }
 
             ColorsList = new List<string>();
