@@ -32,7 +32,7 @@ namespace MiniFrameS3.Components.Shared
         public string ComponentHeight { get; set; }
 
         /// <summary>
-        /// Filled once in OnInitialized; later changes to ValuesForGraph are not parsed again.
+        /// Filled in OnParametersSet, so new ValuesForGraph from the parent are parsed again.
         /// </summary>
         public List<string> ValuesList;
 
@@ -52,7 +52,7 @@ namespace MiniFrameS3.Components.Shared
         /// </summary>
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            // True until OnInitialized has filled ValuesList.
+            // True until OnParametersSet has filled ValuesList.
             if (formIsPrepare)
             {
                 return;
@@ -120,11 +120,11 @@ namespace MiniFrameS3.Components.Shared
         }
 
         /// <summary>
-        /// On Initialized.
+        /// On Parameters Set.
         /// </summary>
-        protected override void OnInitialized()
+        protected override void OnParametersSet()
         {
-            base.OnInitialized();
+            base.OnParametersSet();
 
             ValuesList = new List<string>();
             // ValuesForGraph must not be null.
