@@ -163,7 +163,8 @@ namespace MiniFrameS3.Components.Pages
             MoneyModuleTypeEnum recordModuleType = (MoneyModuleTypeEnum)globalSearch.ModuleType;
             // "N2" formats with the current culture's separators. The mask uses a fixed "***,**"
             // and is followed by the record's currency.
-            string priceText = string.Format("{0} {1}", hideNakupniCena ? "***,**" : globalSearch.CenaCelkemSDPH.ToString("N2"), globalSearch.Mena);
+            bool hideRecordPrice = ((recordModuleType == MoneyModuleTypeEnum.FakturaPrijata) || (recordModuleType == MoneyModuleTypeEnum.DodaciListPrijaty) || (recordModuleType == MoneyModuleTypeEnum.NabidkaPrijata) || (recordModuleType == MoneyModuleTypeEnum.ObjednavkaVystavena) || (recordModuleType == MoneyModuleTypeEnum.PoptavkaVystavena)) && !BaseApplication.LoginInfo.AR_PorizovaciCeny;
+            string priceText = string.Format("{0} {1}", hideRecordPrice ? "***,**" : globalSearch.CenaCelkemSDPH.ToString("N2"), globalSearch.Mena);
 
             builder.OpenElement(22, "div");
             builder.AddAttribute(23, "class", "objgrid1-row");
