@@ -28,10 +28,19 @@ namespace MiniFrameS3.Tests
             OpenAgendaList(app, cut);
             Assert.Contains("Vzorová agenda 2024", cut.Markup);
 
+            void Search(string Keyword)
+            {
+                cut.InvokeAsync(() => cut.Find("#bottom-navbar-button-search").Click());
+                cut.WaitForElement("input[name=searchkeyword]");
+                cut.InvokeAsync(() => cut.Find("input[name=searchkeyword]").Input(Keyword));
+                cut.InvokeAsync(() => cut.Find(".modal-btn-ok").Click());
+            }
+            // A bracket or a wildcard inside the keyword is a plain character that no agenda name holds.
+            Search("2024 [%");
+            cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".list-grid-record, .list-grid-record2")), Wait);
             cut.InvokeAsync(() => cut.Find("#bottom-navbar-button-search").Click());
-            cut.WaitForElement("input[name=searchkeyword]");
-            cut.InvokeAsync(() => cut.Find("input[name=searchkeyword]").Input("brno"));
-            cut.InvokeAsync(() => cut.Find(".modal-btn-ok").Click());
+            cut.WaitForAssertion(() => Assert.Contains("Vzorová agenda 2024", cut.Markup), Wait);
+            Search("brno");
             cut.WaitForAssertion(() => Assert.DoesNotContain("Vzorová agenda 2024", cut.Markup));
             cut.InvokeAsync(() => cut.Find(".list-grid-record2").Click());
 

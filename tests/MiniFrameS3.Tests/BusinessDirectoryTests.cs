@@ -152,8 +152,9 @@ namespace MiniFrameS3.Tests
             cut.WaitForAssertion(() => Assert.Contains("Karta adresy č. 5", cut.Markup), Wait);
             TestApp.Click(cut, "Které produkty firma odebrala?");
 
-            string nazev = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("Elektro Jiskra a.s."));
+            string nazev = Uri.EscapeDataString(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("Elektro Jiskra a.s.")));
             cut.WaitForAssertion(() => Assert.EndsWith("/overviewreportcard?reporttype=8&cisloadresy=5&nazevadresy=" + nazev, app.Navigation.Uri), Wait);
+            cut.WaitForAssertion(() => Assert.Contains(cut.FindAll("input[readonly]"), e => e.GetAttribute("value").EndsWith("Elektro Jiskra a.s.")), Wait);
         }
     }
 }

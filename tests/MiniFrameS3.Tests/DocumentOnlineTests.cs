@@ -18,7 +18,7 @@ namespace MiniFrameS3.Tests
         /// The stand-in's sample root moved in time so that its day (14.12.2026) is today,
         /// changed by Change, as the root file of the stand-in's working folder.
         /// </summary>
-        private static void DropRoot(AccountServerProcess Server, string Root, Action<JArray> Change = null)
+        internal static void DropRoot(AccountServerProcess Server, string Root, Action<JArray> Change = null)
         {
             int days = (DateTime.Today - new DateTime(2026, 12, 14)).Days;
             Server.ChangeRoot(Root, Items =>

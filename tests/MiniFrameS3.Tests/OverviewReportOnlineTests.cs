@@ -48,22 +48,54 @@ namespace MiniFrameS3.Tests
             cut.WaitForElement("#cashbankstate_usepokladny", Wait);
             RequestAndBreakOff(cut);
 
-            // The communication module's report: the card's settings text, compressed, encoded
-            // with the Přístupové ID and sent in two parts.
-            string content = new XElement("settings", new XElement("main",
+            ServeReport(server,
                 new XElement("stavuctupokladenlist", JsonConvert.SerializeObject(new[] { new StavUctuPokladenRecord { Zkratka = "CS", Popis = "Účet u České spořitelny", Castka = 48250.50m, Mena = "Kč" } })),
-                new XElement("stavfinprostredkulist", JsonConvert.SerializeObject(new[] { new StavFinProstredkuRecord { Mena = "Kč", CastkaUcet = 48250.50m, CastkaHotovost = 1200m, CastkaCelkem = 49450.50m } })))).ToString();
-            string compressed = (string)typeof(BaseApplication).Assembly.GetType("MiniFrameS3.Components.Shared.StringCompressor").GetMethod("CompressString").Invoke(null, new object[] { content });
-            string encoded = BaseApplication.APIHelper.EncodeOverviewReportData(compressed, AccessID);
-            JObject data = JObject.Parse(File.ReadAllText(server.DataFile));
-            data["Reports"][0]["ReportState"] = 2;
-            data["Reports"][0]["Items"] = new JArray(encoded[..20], encoded[20..]);
-            File.WriteAllText(server.DataFile, data.ToString());
+                new XElement("stavfinprostredkulist", JsonConvert.SerializeObject(new[] { new StavFinProstredkuRecord { Mena = "Kč", CastkaUcet = 48250.50m, CastkaHotovost = 1200m, CastkaCelkem = 49450.50m } })));
 
             cut.InvokeAsync(() => cut.Find(".list-grid-record2").Click());
             cut.WaitForAssertion(() => Assert.Contains("/cashbankstatecard?reportid=", app.Navigation.Uri), Wait);
             WaitForText(cut, "Účet u České spořitelny");
             Assert.Contains(49450.50m.ToString("N2"), cut.Markup);
+        }
+
+        [Fact]
+        public void J54_WithoutTheRightToPurchasePricesEachRowOfTheGlobalSearchCardIsMaskedByItsOwnType()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            var cut = OpenReportRequest(app, "Hledání v Money podle klíčového slova");
+            BaseApplication.LoginInfo.AR_PorizovaciCeny = false;
+            cut.WaitForElement("#globalsearch_searchtext", Wait);
+            cut.InvokeAsync(() => cut.Find("#globalsearch_searchtext").Change("stan"));
+            RequestAndBreakOff(cut);
+            ServeReport(server,
+                new XElement("globalsearchrecordlist", JsonConvert.SerializeObject(new[]
+                {
+                    new { DatumVystaveni = DateTime.Today, Popis = "Stan", ModuleType = (int)MoneyModuleTypeEnum.FakturaPrijata, CenaCelkemSDPH = 1111.11m, CisloDokladu = "FP250001", Mena = "Kč", OdbDodNazev = "Kempy a.s." },
+                    new { DatumVystaveni = DateTime.Today, Popis = "Stan", ModuleType = (int)MoneyModuleTypeEnum.FakturaVystavena, CenaCelkemSDPH = 2222.22m, CisloDokladu = "FV250001", Mena = "Kč", OdbDodNazev = "Kempy a.s." },
+                })),
+                new XElement("globalsearchinfoobject", JsonConvert.SerializeObject(new { ReportCaption = "Hledání", SubReportCaption = "stan", PoznamkaNaKonci = "" })));
+
+            cut.InvokeAsync(() => cut.Find(".list-grid-record2").Click());
+            WaitForText(cut, "FV250001");
+            Assert.Contains("***,** Kč", cut.Markup);
+            Assert.Contains(2222.22m.ToString("N2") + " Kč", cut.Markup);
+            Assert.DoesNotContain(1111.11m.ToString("N2"), cut.Markup);
+        }
+
+        /// <summary>
+        /// The communication module's report: the card's settings text with the lists, compressed,
+        /// encoded with the Přístupové ID and sent in two parts.
+        /// </summary>
+        private static void ServeReport(AccountServerProcess Server, params XElement[] Lists)
+        {
+            string content = new XElement("settings", new XElement("main", Lists)).ToString();
+            string compressed = (string)typeof(BaseApplication).Assembly.GetType("MiniFrameS3.Components.Shared.StringCompressor").GetMethod("CompressString").Invoke(null, new object[] { content });
+            string encoded = BaseApplication.APIHelper.EncodeOverviewReportData(compressed, AccessID);
+            JObject data = JObject.Parse(File.ReadAllText(Server.DataFile));
+            data["Reports"][0]["ReportState"] = 2;
+            data["Reports"][0]["Items"] = new JArray(encoded[..20], encoded[20..]);
+            File.WriteAllText(Server.DataFile, data.ToString());
         }
 
         /// <summary>

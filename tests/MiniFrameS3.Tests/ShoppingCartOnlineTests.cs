@@ -210,6 +210,31 @@ namespace MiniFrameS3.Tests
         }
 
         [Fact]
+        public void J18_AnInvoiceDeletedInMoneyIsNotCopiedOnlineAndTheCartKeepsItsItem()
+        {
+            using var app = new TestApp();
+            using var server = new AccountServerProcess();
+            DocumentOnlineTests.DropRoot(server, "issuedInvoices");
+            var cut = LoginAndSync(app);
+            BaseApplication.LoginInfo.LicFakturyVystavene = true;
+            BaseApplication.LoginInfo.OtherAccountSettings = $"<settings><agenda_{AccountServerProcess.AgendaV25}><usecopyfrominvoice>True</usecopyfrominvoice></agenda_{AccountServerProcess.AgendaV25}></settings>";
+            OpenCartWithItem(cut);
+            TestApp.Tap(cut, "Souhrn");
+            cut.WaitForElement("#celkembdph");
+            TestApp.Click(cut, "Převzít údaje z faktury (on-line)");
+            cut.WaitForAssertion(() => Assert.Contains("Zatím nebyla provedena aktualizace", cut.Markup), Wait);
+            TestApp.Click(cut, "Aktualizovat");
+            cut.WaitForAssertion(() => Assert.Equal(3, TestApp.Rows(cut).Length), Wait);
+
+            DocumentOnlineTests.DropRoot(server, "issuedInvoices", Items => Items.RemoveAt(1));
+            // The sync logged in again.
+            License();
+            TestApp.ClickRow(cut, "FV260002");
+            cut.WaitForAssertion(() => Assert.Contains("nebyl nalezen", cut.Markup), Wait);
+            Assert.Equal(1L, TestApp.Scalar("SELECT COUNT(*) FROM KosikPolozky"));
+        }
+
+        [Fact]
         public void J42_TheBulkSendSendsEverySavedCart()
         {
             using var app = new TestApp();
