@@ -267,9 +267,12 @@ namespace MiniFrameS3.Tests
             server.ChangeRoot("warehouseStocks", Items => Items.Single(i => (int)i["id"] == 202).Remove());
 
             Close(cut, "Odeslat");
-            cut.WaitForAssertion(() => Assert.Contains("V Money nebyla nalezena skladová zásoba Aku šroubovák 12 V", cut.Markup), Wait);
-            Assert.Contains("automaticky uložena k pozdějšímu odeslání", cut.Markup);
-            Assert.Equal(3L, TestApp.Scalar("SELECT Stav FROM Kosik WHERE ID = 1"));
+            cut.WaitForAssertion(() =>
+            {
+                Assert.Contains("V Money nebyla nalezena skladová zásoba Aku šroubovák 12 V", cut.Markup);
+                Assert.Contains("automaticky uložena k pozdějšímu odeslání", cut.Markup);
+                Assert.Equal(3L, TestApp.Scalar("SELECT Stav FROM Kosik WHERE ID = 1"));
+            }, Wait);
             Assert.Empty(Orders(server));
         }
     }
