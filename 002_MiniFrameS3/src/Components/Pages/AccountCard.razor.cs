@@ -83,16 +83,16 @@ namespace MiniFrameS3.Components.Pages
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            // Rendered before the bpx check so the main buttons work and call MainButtonClick even
+            // Rendered before the pageIsReady check so the main buttons work and call MainButtonClick even
             // while the form itself is hidden.
             builder.OpenComponent<BaseAppRoutines>(0);
             builder.AddComponentParameter(1, "RefreshBaseAppRoutinesSign", RefreshBaseAppRoutinesSign);
             builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, MainButtonClick));
             builder.CloseComponent();
 
-            // bpx is false until OnInitializedAsync finishes, so only BaseAppRoutines renders
+            // pageIsReady is false until OnInitializedAsync finishes, so only BaseAppRoutines renders
             // while loading or when SetModule refuses the page.
-            if (!bpx)
+            if (!pageIsReady)
             {
                 return;
             }
@@ -522,15 +522,15 @@ namespace MiniFrameS3.Components.Pages
 
 
         /// <summary>
-        /// bpx is cleared first so nothing but the base routines renders until every value below is
+        /// pageIsReady is cleared first so nothing but the base routines renders until every value below is
         /// loaded. It is set only at the very end.
         /// </summary>
         protected async override Task OnInitializedAsync()
         {
-            bpx = false;
+            pageIsReady = false;
             await base.OnInitializedAsync();
 
-            // If the module can't be entered, bpx stays false and the page shows only the base
+            // If the module can't be entered, pageIsReady stays false and the page shows only the base
             // routines.
             if (!SetModule(AppModuleTypeEnum.EditAccountCard))
             {
@@ -596,7 +596,7 @@ namespace MiniFrameS3.Components.Pages
             }
 
 
-            bpx = true;
+            pageIsReady = true;
             // This is not awaited, so rendering doesn't wait for the script.
             _ = JsRuntime.InvokeVoidAsync("OnScrollEvent");
 

@@ -46,7 +46,7 @@ public class BusinessDirectoryList : BaseAppPage
         builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, new Func<int, Task>(MainButtonClick)));
         builder.CloseComponent();
         // Until OnInitializedAsync finishes, only BaseAppRoutines is rendered.
-        if (!bpx)
+        if (!pageIsReady)
         {
             return;
         }
@@ -234,9 +234,9 @@ public class BusinessDirectoryList : BaseAppPage
 
     protected override async Task OnInitializedAsync()
     {
-        // While bpx is false, rendering stops after BaseAppRoutines. It becomes true only after
+        // While pageIsReady is false, rendering stops after BaseAppRoutines. It becomes true only after
         // data, caption and auto update are done.
-        bpx = false;
+        pageIsReady = false;
         await base.OnInitializedAsync();
         if(!SetModule(AppModuleTypeEnum.BusinessDirectoryList))
         {
@@ -272,7 +272,7 @@ public class BusinessDirectoryList : BaseAppPage
         await GetData();
         await UpdateNavBarCaption();
         await CheckAutoUpdate();
-        bpx = true;
+        pageIsReady = true;
         await JsRuntime.InvokeVoidAsync("OnScrollEvent", []);
     }
 

@@ -36,9 +36,9 @@ namespace MiniFrameS3.Components.Pages {
         protected override async Task OnInitializedAsync() {
             // This is reset before any await, so a render during loading shows no report from
             // empty or half-filled lists.
-            bpx = false;
+            pageIsReady = false;
             await base.OnInitializedAsync();
-            // If SetModule fails, this returns without navigating and bpx stays false, so only the
+            // If SetModule fails, this returns without navigating and pageIsReady stays false, so only the
             // shared routines render.
             if(!SetModule(AppModuleTypeEnum.CashBankStateCard)) return;
             if(!CheckSelectedAgenda()) {
@@ -57,8 +57,8 @@ namespace MiniFrameS3.Components.Pages {
                 return;
             }
             //přiřazení event listeneru na posun stránky pro pohled přehledového reportu "card"
-            bpx = true;
-            // This runs only on the success path, after bpx is set.
+            pageIsReady = true;
+            // This runs only on the success path, after pageIsReady is set.
             await JsRuntime!.InvokeVoidAsync("OnScrollEvent");
             return;
             }
@@ -77,9 +77,9 @@ namespace MiniFrameS3.Components.Pages {
             builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, MainButtonClick));
             builder.CloseComponent();
 
-            // Until bpx is true, only BaseAppRoutines is rendered, so the main buttons work while
+            // Until pageIsReady is true, only BaseAppRoutines is rendered, so the main buttons work while
             // nothing else shows. OnInitializedAsync sets it true only after the data has loaded.
-            if(!bpx) return;
+            if(!pageIsReady) return;
 
             builder.OpenElement(3, "div");
             builder.AddAttribute(4, "class", "working-container");
@@ -199,7 +199,7 @@ namespace MiniFrameS3.Components.Pages {
             builder.CloseElement();
             builder.AddMarkupContent(72, "\r\n\r\n\r\n\r\n\r\n\r\n        <p style=\"height: 200px\"></p>");
 
-            // This closes the working-container div opened after the bpx check.
+            // This closes the working-container div opened after the pageIsReady check.
             builder.CloseElement();
         }
         #endregion

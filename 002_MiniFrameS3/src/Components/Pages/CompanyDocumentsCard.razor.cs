@@ -79,8 +79,8 @@ namespace MiniFrameS3.Components.Pages
             builder.CloseComponent();
 
             // BaseAppRoutines is rendered before this check so its main-button callbacks work
-            // while bpx is still false.
-            if (!bpx) return;
+            // while pageIsReady is still false.
+            if (!pageIsReady) return;
 
             builder.OpenElement(3, "div");
             builder.AddAttribute(4, "class", "working-container");
@@ -246,10 +246,10 @@ namespace MiniFrameS3.Components.Pages
         {
             // Cleared before any await so no part of the page body renders until every check and
             // the data load have passed.
-            bpx = false;
+            pageIsReady = false;
             await base.OnInitializedAsync();
 
-            // A failed SetModule returns without navigating, which leaves bpx false and the body
+            // A failed SetModule returns without navigating, which leaves pageIsReady false and the body
             // empty.
             if (!SetModule(AppModuleTypeEnum.CompanyDocumentsCard)) return;
             if (!CheckSelectedAgenda())
@@ -265,8 +265,8 @@ namespace MiniFrameS3.Components.Pages
 
             if (!await ParseData()) { navManager.NavigateTo("/mainpanel", false, false); return; }
 
-            bpx = true;
-            // Invoked only after bpx is set, so the page body is already being rendered.
+            pageIsReady = true;
+            // Invoked only after pageIsReady is set, so the page body is already being rendered.
             await JsRuntime.InvokeVoidAsync("OnScrollEvent");
         }
 

@@ -70,14 +70,14 @@ namespace MiniFrameS3.Components.Pages
         /// </summary>
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            // BaseAppRoutines is added before the bpx check, so it always renders. Its main button
+            // BaseAppRoutines is added before the pageIsReady check, so it always renders. Its main button
             // keeps working while data loads and after a failed load.
             builder.OpenComponent<BaseAppRoutines>(0);
             builder.AddComponentParameter(1, "RefreshBaseAppRoutinesSign", this.RefreshBaseAppRoutinesSign);
             builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, this.MainButtonClick));
             builder.CloseComponent();
 
-            if (!this.bpx)
+            if (!this.pageIsReady)
             {
                 return;
             }
@@ -406,7 +406,7 @@ namespace MiniFrameS3.Components.Pages
             // This is reset before the first await, so any render during the awaits below shows
             // only BaseAppRoutines. It becomes true only after every check and ParseData have
             // passed.
-            this.bpx = false;
+            this.pageIsReady = false;
 
             await base.OnInitializedAsync();
 
@@ -437,7 +437,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            this.bpx = true;
+            this.pageIsReady = true;
 
             await JsRuntime.InvokeVoidAsync("OnScrollEvent");
         }

@@ -54,10 +54,10 @@ namespace MiniFrameS3.Components.Pages
             builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, MainButtonClick));
             builder.CloseComponent();
 
-            // Until OnInitializedAsync has passed every check and loaded the data, bpx stays
+            // Until OnInitializedAsync has passed every check and loaded the data, pageIsReady stays
             // false, so only the BaseAppRoutines host renders. This also keeps a page that is
             // about to navigate away from reading the lists.
-            if (!bpx)
+            if (!pageIsReady)
                 return;
 
             builder.OpenElement(3, "div");
@@ -265,13 +265,13 @@ namespace MiniFrameS3.Components.Pages
         }
 
         /// <summary>
-        /// bpx is reset before anything else so nothing past the routines host renders during
+        /// pageIsReady is reset before anything else so nothing past the routines host renders during
         /// initialization. The agenda, permission and download checks each send the user back to
         /// /mainpanel on failure. A false from SetModule only stops initialization.
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            bpx = false;
+            pageIsReady = false;
             await base.OnInitializedAsync();
 
             if (!SetModule(AppModuleTypeEnum.DebtorsCard)) return;
@@ -295,7 +295,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            bpx = true;
+            pageIsReady = true;
             // This runs only after the page has been allowed to render its content.
             await JsRuntime.InvokeVoidAsync("OnScrollEvent");
         }

@@ -118,7 +118,7 @@ namespace MiniFrameS3.Components.Pages
             builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, MainButtonClick));
             builder.CloseComponent();
 
-            if (!bpx) { return; }
+            if (!pageIsReady) { return; }
 
             builder.OpenElement(3, "div");
             builder.AddAttribute(4, "class", "working-container");
@@ -512,7 +512,7 @@ namespace MiniFrameS3.Components.Pages
             // The page body is not drawn while this is false, only BaseAppRoutines is. It becomes
             // true only at the end of a full initialization, so any early return below leaves the
             // body hidden.
-            bpx = false;
+            pageIsReady = false;
 
             await base.OnInitializedAsync();
 
@@ -650,7 +650,7 @@ namespace MiniFrameS3.Components.Pages
             // Pokud se má provést automatická aktualizace
             await CheckAutoUpdate();
 
-            bpx = true;
+            pageIsReady = true;
 
             await JsRuntime.InvokeVoidAsync("OnScrollEvent");
 

@@ -43,7 +43,7 @@ namespace MiniFrameS3.Components.Pages
             builder.CloseComponent();
 
             // Until initialization succeeds, only the shared routines component is rendered.
-            if (!bpx) { return; }
+            if (!pageIsReady) { return; }
 
             builder.OpenElement(3, "div");
             builder.AddAttribute(4, "class", "working-container");
@@ -212,13 +212,13 @@ namespace MiniFrameS3.Components.Pages
 
         protected override async Task OnInitializedAsync()
         {
-            // While the awaits below are pending the page may render. With bpx false, only
+            // While the awaits below are pending the page may render. With pageIsReady false, only
             // BaseAppRoutines is output until the data is ready.
-            bpx = false;
+            pageIsReady = false;
 
             await base.OnInitializedAsync();
 
-            // When SetModule fails the method returns without navigating and bpx stays false.
+            // When SetModule fails the method returns without navigating and pageIsReady stays false.
             if (!SetModule(AppModuleTypeEnum.GlobalActionCard)) { return; }
             if (!CheckSelectedAgenda()) { navManager.NavigateTo("/mainpanel", false); return; }
             // Users without the global-action right are sent back to the main panel.
@@ -230,7 +230,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            bpx = true;
+            pageIsReady = true;
 
             await JsRuntime.InvokeVoidAsync("OnScrollEvent");
         }

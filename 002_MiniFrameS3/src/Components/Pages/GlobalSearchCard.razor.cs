@@ -80,10 +80,10 @@ namespace MiniFrameS3.Components.Pages
             builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, MainButtonClick));
             builder.CloseComponent();
 
-            // While bpx is false, only BaseAppRoutines renders. OnInitializedAsync sets it true
+            // While pageIsReady is false, only BaseAppRoutines renders. OnInitializedAsync sets it true
             // only after module, agenda, rights and report loading have all passed, so the body
             // never renders for a user who is sent back to /mainpanel.
-            if (!bpx)
+            if (!pageIsReady)
             {
                 return;
             }
@@ -290,12 +290,12 @@ namespace MiniFrameS3.Components.Pages
         {
             // This is cleared before the first await, so any render during the awaits below shows
             // only BaseAppRoutines.
-            bpx = false;
+            pageIsReady = false;
 
             await base.OnInitializedAsync();
 
             // If the module cannot be set, this returns without navigating. The body stays hidden
-            // because bpx remains false.
+            // because pageIsReady remains false.
             if (!SetModule(AppModuleTypeEnum.GlobalSearchCard))
             {
                 return;
@@ -321,7 +321,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            bpx = true;
+            pageIsReady = true;
 
             // OnScrollEvent is invoked once the body can render, and again on every page change.
             await JsRuntime.InvokeVoidAsync("OnScrollEvent");

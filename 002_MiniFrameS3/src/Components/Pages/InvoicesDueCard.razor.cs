@@ -40,7 +40,7 @@ namespace MiniFrameS3.Components.Pages
 
             // Until initialization has passed every check and loaded the data, nothing below this
             // is rendered.
-            if (!bpx)
+            if (!pageIsReady)
                 return;
 
             builder.OpenElement(3, "div");
@@ -156,7 +156,7 @@ namespace MiniFrameS3.Components.Pages
             // Must be false before the first await. Blazor renders once as soon as
             // OnInitializedAsync yields, and until loading succeeds that render must show only the
             // routines component.
-            bpx = false;
+            pageIsReady = false;
 
             await base.OnInitializedAsync();
 
@@ -187,7 +187,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            bpx = true;
+            pageIsReady = true;
 
             // Reached only when every check passed and the data parsed.
             await JsRuntime.InvokeVoidAsync("OnScrollEvent");

@@ -45,17 +45,17 @@ namespace MiniFrameS3.Components.Pages
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            // BaseAppRoutines is always rendered first, even while bpx is false, so its
+            // BaseAppRoutines is always rendered first, even while pageIsReady is false, so its
             // main-button callback works before the page has loaded.
             builder.OpenComponent<BaseAppRoutines>(0);
             builder.AddComponentParameter(1, "RefreshBaseAppRoutinesSign", RefreshBaseAppRoutinesSign);
             builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, MainButtonClick));
             builder.CloseComponent();
 
-            // Until OnInitializedAsync sets bpx to true at its very end, only BaseAppRoutines
+            // Until OnInitializedAsync sets pageIsReady to true at its very end, only BaseAppRoutines
             // above is rendered. A re-render during the awaited fetches therefore never shows the
             // page with half-loaded fields.
-            if (!bpx) return;
+            if (!pageIsReady) return;
 
             builder.OpenElement(3, "div");
             builder.AddAttribute(4, "class", "working-container");
@@ -251,10 +251,10 @@ namespace MiniFrameS3.Components.Pages
         protected override async Task OnInitializedAsync()
         {
             // Cleared before the base initialisation awaits, so any render it triggers stops at
-            // the bpx check in BuildRenderTree.
-            bpx = false;
+            // the pageIsReady check in BuildRenderTree.
+            pageIsReady = false;
             await base.OnInitializedAsync();
-            // When SetModule returns false, bpx stays false and the page body never renders.
+            // When SetModule returns false, pageIsReady stays false and the page body never renders.
             if (!SetModule(AppModuleTypeEnum.EditLicenseInfoCard)) return;
 
             // The demo version has no expiry date and shows "unlimited" instead.
@@ -299,7 +299,7 @@ namespace MiniFrameS3.Components.Pages
             ICO = BaseApplication.DEMOVersion ? string.Empty : BaseApplication.LoginInfo.ICO;
             Email = BaseApplication.LoginName;
 
-            bpx = true;
+            pageIsReady = true;
 
             // The task is discarded, so initialisation completes without waiting for the
             // JavaScript call, and its errors are not observed here.

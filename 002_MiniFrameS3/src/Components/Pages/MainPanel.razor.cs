@@ -22,7 +22,7 @@ namespace MiniFrameS3.Components.Pages
         /// </summary>
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            // BaseAppRoutines is emitted before the bpx check, so it is present while the page is
+            // BaseAppRoutines is emitted before the pageIsReady check, so it is present while the page is
             // still initializing and also when SetModule refuses the page. Its main-button clicks
             // arrive in MainButtonClick as a number.
             builder.OpenComponent<BaseAppRoutines>(0);
@@ -30,9 +30,9 @@ namespace MiniFrameS3.Components.Pages
             builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, MainButtonClick));
             builder.CloseComponent();
 
-            // bpx stays false until OnInitializedAsync has finished. Until then only the routines
+            // pageIsReady stays false until OnInitializedAsync has finished. Until then only the routines
             // component renders, with no tiles and no message panel.
-            if (!bpx)
+            if (!pageIsReady)
             {
                 return;
             }
@@ -157,12 +157,12 @@ namespace MiniFrameS3.Components.Pages
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            // bpx is cleared before the base initialization is awaited, so any render during that
+            // pageIsReady is cleared before the base initialization is awaited, so any render during that
             // await shows no tiles.
-            bpx = false;
+            pageIsReady = false;
             await base.OnInitializedAsync();
 
-            // If the module is refused, bpx stays false and the page body is never drawn.
+            // If the module is refused, pageIsReady stays false and the page body is never drawn.
             if (!SetModule(AppModuleTypeEnum.MainPanel))
             {
                 return;
@@ -177,7 +177,7 @@ namespace MiniFrameS3.Components.Pages
 
             // This is reached even after the redirect above. It only controls what this page
             // draws.
-            bpx = true;
+            pageIsReady = true;
         }
 
         #endregion

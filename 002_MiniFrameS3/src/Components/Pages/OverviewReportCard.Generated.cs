@@ -46,7 +46,7 @@ namespace MiniFrameS3.Components.Pages
             __builder.CloseComponent();
 #nullable restore
 #line 68 "C:\Dev\miniframe\miniframe-m-web-mobile-client-main\MiniFrameS3.Client\MiniFrameS3\Components\Pages\OverviewReportCard.razor"
- if (bpx)
+ if (pageIsReady)
 {
 
 #line default
@@ -260,7 +260,7 @@ namespace MiniFrameS3.Components.Pages
 
     protected override async Task OnInitializedAsync()
     {
-        bpx = false;
+        pageIsReady = false;
         await base.OnInitializedAsync();
         // Accepts 0 to N-1 where N is the number of enum names, so with 11 names the values 0 to
         // 10 pass. The cast below relies on the enum values running from 0 upward without gaps.
@@ -388,7 +388,7 @@ namespace MiniFrameS3.Components.Pages
             CreateNewReport();
         }
 
-        bpx = true;
+        pageIsReady = true;
         // Called only after all checks passed and the content is about to be shown.
         await JsRuntime.InvokeVoidAsync("OnScrollEvent");
     }
@@ -931,7 +931,7 @@ namespace MiniFrameS3.Components.Pages
     /// </summary>
     private void MainButtonClick(int ButtonNumber)
     {
-        if (bpx)
+        if (pageIsReady)
         {
             switch (ButtonNumber)
             {

@@ -29,7 +29,7 @@ namespace MiniFrameS3.Components.Pages
             // Until OnInitializedAsync finishes with a selected agenda, only BaseAppRoutines is
             // rendered. This covers the render that happens while base initialisation is awaited,
             // and a failed SetModule, which leaves the page blank without redirecting.
-            if (!bpx) return;
+            if (!pageIsReady) return;
 
             builder.OpenElement(3, "div");
             builder.AddAttribute(4, "class", "working-container");
@@ -97,10 +97,10 @@ namespace MiniFrameS3.Components.Pages
         {
             // Set before awaiting the base so that any render during initialisation hides the
             // grid.
-            bpx = false;
+            pageIsReady = false;
             await base.OnInitializedAsync();
 
-            // On failure the method returns with bpx still false. The page shows only
+            // On failure the method returns with pageIsReady still false. The page shows only
             // BaseAppRoutines, and no redirect happens.
             if (!SetModule(AppModuleTypeEnum.OverviewReportsPanel)) return;
 
@@ -109,11 +109,11 @@ namespace MiniFrameS3.Components.Pages
             {
                 // Přesměrování na hlavní panel
                 navManager.NavigateTo("/mainpanel");
-                // bpx stays false, so the grid is not drawn before navigation takes effect.
+                // pageIsReady stays false, so the grid is not drawn before navigation takes effect.
                 return;
             }
 
-            bpx = true;
+            pageIsReady = true;
         }
 
         /// <summary>

@@ -50,12 +50,12 @@ namespace MiniFrameS3.Components.Pages
         protected override async Task OnInitializedAsync()
         {
             // Rendering is held back until every check has passed and the data is loaded. Blazor
-            // can render while this method awaits, and with bpx false only BaseAppRoutines is
+            // can render while this method awaits, and with pageIsReady false only BaseAppRoutines is
             // built, so a half-loaded report never appears.
-            bpx = false;
+            pageIsReady = false;
             await base.OnInitializedAsync();
 
-            // When this fails the method returns without navigating. bpx stays false, so only
+            // When this fails the method returns without navigating. pageIsReady stays false, so only
             // BaseAppRoutines is rendered.
             if (!SetModule(AppModuleTypeEnum.SalesCompanyProductsCard) )   // kontrola práv je redertována v mainpanel, zde ne, ale je kontroverzní možnost volat tisk reportu pres URL, zde by to scvhazlo a skoncilo
             {
@@ -84,7 +84,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            bpx = true;
+            pageIsReady = true;
             // Also called after each page change, so the JS side sees the first page and every
             // later one.
             await JsRuntime.InvokeVoidAsync("OnScrollEvent");
@@ -105,7 +105,7 @@ namespace MiniFrameS3.Components.Pages
             builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, MainButtonClick));
             builder.CloseComponent();
 
-            if (!bpx)
+            if (!pageIsReady)
             {
                 return;
             }

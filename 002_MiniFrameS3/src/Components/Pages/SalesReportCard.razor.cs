@@ -45,14 +45,14 @@ namespace MiniFrameS3.Components.Pages
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            // Rendered outside the bpx guard, so the main-button callback works while data is
+            // Rendered outside the pageIsReady guard, so the main-button callback works while data is
             // still loading or after a failed start.
             builder.OpenComponent<BaseAppRoutines>(0);
             builder.AddComponentParameter(1, "RefreshBaseAppRoutinesSign", RefreshBaseAppRoutinesSign);
             builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, MainButtonClick));
             builder.CloseComponent();
 
-            if (bpx)
+            if (pageIsReady)
             {
                 builder.OpenElement(3, "div");
                 builder.AddAttribute(4, "class", "working-container");
@@ -244,7 +244,7 @@ namespace MiniFrameS3.Components.Pages
         {
             // Content stays hidden until ParseData succeeds. Every early return below leaves only
             // the BaseAppRoutines component rendered.
-            bpx = false;
+            pageIsReady = false;
             await base.OnInitializedAsync();
 
             // If the module cannot be set, the page stays on its empty state without navigating
@@ -273,7 +273,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            bpx = true;
+            pageIsReady = true;
             await JsRuntime.InvokeVoidAsync("OnScrollEvent"); //nutná volat znovu po vykreslení celé stránky
         }
 

@@ -11,7 +11,7 @@ namespace MiniFrameS3.Components.Pages
 {
     /// <summary>
     /// Paged list of saved carts with search, detail and bulk send. Nothing but the shared routines
-    /// renders until bpx turns true at the end of OnInitializedAsync, so a user who fails the
+    /// renders until pageIsReady turns true at the end of OnInitializedAsync, so a user who fails the
     /// checks there is redirected before any list appears.
     /// </summary>
     [Route("/shoppingcartlist")]
@@ -23,13 +23,13 @@ namespace MiniFrameS3.Components.Pages
         /// </summary>
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
-            // Rendered regardless of bpx, so the main buttons work during start-up. Their clicks
+            // Rendered regardless of pageIsReady, so the main buttons work during start-up. Their clicks
             // arrive in MainButtonClick.
             builder.OpenComponent<Shared.BaseAppRoutines>(0);
             builder.AddComponentParameter(1, "RefreshBaseAppRoutinesSign", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(this.RefreshBaseAppRoutinesSign));
             builder.AddComponentParameter(2, "CallbackMainButtonClick", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<int>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<int>(this, MainButtonClick)));
             builder.CloseComponent();
-            if (bpx)
+            if (pageIsReady)
             {
                 var shoppingCartCaption = string.Empty;
                 builder.OpenElement(3, "div");
@@ -241,7 +241,7 @@ namespace MiniFrameS3.Components.Pages
         {
             // Cleared before anything awaits, so no list renders until every check below has
             // passed and the first page is loaded.
-            bpx = false;
+            pageIsReady = false;
             await base.OnInitializedAsync();
             // When SetModule fails, the method returns without redirecting.
             if (!SetModule(Shared.AppModuleTypeEnum.ShoppingCartList)) return;
@@ -258,7 +258,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
             await GetData();
-            bpx = true;
+            pageIsReady = true;
             await JsRuntime!.InvokeVoidAsync("OnScrollEvent");
         }
 

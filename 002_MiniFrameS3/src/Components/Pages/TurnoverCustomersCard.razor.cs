@@ -57,7 +57,7 @@ namespace MiniFrameS3.Components.Pages
 
             // Stays false until OnInitializedAsync has passed every check and loaded data. Until
             // then only BaseAppRoutines renders, so the loops never run on half-loaded state.
-            if (bpx)
+            if (pageIsReady)
             {
                 __builder.OpenElement(3, "div");
                 __builder.AddAttribute(4, "class", "working-container");
@@ -208,11 +208,11 @@ namespace MiniFrameS3.Components.Pages
         {
             // Cleared before the first await, so any render that happens while initialisation is
             // still awaiting shows no report content.
-            bpx = false;
+            pageIsReady = false;
 
             await base.OnInitializedAsync();
 
-            // A failed SetModule returns without navigating, so bpx stays false and the page shows
+            // A failed SetModule returns without navigating, so pageIsReady stays false and the page shows
             // only BaseAppRoutines.
             if (!SetModule(AppModuleTypeEnum.TurnoverCustomersCard))
             {
@@ -239,7 +239,7 @@ namespace MiniFrameS3.Components.Pages
                 return;
             }
 
-            bpx = true;
+            pageIsReady = true;
 
             // Called only after every check and the data load succeeded. The page scripts must
             // define OnScrollEvent.

@@ -143,7 +143,7 @@ namespace MiniFrameS3.Components.Pages
             builder.AddComponentParameter(1, "RefreshBaseAppRoutinesSign", RefreshBaseAppRoutinesSign);
             builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, MainButtonClick));
             builder.CloseComponent();
-            if (!bpx)
+            if (!pageIsReady)
             {
                 return;
             }
@@ -374,7 +374,7 @@ namespace MiniFrameS3.Components.Pages
             // Until this is set to true at the end, rendering shows only the BaseAppRoutines
             // component. If SetModule fails or the user is not an admin, it stays false and the
             // form is never drawn.
-            bpx = false;
+            pageIsReady = false;
             await base.OnInitializedAsync();
             // ID 0 selects the new-user module. isNew is then read from the module type that
             // SetModule left, not from ID.
@@ -451,7 +451,7 @@ namespace MiniFrameS3.Components.Pages
                 Settings.Close();
                 Settings = null;
             }
-            bpx = true;
+            pageIsReady = true;
 
             // The call is not awaited; initialization finishes without waiting for the script.
             _ = JsRuntime.InvokeVoidAsync("OnScrollEvent");

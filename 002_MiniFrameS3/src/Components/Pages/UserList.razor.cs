@@ -27,9 +27,9 @@ namespace MiniFrameS3.Components.Pages
             builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, MainButtonClick));
             builder.CloseComponent();
 
-            // Until OnInitializedAsync sets bpx after loading the list, only the BaseAppRoutines
+            // Until OnInitializedAsync sets pageIsReady after loading the list, only the BaseAppRoutines
             // component renders.
-            if (!bpx)
+            if (!pageIsReady)
             {
                 return;
             }
@@ -91,7 +91,7 @@ namespace MiniFrameS3.Components.Pages
         {
             // Cleared before the base initialisation so nothing of the list renders while loading
             // or redirecting.
-            bpx= false;
+            pageIsReady= false;
             await base.OnInitializedAsync();
 
             if (SetModule(AppModuleTypeEnum.UserList))
@@ -105,7 +105,7 @@ namespace MiniFrameS3.Components.Pages
 
                 await GetAPIData();
                 // Set even when the call returned nothing, so an empty grid is shown then.
-                bpx = true;
+                pageIsReady = true;
             }
         }
 

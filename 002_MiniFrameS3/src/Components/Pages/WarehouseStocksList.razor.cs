@@ -75,8 +75,8 @@ public class WarehouseStocksList : BaseAppPage
         builder.AddComponentParameter(2, "CallbackMainButtonClick", EventCallback.Factory.Create<int>(this, MainButtonClick));
         builder.CloseComponent();
 
-        // Until bpx is set at the end of OnInitializedAsync, only BaseAppRoutines renders.
-        if (!bpx) return;
+        // Until pageIsReady is set at the end of OnInitializedAsync, only BaseAppRoutines renders.
+        if (!pageIsReady) return;
 
         builder.OpenElement(3, "div");
         builder.AddAttribute(4, "class", "working-container");
@@ -426,7 +426,7 @@ public class WarehouseStocksList : BaseAppPage
     protected override async Task OnInitializedAsync()
     {
 
-        bpx = false;
+        pageIsReady = false;
         await base.OnInitializedAsync();
 
         if (!SetModule(AppModuleTypeEnum.WarehouseStocksList)) return;
@@ -486,7 +486,7 @@ public class WarehouseStocksList : BaseAppPage
 
         // Set only after data and any auto-update are done. An early return above leaves it false,
         // so only BaseAppRoutines renders.
-        bpx = true;
+        pageIsReady = true;
 
         await JsRuntime.InvokeVoidAsync("OnScrollEvent");
     }

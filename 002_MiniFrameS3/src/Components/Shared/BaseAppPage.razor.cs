@@ -39,7 +39,7 @@ namespace MiniFrameS3.Components.Shared
         [Inject] private NavigationManager navManager { get; set; }
 
         public string RefreshBaseAppRoutinesSign { get; set; }
-        protected bool bpx;
+        protected bool pageIsReady;
 
         /// <summary>
         /// Set by CallGetAPIData only when a call succeeds, and cleared to null at the start of

@@ -57,9 +57,9 @@ namespace MiniFrameS3.Components.Shared
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            // Nothing is rendered until OnInitializedAsync has finished ParseData and set bpx, so
+            // Nothing is rendered until OnInitializedAsync has finished ParseData and set pageIsReady, so
             // no half-filled card is ever emitted.
-            if (!bpx)
+            if (!pageIsReady)
                 return;
 
             builder.OpenElement(0, "div");
@@ -390,12 +390,12 @@ namespace MiniFrameS3.Components.Shared
 
         protected override async Task OnInitializedAsync()
         {
-            // bpx is cleared before the base initialisation and set only after the JSON has been
+            // pageIsReady is cleared before the base initialisation and set only after the JSON has been
             // copied into the fields.
-            bpx = false;
+            pageIsReady = false;
             await base.OnInitializedAsync();
             ParseData();
-            bpx = true;
+            pageIsReady = true;
         }
 
         private void ParseData()

@@ -37,9 +37,9 @@ namespace MiniFrameS3.Components.Shared
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            // bpx is set false before loading and true after it, so nothing renders and the
+            // pageIsReady is set false before loading and true after it, so nothing renders and the
             // foreach below never meets an unloaded list.
-            if (bpx)
+            if (pageIsReady)
             {
                 builder.OpenElement(0, "div");
                 builder.AddAttribute(1, "class", "modal");
@@ -193,7 +193,7 @@ namespace MiniFrameS3.Components.Shared
 
         protected override async Task OnInitializedAsync()
         {
-            bpx = false;
+            pageIsReady = false;
             await base.OnInitializedAsync();
 
             // The progress indicator is hidden on both the failure and the success path.
@@ -207,7 +207,7 @@ namespace MiniFrameS3.Components.Shared
             }
 
             HideProgress();
-            bpx = true;
+            pageIsReady = true;
             StateHasChanged();
         }
 

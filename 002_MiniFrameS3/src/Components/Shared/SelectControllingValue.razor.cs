@@ -28,7 +28,7 @@ namespace MiniFrameS3.Components.Shared
 
         protected override async Task OnInitializedAsync()
         {
-            bpx = false;
+            pageIsReady = false;
 
             await base.OnInitializedAsync();
 
@@ -45,7 +45,7 @@ namespace MiniFrameS3.Components.Shared
             BaseApplication.DownloadDataIsProgress = false;
             StateHasChanged();
 
-            bpx = true;
+            pageIsReady = true;
             StateHasChanged();
         }
 

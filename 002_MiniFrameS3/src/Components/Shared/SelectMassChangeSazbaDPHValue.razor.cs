@@ -22,9 +22,9 @@ namespace MiniFrameS3.Components.Shared
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            // Nothing renders until OnInitializedAsync has filled valueList and set bpx back to
+            // Nothing renders until OnInitializedAsync has filled valueList and set pageIsReady back to
             // true.
-            if (!bpx)
+            if (!pageIsReady)
                 return;
 
             builder.OpenElement(0, "div");
@@ -136,7 +136,7 @@ namespace MiniFrameS3.Components.Shared
 
         protected override async Task OnInitializedAsync()
         {
-            bpx = false;
+            pageIsReady = false;
             await base.OnInitializedAsync();
             // Codes are "rate;0" for without VAT and "rate;3" for base only (PDP). For example,
             // SazbyDPH "21;12" yields five options in this order: 0;0, 21;0, 21;3, 12;0, 12;3.
@@ -146,8 +146,8 @@ namespace MiniFrameS3.Components.Shared
                 valueList.Add($"Nastavit <span style=\"color: gold;\" >{item}%</span> bez DPH|{item};0");
                 valueList.Add($"Nastavit <span style=\"color: gold;\" >{item}%</span> jen základ (<span style=\"color: gold;\" >PDP</span>)|{item};3");
             }
-            bpx = true;
-            // An explicit render is requested so the list appears once bpx is true.
+            pageIsReady = true;
+            // An explicit render is requested so the list appears once pageIsReady is true.
             StateHasChanged();
         }
         void ErrorMessageClose()

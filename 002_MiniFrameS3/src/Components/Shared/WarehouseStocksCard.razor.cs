@@ -69,7 +69,7 @@ public class WarehouseStocksCard : BaseAppPage
     {
         // Renders nothing until OnInitializedAsync has finished ParseData and set this flag, so no
         // frame ever shows the zero and empty defaults of the fields.
-        if (!bpx)
+        if (!pageIsReady)
         {
             return;
         }
@@ -329,12 +329,12 @@ public class WarehouseStocksCard : BaseAppPage
     {
         // The flag is cleared before awaiting the base class, so any render triggered during that
         // await still produces nothing.
-        bpx = false;
+        pageIsReady = false;
         await base.OnInitializedAsync();
 
         ParseData();
 
-        bpx = true;
+        pageIsReady = true;
     }
  
     /// <summary>
