@@ -55,20 +55,22 @@ namespace MiniFrameS3.Components.Pages
         MoneyModuleTypeEnum moneyModuleType;
 
         /// <summary>
+        /// The detail card's masking. moneyModuleType is assigned only in DokladDetailClick and
+        /// holds the enum's default value until then.
+        /// </summary>
+        private bool hideNakupniCena => HideNakupniCenaForModule(moneyModuleType);
+
+        /// <summary>
         /// Masks prices only for Prodejka, DodaciListVystaveny, DodaciListPrijaty and
         /// ObjednavkaPrijata, and only when the user lacks AR_PorizovaciCeny. Every other type
-        /// shows prices. moneyModuleType is assigned only in DokladDetailClick and holds the enum's
-        /// default value until then.
+        /// shows prices.
         /// </summary>
-        private bool hideNakupniCena
+        private bool HideNakupniCenaForModule(MoneyModuleTypeEnum ModuleType)
         {
-            get
-            {
-                if ((moneyModuleType == MoneyModuleTypeEnum.Prodejka) || (moneyModuleType == MoneyModuleTypeEnum.DodaciListVystaveny) || (moneyModuleType == MoneyModuleTypeEnum.DodaciListPrijaty) || (moneyModuleType == MoneyModuleTypeEnum.ObjednavkaPrijata))
-                    return !BaseApplication.LoginInfo.AR_PorizovaciCeny;
-                else
-                    return false;
-            }
+            if ((ModuleType == MoneyModuleTypeEnum.Prodejka) || (ModuleType == MoneyModuleTypeEnum.DodaciListVystaveny) || (ModuleType == MoneyModuleTypeEnum.DodaciListPrijaty) || (ModuleType == MoneyModuleTypeEnum.ObjednavkaPrijata))
+                return !BaseApplication.LoginInfo.AR_PorizovaciCeny;
+            else
+                return false;
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -122,9 +124,7 @@ namespace MiniFrameS3.Components.Pages
                 // Masked prices still show the currency, e.g. "***,** Kč". Unmasked amounts use N2
                 // in the current culture, so 7067.2 becomes 7,067.20 or 7 067,20 depending on the
                 // culture.
-                MoneyModuleTypeEnum recordType = (MoneyModuleTypeEnum)companyDocument.ModuleType;
-                bool hideRecordPrice = ((recordType == MoneyModuleTypeEnum.Prodejka) || (recordType == MoneyModuleTypeEnum.DodaciListVystaveny) || (recordType == MoneyModuleTypeEnum.DodaciListPrijaty) || (recordType == MoneyModuleTypeEnum.ObjednavkaPrijata)) && !BaseApplication.LoginInfo.AR_PorizovaciCeny;
-                string priceText = $"{(hideRecordPrice ? "***,**" : companyDocument.CenaCelkemSDPH.ToString("N2"))} {companyDocument.Mena}";
+                string priceText = $"{(HideNakupniCenaForModule((MoneyModuleTypeEnum)companyDocument.ModuleType) ? "***,**" : companyDocument.CenaCelkemSDPH.ToString("N2"))} {companyDocument.Mena}";
 
                 builder.OpenElement(21, "div");
                 builder.AddAttribute(22, "class", "objgrid1-row");

@@ -53,7 +53,7 @@ namespace MiniFrameS3.Components.Pages
                 builder.OpenComponent<DocumentCard>(5);
                 builder.AddComponentParameter(6, "Document", documentDetail);
                 builder.AddComponentParameter(7, "MoneyModuleType", moneyModuleType);
-                // The detail card receives the same price-masking decision as the list.
+                // The detail card masks by the same rule as the list rows.
                 builder.AddComponentParameter(8, "HideNakupniCena", hideNakupniCena);
                 builder.CloseComponent();
             }
@@ -74,8 +74,7 @@ namespace MiniFrameS3.Components.Pages
                 bool hasDoklad = glAkce.DokladID != 0;
                 // Cena is formatted with the current culture. When purchase prices are hidden, a
                 // fixed mask replaces the amount and the currency symbol is still appended.
-                bool rowHideNakupniCena = HideNakupniCenaForModule(GetModuleType((GlAkceSeznamTypeEnum)glAkce.TypSeznamu));
-                string cenaText = string.Format("{0} {1}", rowHideNakupniCena ? "***,**" : glAkce.Cena.ToString("N2"), BaseApplication.LoginInfo.SymbolDomaciMeny);
+                string cenaText = string.Format("{0} {1}", HideNakupniCenaForModule(GetModuleType((GlAkceSeznamTypeEnum)glAkce.TypSeznamu)) ? "***,**" : glAkce.Cena.ToString("N2"), BaseApplication.LoginInfo.SymbolDomaciMeny);
 
                 builder.OpenElement(14, "div");
                 builder.AddAttribute(15, "class", "objgrid1-row");
@@ -616,48 +615,31 @@ namespace MiniFrameS3.Components.Pages
         private IJSRuntime JsRuntime { get; set; }
 
         /// <summary>
-        /// Purchase prices are masked only for received delivery notes, issued delivery notes,
-        /// received invoices and both order types, and only when the user lacks AR_PorizovaciCeny.
-        /// Issued invoices and Prodejka always show the price. The value follows moneyModuleType,
-        /// which DokladDetailClick assigns.
+        /// The detail card's masking follows moneyModuleType, which DokladDetailClick assigns.
         /// </summary>
-        private bool hideNakupniCena
-        {
-            get
-            {
-                switch (this.moneyModuleType)
-                {
-                    case MoneyModuleTypeEnum.DodaciListPrijaty:
-                    case MoneyModuleTypeEnum.DodaciListVystaveny:
-                    case MoneyModuleTypeEnum.FakturaPrijata:
-                    case MoneyModuleTypeEnum.ObjednavkaPrijata:
-                    case MoneyModuleTypeEnum.ObjednavkaVystavena:
-                        {
-                            if (!BaseApplication.LoginInfo.AR_PorizovaciCeny)
-                            {
-                                return true;
-                            }
-                            break;
-                        }
-                }
-
-                return false;
-            }
-        }
+        private bool hideNakupniCena => HideNakupniCenaForModule(this.moneyModuleType);
 
         /// <summary>
-        /// Same masking rule as hideNakupniCena, applied to the given module type.
+        /// Purchase prices are masked only for received delivery notes, issued delivery notes,
+        /// received invoices and both order types, and only when the user lacks AR_PorizovaciCeny.
+        /// Issued invoices and Prodejka always show the price.
         /// </summary>
-        private bool HideNakupniCenaForModule(MoneyModuleTypeEnum moduleType)
+        private bool HideNakupniCenaForModule(MoneyModuleTypeEnum ModuleType)
         {
-            switch (moduleType)
+            switch (ModuleType)
             {
                 case MoneyModuleTypeEnum.DodaciListPrijaty:
                 case MoneyModuleTypeEnum.DodaciListVystaveny:
                 case MoneyModuleTypeEnum.FakturaPrijata:
                 case MoneyModuleTypeEnum.ObjednavkaPrijata:
                 case MoneyModuleTypeEnum.ObjednavkaVystavena:
-                    return !BaseApplication.LoginInfo.AR_PorizovaciCeny;
+                    {
+                        if (!BaseApplication.LoginInfo.AR_PorizovaciCeny)
+                        {
+                            return true;
+                        }
+                        break;
+                    }
             }
 
             return false;

@@ -46,25 +46,24 @@ namespace MiniFrameS3.Components.Pages
         MoneyModuleTypeEnum moneyModuleType;
 
 
-        private bool hideNakupniCena
-        {
-            get
-            {
-                // Purchase prices are hidden only on purchase-side documents, and only when the
-                // user lacks AR_PorizovaciCeny. Sales-side types always show the price.
-                if (((moneyModuleType == MoneyModuleTypeEnum.FakturaPrijata)
-                     || (moneyModuleType == MoneyModuleTypeEnum.DodaciListPrijaty)
-                     || (moneyModuleType == MoneyModuleTypeEnum.NabidkaPrijata)
-                     || (moneyModuleType == MoneyModuleTypeEnum.ObjednavkaVystavena)
-                     || (moneyModuleType == MoneyModuleTypeEnum.PoptavkaVystavena)
-                     || (moneyModuleType == MoneyModuleTypeEnum.DodaciListPrijaty))
-                    && (!BaseApplication.LoginInfo.AR_PorizovaciCeny))
-                {
-                    return true;
-                }
+        private bool hideNakupniCena => HideNakupniCenaForModule(moneyModuleType);
 
-                return false;
+        private bool HideNakupniCenaForModule(MoneyModuleTypeEnum ModuleType)
+        {
+            // Purchase prices are hidden only on purchase-side documents, and only when the
+            // user lacks AR_PorizovaciCeny. Sales-side types always show the price.
+            if (((ModuleType == MoneyModuleTypeEnum.FakturaPrijata)
+                 || (ModuleType == MoneyModuleTypeEnum.DodaciListPrijaty)
+                 || (ModuleType == MoneyModuleTypeEnum.NabidkaPrijata)
+                 || (ModuleType == MoneyModuleTypeEnum.ObjednavkaVystavena)
+                 || (ModuleType == MoneyModuleTypeEnum.PoptavkaVystavena)
+                 || (ModuleType == MoneyModuleTypeEnum.DodaciListPrijaty))
+                && (!BaseApplication.LoginInfo.AR_PorizovaciCeny))
+            {
+                return true;
             }
+
+            return false;
         }
 
         /// <summary>
@@ -163,8 +162,7 @@ namespace MiniFrameS3.Components.Pages
             MoneyModuleTypeEnum recordModuleType = (MoneyModuleTypeEnum)globalSearch.ModuleType;
             // "N2" formats with the current culture's separators. The mask uses a fixed "***,**"
             // and is followed by the record's currency.
-            bool hideRecordPrice = ((recordModuleType == MoneyModuleTypeEnum.FakturaPrijata) || (recordModuleType == MoneyModuleTypeEnum.DodaciListPrijaty) || (recordModuleType == MoneyModuleTypeEnum.NabidkaPrijata) || (recordModuleType == MoneyModuleTypeEnum.ObjednavkaVystavena) || (recordModuleType == MoneyModuleTypeEnum.PoptavkaVystavena)) && !BaseApplication.LoginInfo.AR_PorizovaciCeny;
-            string priceText = string.Format("{0} {1}", hideRecordPrice ? "***,**" : globalSearch.CenaCelkemSDPH.ToString("N2"), globalSearch.Mena);
+            string priceText = string.Format("{0} {1}", HideNakupniCenaForModule(recordModuleType) ? "***,**" : globalSearch.CenaCelkemSDPH.ToString("N2"), globalSearch.Mena);
 
             builder.OpenElement(22, "div");
             builder.AddAttribute(23, "class", "objgrid1-row");
