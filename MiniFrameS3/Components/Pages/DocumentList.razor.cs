@@ -1745,10 +1745,6 @@ namespace MiniFrameS3.Components.Pages
                 case MoneyModuleTypeEnum.ObjednavkaVystavena:
                 case MoneyModuleTypeEnum.NabidkaPrijata:
                 case MoneyModuleTypeEnum.PoptavkaVystavena:
-
-                    graphQLQueryTemplate = @"{ #s3apiobjectname#(take: #take# skip: #skip# where: { year: {  gte: #yearfrom# } } order: { #order# }) { items { lastChangeDate lastChangeTime id year documentNumber receivedDocumentNumber description partnerAddress { businessAddress { name street municipality } }  deliveryAddress { address { name street municipality } }  dateOfIssue dateOfSettled totalWithVatHc totalWithVat  issuedUser  currency { code }   }  }}".Replace("#order#", fullUpdate ? "dateOfIssue: DESC" : "lastChangeDate: DESC, lastChangeTime: DESC");
-                    break;
-
                 case MoneyModuleTypeEnum.ObjednavkaPrijata:
                 case MoneyModuleTypeEnum.NabidkaVystavena:
                 case MoneyModuleTypeEnum.PoptavkaPrijata:
